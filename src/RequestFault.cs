@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace TeldeLix
+{
+    [DataContract]
+    public class RequestFault
+    {
+    }
+}
