@@ -1,0 +1,33 @@
+// Stand-in for the platform's batch control: batch control logs and their error logs, records
+// of the store that IMetadataQuery and the metadata entities read.
+using System.Linq;
+using Xiap.Metadata.BusinessComponent;
+using Xiap.Metadata.Data.Enums;
+using Xiap.StandIn;
+
+namespace Xiap.Framework.Common
+{
+    public static partial class BatchControl
+    {
+        /// <summary>Adds a batch control log entry and returns its BatchControlLogID.</summary>
+        public static long AddBatchEntry(StaticValues.BatchType batchType, string description, string batchParameters, StaticValues.BatchStatus batchStatus)
+        {
+            var store = Store.Current;
+            var log = new BatchControlLog
+            {
+                BatchControlLogID = store.NextId(),
+                BatchType = (short)batchType,
+                BatchStatus = (short)batchStatus,
+                Description = description,
+                BatchParameters = batchParameters
+            };
+            lock (store)
+            {
+                store.BatchControlLogs.Add(log);
+            }
+
+            Store.Commit();
+            return log.BatchControlLogID;
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System.Linq;
+using System.Security.Principal;
+using System.Threading;
+using System.Xml.Linq;
+using Xiap.Framework.Security;
+using Xiap.Metadata.BusinessComponent;
+using Xiap.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TeldeLix.Tests
+{
+    /// <summary>Starts each test on an empty store, as the user "tester" holding the given rights.</summary>
+    public static class TestStore
+    {
+        public static Store Reset(params string[] rights)
+        {
+            Store.Reset();
+            Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity("tester"), null);
+            var store = Store.Current;
+            store.Users.Add(new XiapUser { UserID = store.NextId(), UserName = "tester", LanguageId = 1, Rights = rights.ToList() });
+            return store;
+        }
+
+        public static SearchRequest AddSearchRequest(this Store store, string description, string criteria)
+        {
+            var request = new SearchRequest { SearchRequestID = store.NextId(), SearchRequestDescription = description, SearchCriteria = criteria };
+            store.SearchRequests.Add(request);
+            return request;
+        }
+
+        /// <summary>The receiver and the name/value pairs of a queued invocation message.</summary>
+        public static (string Receiver, ILookup<string, string> Args) Invocation(this Store store, int index = -1)
+        {
+            var message = index < 0 ? store.QueuedMessages.Last() : store.QueuedMessages[index];
+            var xml = XDocument.Parse(message.Body).Root;
+            var args = xml.Descendants("InvocationArg").ToLookup(a => (string)a.Element("Name"), a => IsNil(a.Element("Value")) ? null : (string)a.Element("Value"));
+            return ((string)xml.Element("Receiver"), args);
+        }
+
+        private static bool IsNil(XElement value)
+        {
+            return value == null || (string)value.Attribute(XName.Get("nil", "http://www.w3.org/2001/XMLSchema-instance")) == "true";
+        }
+    }
+}
