@@ -123,7 +123,7 @@ namespace TeldeLix.GLExtract
                     // The batch entry is created with Submit status before the message is sent,
                     // because its id travels in the message.
                     Int64 batchNo =
-                        BatchControl.AddBatchEntry(StaticValues.BatchType.GLExtract,
+                        Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.GLExtract,
                                                    searchResult.SearchRequestDescription, null, StaticValues.BatchStatus.Submit);
 
                     // These two arguments are appended after the fourteen criteria values, in this

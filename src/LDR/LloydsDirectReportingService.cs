@@ -78,7 +78,7 @@ namespace TeldeLix.LDR
         /// <returns>bool returns true or false</returns>
         public bool LDRReturnControlLog(long batchControlLogID)
         {
-            return BatchControl.IsBatchCompletedForExtract(batchControlLogID);
+            return Xiap.Framework.Common.BatchControl.IsBatchCompletedForExtract(batchControlLogID);
         }
 
         /// <summary>
@@ -266,7 +266,7 @@ namespace TeldeLix.LDR
                 {
                     // The batch starts as awaiting acknowledgement; the queue consumer updates it
                     // from there, and LDRReturnControlLog reports its completion.
-                    var batchControlLogId = BatchControl.AddBatchEntry(StaticValues.BatchType.LDRExtract, searchRequest.SearchRequestDescription, searchRequestID.ToString(), StaticValues.BatchStatus.AwaitingAcknowledgement);
+                    var batchControlLogId = Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.LDRExtract, searchRequest.SearchRequestDescription, searchRequestID.ToString(), StaticValues.BatchStatus.AwaitingAcknowledgement);
 
                     // The keys are the argument names the "LDRExtract" receiver reads, so renaming
                     // one breaks the consumer.
@@ -326,13 +326,13 @@ namespace TeldeLix.LDR
                 using (TransactionScope scope = new TransactionScope(TransactionScopeOption.Required,
                     new TransactionOptions { IsolationLevel = System.Transactions.IsolationLevel.ReadUncommitted }))
                 {
-                    var batchControlLogId = BatchControl.AddBatchEntry(StaticValues.BatchType.LDRReturn, searchRequest.SearchRequestDescription, searchRequestID.ToString(), StaticValues.BatchStatus.AwaitingAcknowledgement);
+                    var batchControlLogId = Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.LDRReturn, searchRequest.SearchRequestDescription, searchRequestID.ToString(), StaticValues.BatchStatus.AwaitingAcknowledgement);
 
                     // add the LDR process return file batch to LDRControlLog
-                    var extractControlLog = BatchControl.GetLDRExtractControlLogEntry(Guid.Parse(ldrReturnSearchCriteria.LDRExtractHeaderUUID), StaticValues.BatchType.LDRExtract);
+                    var extractControlLog = Xiap.Framework.Common.BatchControl.GetLDRExtractControlLogEntry(Guid.Parse(ldrReturnSearchCriteria.LDRExtractHeaderUUID), StaticValues.BatchType.LDRExtract);
                     // Links the new return batch to the extract UUID so the return file is matched
                     // to the extract it answers.
-                    BatchControl.AddLDRExtractControlLogEntry(batchControlLogId, ldrReturnSearchCriteria.LDRExtractHeaderUUID, null, 
+                    Xiap.Framework.Common.BatchControl.AddLDRExtractControlLogEntry(batchControlLogId, ldrReturnSearchCriteria.LDRExtractHeaderUUID, null, 
                         extractControlLog.AccCompanyCode,
                         extractControlLog.InsuranceMarketMemberCompanyCode,
                         extractControlLog.ProductCode);

@@ -4,15 +4,15 @@ using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
 using System.Transactions;
-using Jalnetor.Accounts.BusinessLogic.Repository;
-using Jalnetor.Accounts.BusinessComponent;
-using Jalnetor.Framework;
-using Jalnetor.Framework.Common;
-using Jalnetor.Framework.Common.Statements;
-using Jalnetor.Framework.Data;
-using Jalnetor.Framework.Logging;
-using Jalnetor.Metadata.BusinessComponent;
-using Jalnetor.Metadata.Data.Enums;
+using Xiap.Accounts.BusinessLogic.Repository;
+using Xiap.Accounts.BusinessComponent;
+using Xiap.Framework;
+using Xiap.Framework.Common;
+using Xiap.Framework.Common.Statements;
+using Xiap.Framework.Data;
+using Xiap.Framework.Logging;
+using Xiap.Metadata.BusinessComponent;
+using Xiap.Metadata.Data.Enums;
 
 namespace TeldeLix.Statements
 {

@@ -57,7 +57,7 @@ namespace TeldeLix.TotalEarnings
 
                         // Unlike the GL extract, the search request id is also stored on the batch
                         // entry.
-                        long batchNo = BatchControl.AddBatchEntry(StaticValues.BatchType.TotalEarnings, searchResult.SearchRequestDescription, searchRequestId.ToString(), StaticValues.BatchStatus.Submit);
+                        long batchNo = Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.TotalEarnings, searchResult.SearchRequestDescription, searchRequestId.ToString(), StaticValues.BatchStatus.Submit);
 
                         // The control log is keyed by the new batch number and holds the raw
                         // criteria values.

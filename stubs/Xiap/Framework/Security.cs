@@ -19,6 +19,8 @@ namespace Xiap.Framework.Security
         [DataMember] public string UserName { get; set; }
         [DataMember] public short LanguageId { get; set; }
         [DataMember] public List<string> Rights { get; set; } = new List<string>();
+        [DataMember] public string Forename { get; set; }
+        [DataMember] public string Surname { get; set; }
     }
 
     public static class XiapSecurity

@@ -59,6 +59,9 @@ namespace Xiap.Metadata.BusinessComponent
 
         /// <summary>The batch control log, or null when it does not exist.</summary>
         BatchControlLog GetBatchControlLog(long batchControlLogId);
+
+        /// <summary>The member company whose code is the syndicate, or null.</summary>
+        InsuranceMarketMemberCompany GetInsuranceMarketMemberCompany(string syndicate);
     }
 
     [StandInFor(typeof(IMetadataQuery))]
@@ -72,6 +75,11 @@ namespace Xiap.Metadata.BusinessComponent
         public BatchControlLog GetBatchControlLog(long batchControlLogId)
         {
             return Store.Current.BatchControlLogs.FirstOrDefault(b => b.BatchControlLogID == batchControlLogId);
+        }
+
+        public InsuranceMarketMemberCompany GetInsuranceMarketMemberCompany(string syndicate)
+        {
+            return Store.Current.InsuranceMarketMemberCompanies.FirstOrDefault(c => c.Code == syndicate);
         }
     }
 }

@@ -20,7 +20,11 @@ namespace Xiap.Metadata.Data.Enums
             LDRExtract = 8,
             LDRReturn = 9,
             MULTIYEARPROCESS = 10,
-            TotalEarnings = 11
+            TotalEarnings = 11,
+            PeriodEnd = 12,
+            TrialBalance = 13,
+            StatementRun = 14,
+            OutwardStatementRun = 15
         }
 
         public enum BatchStatus : short
