@@ -20,7 +20,7 @@ namespace Xiap.Accounts.BusinessLogic
         public void Run(long batchControlLogId, string accountingCompany, int accountingPeriod)
         {
             var store = Store.Current;
-            var accounts = AccCompany.Find(accountingCompany).LedgerAccounts.Select(a => a.LedgerAccountID).ToList();
+            var accounts = AccCompany.Find(accountingCompany).LedgerAccounts().Select(a => a.LedgerAccountID).ToList();
             var postings = store.LedgerPostings.Where(p => accounts.Contains(p.LedgerAccountID) && p.Period == accountingPeriod).ToList();
             BatchControl.Batch(batchControlLogId);
             lock (store)

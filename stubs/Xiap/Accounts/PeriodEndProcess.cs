@@ -127,7 +127,7 @@ namespace Xiap.Framework.Common.PeriodEndProcessing
 
         public IEnumerable<long> InitialiseReorganisationProcess(PeriodEndRequest request)
         {
-            return AccCompany.Find(Run(request).AccCompanyCode).LedgerAccounts.Select(a => a.LedgerAccountID).ToList();
+            return AccCompany.Find(Run(request).AccCompanyCode).LedgerAccounts().Select(a => a.LedgerAccountID).ToList();
         }
 
         /// <summary>Brings the account's balance at the run's period forward.</summary>
@@ -149,7 +149,7 @@ namespace Xiap.Framework.Common.PeriodEndProcessing
         public bool FinishReorganisationProcess(PeriodEndRequest request)
         {
             var run = Run(request);
-            bool done = AccCompany.Find(run.AccCompanyCode).LedgerAccounts.All(a => a.BroughtForwardPeriod == run.Period);
+            bool done = AccCompany.Find(run.AccCompanyCode).LedgerAccounts().All(a => a.BroughtForwardPeriod == run.Period);
             return done && Step(run, "LedgerReorganisation");
         }
 
@@ -175,7 +175,7 @@ namespace Xiap.Framework.Common.PeriodEndProcessing
         public bool ProcessYearEndRevenueAccountTransfer(PeriodEndRequest request)
         {
             var run = Run(request);
-            var accounts = AccCompany.Find(run.AccCompanyCode).LedgerAccounts.ToList();
+            var accounts = AccCompany.Find(run.AccCompanyCode).LedgerAccounts().ToList();
             var retained = accounts.FirstOrDefault(a => a.IsRetainedEarningsAccount);
             if (run.Period % 100 != 12 || retained == null)
             {

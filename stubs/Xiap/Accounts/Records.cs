@@ -32,9 +32,9 @@ namespace Xiap.Accounts.BusinessComponent
             return company;
         }
 
-        public IEnumerable<LedgerAccount> LedgerAccounts
+        public List<LedgerAccount> LedgerAccounts()
         {
-            get { return Store.Current.LedgerAccounts.Where(a => a.AccCompanyCode == AccCompanyCode).ToList(); }
+            return Store.Current.LedgerAccounts.Where(a => a.AccCompanyCode == AccCompanyCode).ToList();
         }
     }
 
@@ -97,9 +97,9 @@ namespace Xiap.Accounts.BusinessComponent
         public decimal Amount { get; set; }
         public bool IsAllocated { get; set; }
 
-        public IEnumerable<AccountTransaction> Items
+        public List<AccountTransaction> Items()
         {
-            get { return Store.Current.AccountTransactions.Where(t => t.StatementHeaderID == StatementHeaderID).ToList(); }
+            return Store.Current.AccountTransactions.Where(t => t.StatementHeaderID == StatementHeaderID).ToList();
         }
     }
 

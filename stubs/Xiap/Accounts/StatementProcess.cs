@@ -144,7 +144,7 @@ namespace Xiap.Framework.Common.Statements
         {
             foreach (var header in Headers(Run(statementRunID)).ToList())
             {
-                header.Amount = header.Items.Sum(t => t.Amount);
+                header.Amount = header.Items().Sum(t => t.Amount);
             }
 
             Store.Commit();
@@ -218,7 +218,7 @@ namespace Xiap.Framework.Common.Statements
         private static void Allocate(StatementHeader header)
         {
             header.IsAllocated = true;
-            foreach (var item in header.Items)
+            foreach (var item in header.Items())
             {
                 item.IsAllocated = true;
             }

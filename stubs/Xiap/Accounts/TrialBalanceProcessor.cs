@@ -74,7 +74,7 @@ namespace Xiap.Framework.Common.TrialBalanceProcessing
             var log = ControlLog(batchControlLogID);
             log.IsPeriodEnd = isPeriodEnd;
             BatchControl.UpdateBatch(batchControlLogID, StaticValues.BatchStatus.InProgress, null, null);
-            return new TrialBalanceResponse { LedgerAccountIDs = AccCompany.Find(log.AccCompanyCode).LedgerAccounts.Select(a => a.LedgerAccountID).ToList() };
+            return new TrialBalanceResponse { LedgerAccountIDs = AccCompany.Find(log.AccCompanyCode).LedgerAccounts().Select(a => a.LedgerAccountID).ToList() };
         }
 
         /// <summary>Extracts the account's balance into the open trial balance of its company; false when there is none.</summary>

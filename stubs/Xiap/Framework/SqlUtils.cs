@@ -58,7 +58,8 @@ namespace Xiap.Framework.Utils
             var builder = new SqliteConnectionStringBuilder(connectionString);
             if (builder.DataSource.StartsWith("~") && HostingEnvironment.IsHosted)
             {
-                builder.DataSource = HostingEnvironment.MapPath(builder.DataSource);
+                // A service call has no HttpContext, so MapPath gives null there: the path is taken from the application's root.
+                builder.DataSource = Path.Combine(HostingEnvironment.ApplicationPhysicalPath, builder.DataSource.TrimStart('~', '/'));
             }
 
             string file = Path.GetFullPath(builder.DataSource);

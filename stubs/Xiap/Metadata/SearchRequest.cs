@@ -16,14 +16,16 @@ namespace Xiap.Metadata.BusinessComponent
         [DataMember] public string SearchCriteria { get; set; }
     }
 
+    /// <summary>A data contract, so that the store file holds the record without its navigation.</summary>
+    [DataContract]
     public class BatchControlLog
     {
-        public long BatchControlLogID { get; set; }
-        public short? BatchType { get; set; }
-        public short? BatchStatus { get; set; }
-        public short? CompletionStatus { get; set; }
-        public string Description { get; set; }
-        public string BatchParameters { get; set; }
+        [DataMember] public long BatchControlLogID { get; set; }
+        [DataMember] public short? BatchType { get; set; }
+        [DataMember] public short? BatchStatus { get; set; }
+        [DataMember] public short? CompletionStatus { get; set; }
+        [DataMember] public string Description { get; set; }
+        [DataMember] public string BatchParameters { get; set; }
 
         /// <summary>The batch's error-log header, null when it has none.</summary>
         public BatchErrorLogHeader BatchErrorLogHeader
@@ -32,10 +34,11 @@ namespace Xiap.Metadata.BusinessComponent
         }
     }
 
+    [DataContract]
     public class BatchErrorLogHeader
     {
-        public long BatchErrorLogHeaderID { get; set; }
-        public long BatchControlLogID { get; set; }
+        [DataMember] public long BatchErrorLogHeaderID { get; set; }
+        [DataMember] public long BatchControlLogID { get; set; }
 
         public IEnumerable<BatchErrorLogDetail> BatchErrorLogDetail
         {

@@ -3,17 +3,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Xiap.StandIn;
 
 namespace Xiap.UW.BusinessComponent
 {
+    [DataContract]
     public class Header
     {
-        public long HeaderID { get; set; }
-        public string HeaderReference { get; set; }
-        public short? UnderwritingStage { get; set; }
-        public short? HeaderAuthorisationStatus { get; set; }
-        public short? InwardsOutwards { get; set; }
+        [DataMember] public long HeaderID { get; set; }
+        [DataMember] public string HeaderReference { get; set; }
+        [DataMember] public short? UnderwritingStage { get; set; }
+        [DataMember] public short? HeaderAuthorisationStatus { get; set; }
+        [DataMember] public short? InwardsOutwards { get; set; }
 
         public IEnumerable<HeaderVersion> HeaderVersions
         {
