@@ -409,6 +409,55 @@ namespace TeldeLix.Underwriting
             return false;
         }
 
+        public GetMemberCompanyPropertiesResponse GetMemberCompanyProperties(string memberCompanyCode)
+        {
+            if (string.IsNullOrWhiteSpace(memberCompanyCode))
+                throw new FaultException<RequestFault>(new RequestFault(), "The request is null or incomplete.");
+
+            try
+            {
+                var fetchResponse = new GetMemberCompanyPropertiesResponse();
+
+                // An unknown member company leaves every property unset; a member company without
+                // an accounting company version, or a version without a default bank account,
+                // leaves those unset.
+                SqlUtils.ExecuteReader(ConfigurationManager.ConnectionStrings["Default"].ConnectionString,
+                                       "SELECT accV.AccCompanyCode, accV.AccCompanyVersionID, accV.DefaultJournalTypeCodeForReceipt, accV.DefaultJournalTypeCodeForPayment, accB.AccCompanyBankAccountID " +
+                                       "FROM code.InsuranceMarketMemberCompany imm " +
+                                       "LEFT JOIN code.AccCompanyVersion accV ON imm.AccCompanyVersionID = accV.AccCompanyVersionID " +
+                                       "LEFT JOIN code.AccCompanyBankAccount accB ON accV.AccCompanyVersionID = accB.AccCompanyVersionID AND accB.IsDefaultBankAccount = 1 " +
+                                       "WHERE imm.Code = @MemberCompanyCode",
+                                       new[]
+                                       {
+                                           SqlUtils.CreateSqlParameter("@MemberCompanyCode", SqlDbType.NVarChar, memberCompanyCode)
+                                       },
+                                       reader => fetchResponse = GetResultMemberCompanyProperties(reader)
+                    );
+
+                return fetchResponse;
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(ex);
+                throw new FaultException(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Only the first row is read; DBNull leaves a property unset.
+        /// </summary>
+        private GetMemberCompanyPropertiesResponse GetResultMemberCompanyProperties(IDataReader reader)
+        {
+            return new GetMemberCompanyPropertiesResponse
+            {
+                AccCompanyCode = reader.IsDBNull(0) ? null : reader.GetString(0),
+                AccCompanyVersionID = reader.IsDBNull(1) ? (long?)null : reader.GetInt64(1),
+                DefaultJournalTypeCodeForReceipt = reader.IsDBNull(2) ? null : reader.GetString(2),
+                DefaultJournalTypeCodeForPayment = reader.IsDBNull(3) ? null : reader.GetString(3),
+                AccCompanyBankAccountID = reader.IsDBNull(4) ? (long?)null : reader.GetInt64(4)
+            };
+        }
+
         public bool IsOutwardsFacNonFacility(long headerID)
         {
             bool facOrNonFac = false;

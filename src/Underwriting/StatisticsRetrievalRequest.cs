@@ -74,7 +74,7 @@ namespace TeldeLix.Underwriting
         /// Gets or sets Attachment Level.
         /// </summary>
         [DataMember]
-        public StaticValues.RIAttachmentLevel AttachmentLevel { get; set; }
+        public StaticValues.PolicyLinkLevel AttachmentLevel { get; set; }
 
         /// <summary>
         /// Gets or sets Header Version Id.

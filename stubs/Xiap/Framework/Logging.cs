@@ -56,4 +56,32 @@ namespace Xiap.Framework.Logging
             }
         }
     }
+
+    /// <summary>
+    /// Times the block it wraps and, when it took at least minDurationToLog milliseconds, logs the
+    /// description with the time. A negative minimum (the setting absent) logs nothing.
+    /// </summary>
+    public sealed class PerfLogger : IDisposable
+    {
+        private readonly ILogger logger;
+        private readonly string description;
+        private readonly int minDurationToLog;
+        private readonly Stopwatch stopwatch = Stopwatch.StartNew();
+
+        public PerfLogger(Type type, string description, int minDurationToLog)
+        {
+            logger = LoggerFactory.GetLogger(type);
+            this.description = description;
+            this.minDurationToLog = minDurationToLog;
+        }
+
+        public void Dispose()
+        {
+            stopwatch.Stop();
+            if (minDurationToLog >= 0 && stopwatch.ElapsedMilliseconds >= minDurationToLog)
+            {
+                logger.Info(string.Format("{0} took {1} ms", description, stopwatch.ElapsedMilliseconds));
+            }
+        }
+    }
 }

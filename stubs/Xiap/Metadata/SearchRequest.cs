@@ -59,6 +59,12 @@ namespace Xiap.Metadata.BusinessComponent
 
         /// <summary>The batch control log, or null when it does not exist.</summary>
         BatchControlLog GetBatchControlLog(long batchControlLogId);
+
+        /// <summary>The premium processing type, or null when it does not exist.</summary>
+        PremiumProcessingType GetPremiumProcessingType(string code);
+
+        /// <summary>The transaction type, or null when it does not exist.</summary>
+        TransactionType GetTransactionType(string code);
     }
 
     [StandInFor(typeof(IMetadataQuery))]
@@ -72,6 +78,16 @@ namespace Xiap.Metadata.BusinessComponent
         public BatchControlLog GetBatchControlLog(long batchControlLogId)
         {
             return Store.Current.BatchControlLogs.FirstOrDefault(b => b.BatchControlLogID == batchControlLogId);
+        }
+
+        public PremiumProcessingType GetPremiumProcessingType(string code)
+        {
+            return Store.Current.PremiumProcessingTypes.FirstOrDefault(p => p.Code == code);
+        }
+
+        public TransactionType GetTransactionType(string code)
+        {
+            return Store.Current.TransactionTypes.FirstOrDefault(t => t.Code == code);
         }
     }
 }

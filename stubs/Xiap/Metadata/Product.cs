@@ -1,0 +1,52 @@
+// Stand-in for the platform's product metadata: product versions with their instalment patterns
+// and premium transactions, records of the store.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xiap.StandIn;
+
+namespace Xiap.Metadata.BusinessComponent
+{
+    public class ProductVersion
+    {
+        public long ProductVersionID { get; set; }
+        public string ProductCode { get; set; }
+
+        public IEnumerable<ProductInstalmentPattern> InstalmentPatterns => Store.Current.ProductInstalmentPatterns.Where(p => p.ProductVersionID == ProductVersionID).ToList();
+
+        public IEnumerable<ProductPremiumTransaction> ProductPremiumTransactions => Store.Current.ProductPremiumTransactions.Where(p => p.ProductVersionID == ProductVersionID).ToList();
+    }
+
+    public class ProductInstalmentPattern
+    {
+        public long ProductInstalmentPatternID { get; set; }
+        public long ProductVersionID { get; set; }
+        public string InstalmentPatternCode { get; set; }
+    }
+
+    /// <summary>A premium transaction of a product, with the levels a manual premium attachment is allowed at.</summary>
+    public class ProductPremiumTransaction
+    {
+        public long ProductPremiumTransactionID { get; set; }
+        public long ProductVersionID { get; set; }
+        public bool? IsManualPremiumAttachmentAtPolicyLevelAllowed { get; set; }
+        public bool? IsManualPremiumAttachmentAtSectionLevelAllowed { get; set; }
+        public bool? IsManualPremiumAttachmentAtSectionDetailLevelAllowed { get; set; }
+        public bool? IsManualPremiumAttachmentAtCoverageLevelAllowed { get; set; }
+    }
+
+    public static class ProductHelper
+    {
+        /// <summary>The product code of the version; throws for an unknown version.</summary>
+        public static string GetProductCode(long productVersionID)
+        {
+            var product = Store.Current.ProductVersions.FirstOrDefault(p => p.ProductVersionID == productVersionID);
+            if (product == null)
+            {
+                throw new ArgumentException(string.Format("No product version {0}", productVersionID));
+            }
+
+            return product.ProductCode;
+        }
+    }
+}

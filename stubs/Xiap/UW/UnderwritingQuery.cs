@@ -1,0 +1,79 @@
+// Stand-in for the platform's underwriting query: reads the underwriting records of the store.
+using System.Collections.Generic;
+using System.Linq;
+using Xiap.Framework;
+using Xiap.StandIn;
+
+namespace Xiap.UW.BusinessComponent
+{
+    public interface IUnderwritingQuery
+    {
+        IQueryable<Header> QueryableHeaders { get; }
+        IQueryable<Section> QueryableSections { get; }
+        IQueryable<SectionDetail> QueryableSectionDetails { get; }
+
+        /// <summary>The header with that reference, or null.</summary>
+        Header GetHeader(string headerReference);
+
+        /// <summary>The RI attachments of the outwards policy (attached to any of its header versions).</summary>
+        IEnumerable<RIAttachment> GetRiAttachmentForOutwardPolicy(long outwardsHeaderID);
+
+        /// <summary>The section detail, or null.</summary>
+        SectionDetail GetSectionDetail(long sectionDetailID);
+
+        /// <summary>The IDs of all versions of the header.</summary>
+        List<long> GetHeaderVersionIdsFromHeaderID(long headerID);
+
+        /// <summary>The terms of the policy, or null.</summary>
+        Terms GetPolicyTerms(long headerID);
+
+        /// <summary>
+        /// The latest versions of the instalment pattern links of the header, at header level when
+        /// sectionDetailID is null, else those of that section detail.
+        /// </summary>
+        IEnumerable<InstalmentPatternLinkVersion> GetLatestInstalmentPatternLinks(long headerID, long? sectionDetailID);
+    }
+
+    [StandInFor(typeof(IUnderwritingQuery))]
+    public class UnderwritingQuery : IUnderwritingQuery
+    {
+        public IQueryable<Header> QueryableHeaders => Store.Current.Headers.AsQueryable();
+
+        public IQueryable<Section> QueryableSections => Store.Current.Sections.AsQueryable();
+
+        public IQueryable<SectionDetail> QueryableSectionDetails => Store.Current.SectionDetails.AsQueryable();
+
+        public Header GetHeader(string headerReference)
+        {
+            return Store.Current.Headers.FirstOrDefault(h => h.HeaderReference == headerReference);
+        }
+
+        public IEnumerable<RIAttachment> GetRiAttachmentForOutwardPolicy(long outwardsHeaderID)
+        {
+            return Store.Current.RIAttachments.Where(a => a.OutwardsHeader != null && a.OutwardsHeader.HeaderID == outwardsHeaderID).ToList();
+        }
+
+        public SectionDetail GetSectionDetail(long sectionDetailID)
+        {
+            return Store.Current.SectionDetails.FirstOrDefault(d => d.SectionDetailID == sectionDetailID);
+        }
+
+        public List<long> GetHeaderVersionIdsFromHeaderID(long headerID)
+        {
+            return Store.Current.HeaderVersions.Where(v => v.HeaderID == headerID).Select(v => v.HeaderVersionID).ToList();
+        }
+
+        public Terms GetPolicyTerms(long headerID)
+        {
+            return Store.Current.Terms.FirstOrDefault(t => t.HeaderID == headerID);
+        }
+
+        public IEnumerable<InstalmentPatternLinkVersion> GetLatestInstalmentPatternLinks(long headerID, long? sectionDetailID)
+        {
+            return Store.Current.InstalmentPatternLinkVersions
+                .Where(v => v.IsLatestVersion == true && v.InstalmentPatternLink != null
+                            && v.InstalmentPatternLink.HeaderID == headerID && v.InstalmentPatternLink.SectionDetailID == sectionDetailID)
+                .ToList();
+        }
+    }
+}
