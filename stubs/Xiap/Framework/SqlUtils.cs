@@ -58,7 +58,8 @@ namespace Xiap.Framework.Utils
             var builder = new SqliteConnectionStringBuilder(connectionString);
             if (builder.DataSource.StartsWith("~") && HostingEnvironment.IsHosted)
             {
-                builder.DataSource = HostingEnvironment.MapPath(builder.DataSource);
+                // MapPath needs a request context, which a WCF call does not have under Mono.
+                builder.DataSource = Path.Combine(HostingEnvironment.ApplicationPhysicalPath, builder.DataSource.TrimStart('~', '/'));
             }
 
             string file = Path.GetFullPath(builder.DataSource);

@@ -2,6 +2,7 @@
 // transaction) with their amount groups, records of the store.
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Xiap.StandIn;
 
 namespace Xiap.Framework.Common.Statistics
@@ -11,6 +12,7 @@ namespace Xiap.Framework.Common.Statistics
         public long StatisticsHeaderID { get; set; }
         public string TransactionTypeCode { get; set; }
 
+        [IgnoreDataMember]
         public IEnumerable<StatisticsAmountGroup> StatisticsAmountGroups => Store.Current.StatisticsAmountGroups.Where(g => g.StatisticsHeaderID == StatisticsHeaderID).ToList();
     }
 

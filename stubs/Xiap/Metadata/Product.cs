@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Xiap.StandIn;
 
 namespace Xiap.Metadata.BusinessComponent
@@ -12,8 +13,10 @@ namespace Xiap.Metadata.BusinessComponent
         public long ProductVersionID { get; set; }
         public string ProductCode { get; set; }
 
+        [IgnoreDataMember]
         public IEnumerable<ProductInstalmentPattern> InstalmentPatterns => Store.Current.ProductInstalmentPatterns.Where(p => p.ProductVersionID == ProductVersionID).ToList();
 
+        [IgnoreDataMember]
         public IEnumerable<ProductPremiumTransaction> ProductPremiumTransactions => Store.Current.ProductPremiumTransactions.Where(p => p.ProductVersionID == ProductVersionID).ToList();
     }
 

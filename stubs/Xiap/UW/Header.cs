@@ -1,9 +1,10 @@
 // Stand-in for the platform's underwriting entities: headers (policies) with their versions,
 // terms, participation groups and header-to-header links. Records of the store; the navigation
-// properties are read from the store.
+// properties are read from the store (the collections are marked to stay out of the store file).
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Xiap.Framework;
 using Xiap.Metadata.BusinessComponent;
 using Xiap.StandIn;
@@ -23,18 +24,23 @@ namespace Xiap.UW.BusinessComponent
         public short? HeaderAuthorisationType { get; set; }
         public short? HeaderSigningStatus { get; set; }
 
+        [IgnoreDataMember]
         public IEnumerable<HeaderVersion> HeaderVersions => Store.Current.HeaderVersions.Where(v => v.HeaderID == HeaderID).ToList();
 
         /// <summary>The version marked latest, null when none is.</summary>
         public HeaderVersion LatestHeaderVersion => HeaderVersions.FirstOrDefault(v => v.IsLatestVersion == true);
 
+        [IgnoreDataMember]
         public IEnumerable<Terms> Term => Store.Current.Terms.Where(t => t.HeaderID == HeaderID).ToList();
 
+        [IgnoreDataMember]
         public IEnumerable<ParticipationGroup> ParticipationGroups => Store.Current.ParticipationGroups.Where(g => g.HeaderID == HeaderID).ToList();
 
         /// <summary>The links whose To end is this header.</summary>
+        [IgnoreDataMember]
         public IEnumerable<HeaderToHeaderLink> HeaderToHeaderLinkTos => Store.Current.HeaderToHeaderLinks.Where(l => l.HeaderIDTo == HeaderID).ToList();
 
+        [IgnoreDataMember]
         public IEnumerable<Section> Section => Store.Current.Sections.Where(s => s.HeaderID == HeaderID).ToList();
 
         /// <summary>The product version of the header, null when it has none.</summary>
@@ -66,6 +72,7 @@ namespace Xiap.UW.BusinessComponent
         public string PremiumProcessingTypeCode { get; set; }
         public short? StatisticsPostingFlag { get; set; }
 
+        [IgnoreDataMember]
         public IEnumerable<TermsVersion> TermsVersions => Store.Current.TermsVersions.Where(v => v.TermsID == TermsID).ToList();
     }
 
@@ -84,6 +91,7 @@ namespace Xiap.UW.BusinessComponent
 
         public Header Header => Store.Current.Headers.FirstOrDefault(h => h.HeaderID == HeaderID);
 
+        [IgnoreDataMember]
         public IEnumerable<ParticipationGroupVersion> ParticipationGroupVersions => Store.Current.ParticipationGroupVersions.Where(v => v.ParticipationGroupID == ParticipationGroupID).ToList();
     }
 
@@ -95,6 +103,7 @@ namespace Xiap.UW.BusinessComponent
         public DateTime? VersionStartDate { get; set; }
         public DateTime? VersionEndDate { get; set; }
 
+        [IgnoreDataMember]
         public IEnumerable<Participation> Participations => Store.Current.Participations.Where(p => p.ParticipationGroupVersionID == ParticipationGroupVersionID).ToList();
     }
 

@@ -19,6 +19,7 @@ namespace Xiap.UW.BusinessComponent
         public string InstalmentPatternCode { get; set; }
         public string Description { get; set; }
 
+        [IgnoreDataMember]
         public IEnumerable<InstalmentPatternDetail> InstalmentPatternDetails => Store.Current.InstalmentPatternDetails.Where(d => d.InstalmentPatternID == InstalmentPatternID).ToList();
     }
 

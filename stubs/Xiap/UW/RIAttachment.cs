@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Xiap.StandIn;
 
 namespace Xiap.UW.BusinessComponent
@@ -26,6 +27,7 @@ namespace Xiap.UW.BusinessComponent
         public long? OutwardsSectionVersionID { get; set; }
         public long? OutwardsSectionDetailVersionID { get; set; }
 
+        [IgnoreDataMember]
         public IEnumerable<RIAttachmentVersion> RIAttachmentVersions => Store.Current.RIAttachmentVersions.Where(v => v.RIAttachmentID == RIAttachmentID).ToList();
 
         public RIAttachmentVersion LatestRIAttachmentVersion => RIAttachmentVersions.FirstOrDefault(v => v.IsLatestVersion == true);

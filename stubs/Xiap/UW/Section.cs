@@ -2,6 +2,7 @@
 // a header, each with its versions. Records of the store; navigations are read from the store.
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Xiap.Framework;
 using Xiap.StandIn;
 
@@ -18,6 +19,7 @@ namespace Xiap.UW.BusinessComponent
 
         public SectionVersion LatestSectionVersion => Store.Current.SectionVersions.FirstOrDefault(v => v.SectionID == SectionID && v.IsLatestVersion == true);
 
+        [IgnoreDataMember]
         public IEnumerable<SectionDetail> SectionDetail => Store.Current.SectionDetails.Where(d => d.SectionID == SectionID).ToList();
     }
 
@@ -35,10 +37,12 @@ namespace Xiap.UW.BusinessComponent
 
         public Section InternalSection => Store.Current.Sections.FirstOrDefault(s => s.SectionID == SectionID);
 
+        [IgnoreDataMember]
         public IEnumerable<SectionDetailVersion> SectionDetailVersions => Store.Current.SectionDetailVersions.Where(v => v.SectionDetailID == SectionDetailID).ToList();
 
         public SectionDetailVersion LatestSectionDetailVersion => SectionDetailVersions.FirstOrDefault(v => v.IsLatestVersion == true);
 
+        [IgnoreDataMember]
         public IEnumerable<Coverage> Coverage => Store.Current.Coverages.Where(c => c.SectionDetailID == SectionDetailID).ToList();
     }
 
