@@ -6,7 +6,7 @@ using Xiap.Framework;
 using Xiap.InsuranceDirectory.BusinessTransaction;
 using Xiap.InsuranceDirectory.BusinessComponent;
 using Xiap.InsuranceDirectory.Data.DataContract;
-using Xiap.Metadata.Data.Enums.StaticValues;
+using static Xiap.Metadata.Data.Enums.StaticValues;
 
 
 namespace TeldeLix.InsuranceDirectory
@@ -140,9 +140,8 @@ namespace TeldeLix.InsuranceDirectory
       {
         foreach (Xiap.InsuranceDirectory.Data.DataContract.AddressData addressData in nameData.AddressData)
         {
-          // An update with exactly one match edits that match. No match adds a new link. More than
-          // one match faults. On create, a single match falls through every branch and the item is
-          // skipped.
+          // An update with exactly one match edits that match. No match adds a new link. Any other
+          // match faults as a duplicate.
           List<Xiap.InsuranceDirectory.BusinessComponent.NameToAddress> lstNameToAddress = transaction.Name.NameToAddresses.Where(n => n.ExternalReference == addressData.ExternalReference).ToList();
 
           if (isUpdate == true && lstNameToAddress.Count == 1)
@@ -160,7 +159,7 @@ namespace TeldeLix.InsuranceDirectory
 
             UpdateNameToAddress(nameToAddress, addressData, ignoreNull, isUpdate);
           }
-          else if (lstNameToAddress.Count > 1)
+          else
           {
             throw new FaultException(string.Format("Duplicate ExternalReferences found for Address for Externalreference {0}", addressData.ExternalReference));
           }
@@ -208,7 +207,7 @@ namespace TeldeLix.InsuranceDirectory
               nameUsage.EndDate = Xiap.Framework.XiapConstants.EndOfTime;
             }
           }
-          else if (lstNameUsage.Count > 1)
+          else
           {
             throw new FaultException(string.Format("Duplicate ExternalReferences found for NameUsage for ExternalRefernce {0}", nameUsageData.ExternalReference));
           }
@@ -247,7 +246,7 @@ namespace TeldeLix.InsuranceDirectory
               nameFinancialAccount.EndDate = Xiap.Framework.XiapConstants.EndOfTime;
             }
           }
-          else if (lstNameFinancialAccount.Count > 1)
+          else
           {
             throw new FaultException(string.Format("Duplicate ExternalReferences found for NameFinancialAccount for ExternalReferences {0}", nameFinancialAccountData.ExternalReference));
           }
@@ -283,7 +282,7 @@ namespace TeldeLix.InsuranceDirectory
           {
             if (!nameData.CompanyDetailData.VersionStartDate.HasValue)
             {
-              nameData.CompanyDetailData.VersionStartDate = Xiap.Framework.XiapConstants.StartOfTime;
+              companyDetailVersion.VersionStartDate = Xiap.Framework.XiapConstants.StartOfTime;
             }
           }
           //set default end date
@@ -291,7 +290,7 @@ namespace TeldeLix.InsuranceDirectory
           {
             if (!nameData.CompanyDetailData.VersionEndDate.HasValue)
             {
-              nameData.CompanyDetailData.VersionEndDate = Xiap.Framework.XiapConstants.EndOfTime;
+              companyDetailVersion.VersionEndDate = Xiap.Framework.XiapConstants.EndOfTime;
             }
           }
         }
@@ -320,7 +319,7 @@ namespace TeldeLix.InsuranceDirectory
           {
             if (!nameData.PersonDetailData.VersionStartDate.HasValue)
             {
-              nameData.PersonDetailData.VersionStartDate = Xiap.Framework.XiapConstants.StartOfTime;
+              personDetailVersion.VersionStartDate = Xiap.Framework.XiapConstants.StartOfTime;
             }
           }
           //set default end date
@@ -328,7 +327,7 @@ namespace TeldeLix.InsuranceDirectory
           {
             if (!nameData.PersonDetailData.VersionEndDate.HasValue)
             {
-              nameData.PersonDetailData.VersionEndDate = Xiap.Framework.XiapConstants.EndOfTime;
+              personDetailVersion.VersionEndDate = Xiap.Framework.XiapConstants.EndOfTime;
             }
           }
         }

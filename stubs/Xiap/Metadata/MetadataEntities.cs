@@ -1,0 +1,99 @@
+// Stand-in for the platform's metadata entities: market member companies, accounting company
+// versions and their currencies, and product claim definitions, records of the store.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xiap.StandIn;
+
+namespace Xiap.Metadata.BusinessComponent
+{
+    public class InsuranceMarketMemberCompany
+    {
+        public long InsuranceMarketMemberCompanyID { get; set; }
+        public string Code { get; set; }
+        public long? AccCompanyVersionIDValue { get; set; }
+
+        public AccCompanyVersion AccCompanyVersion
+        {
+            get { return Store.Current.AccCompanyVersions.FirstOrDefault(v => v.AccCompanyVersionID == AccCompanyVersionIDValue); }
+        }
+    }
+
+    public class AccCompanyVersion
+    {
+        public long AccCompanyVersionID { get; set; }
+        public string AccCompanyCode { get; set; }
+        public DateTime? VersionStartDate { get; set; }
+        public DateTime? VersionEndDate { get; set; }
+    }
+
+    /// <summary>The decimal places of a currency for an accounting company version.</summary>
+    public class AccCompanyCurrency
+    {
+        public long AccCompanyVersionID { get; set; }
+        public string CurrencyCode { get; set; }
+        public short DecimalPlaces { get; set; }
+    }
+
+    public class ProductClaimDefinition
+    {
+        public long ProductClaimDefinitionID { get; set; }
+        public long ProductVersionID { get; set; }
+        public byte? ReserveAmountMaximumNumberOfDecimalPlaces { get; set; }
+    }
+
+    public class MetadataEntities : IDisposable
+    {
+        public IEnumerable<InsuranceMarketMemberCompany> InsuranceMarketMemberCompany => Store.Current.InsuranceMarketMemberCompanies;
+
+        /// <summary>The claim definition of the product version; throws when it has none.</summary>
+        public ProductClaimDefinition GetProductClaimDefinition(long claimProductVersionID)
+        {
+            var definition = Store.Current.ProductClaimDefinitions.FirstOrDefault(d => d.ProductVersionID == claimProductVersionID);
+            if (definition == null)
+            {
+                throw new InvalidOperationException(string.Format("Product version {0} has no claim definition", claimProductVersionID));
+            }
+
+            return definition;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public static class MetadataEntitiesFactory
+    {
+        public static MetadataEntities GetMetadataEntities()
+        {
+            return new MetadataEntities();
+        }
+    }
+}
+
+namespace Xiap.Framework.Utils
+{
+    using Xiap.Metadata.BusinessComponent;
+
+    public static class CurrencyUtils
+    {
+        /// <summary>The currency's decimal places for the accounting company's version in force at the date; throws when there is none.</summary>
+        public static int GetDecimalPlacesForCurrency(string accCompanyCode, DateTime date, string currencyCode)
+        {
+            var store = Store.Current;
+            var places = from version in store.AccCompanyVersions
+                         where version.AccCompanyCode == accCompanyCode
+                               && (version.VersionStartDate ?? DateTime.MinValue) <= date && date <= (version.VersionEndDate ?? DateTime.MaxValue)
+                         join currency in store.AccCompanyCurrencies on version.AccCompanyVersionID equals currency.AccCompanyVersionID
+                         where currency.CurrencyCode == currencyCode
+                         select (int)currency.DecimalPlaces;
+            if (!places.Any())
+            {
+                throw new InvalidOperationException(string.Format("Currency {0} is not set up for accounting company {1} on {2:d}", currencyCode, accCompanyCode, date));
+            }
+
+            return places.First();
+        }
+    }
+}
