@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Xiap.Framework;
 using Xiap.StandIn;
 
@@ -18,11 +19,13 @@ namespace Xiap.Claims.BusinessComponent
         public DateTime? DateOfLossFrom { get; set; }
         public DateTime? DateOfLossTo { get; set; }
 
+        [IgnoreDataMember]
         public IEnumerable<ClaimDetail> ClaimDetails
         {
             get { return Store.Current.ClaimDetails.Where(d => d.ClaimHeaderID == ClaimHeaderID).ToList(); }
         }
 
+        [IgnoreDataMember]
         public IEnumerable<ClaimEvent> ClaimEvents
         {
             get { return Store.Current.ClaimEvents.Where(e => e.ClaimHeaderID == ClaimHeaderID).ToList(); }

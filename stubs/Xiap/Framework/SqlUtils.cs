@@ -58,7 +58,8 @@ namespace Xiap.Framework.Utils
             var builder = new SqliteConnectionStringBuilder(connectionString);
             if (builder.DataSource.StartsWith("~") && HostingEnvironment.IsHosted)
             {
-                builder.DataSource = HostingEnvironment.MapPath(builder.DataSource);
+                // MapPath is empty on a WCF request thread under Mono: the application root is not.
+                builder.DataSource = Path.Combine(HostingEnvironment.ApplicationPhysicalPath, builder.DataSource.TrimStart('~', '/'));
             }
 
             string file = Path.GetFullPath(builder.DataSource);

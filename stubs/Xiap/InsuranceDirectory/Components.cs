@@ -32,11 +32,17 @@ namespace Xiap.InsuranceDirectory.BusinessComponent
 
         private NameComponents Components => Working ?? NameComponents.Stored(NameID);
 
+        [IgnoreDataMember]
         public IEnumerable<NameUsage> NameUsages => Components.NameUsages;
+        [IgnoreDataMember]
         public IEnumerable<NameFinancialAccount> NameFinancialAccounts => Components.NameFinancialAccounts;
+        [IgnoreDataMember]
         public IEnumerable<NameToAddress> NameToAddresses => Components.NameToAddresses;
+        [IgnoreDataMember]
         public IEnumerable<NameToAddress> NameToAddress => Components.NameToAddresses;
+        [IgnoreDataMember]
         public IEnumerable<CompanyDetailVersion> CompanyDetailVersion => Components.CompanyDetailVersions;
+        [IgnoreDataMember]
         public IEnumerable<PersonDetailVersion> PersonDetailVersion => Components.PersonDetailVersions;
 
         public void UpdateData(NameData data, bool ignoreNull)
