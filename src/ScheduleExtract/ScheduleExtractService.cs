@@ -6,15 +6,15 @@ using System.Reflection;
 using System.ServiceModel;
 using System.Transactions;
 using System.Xml;
-using Jalnetor.Accounts.BusinessComponent;
-using Jalnetor.Accounts.BusinessLogic.Repository;
-using Jalnetor.Framework;
-using Jalnetor.Framework.Common;
-using Jalnetor.Framework.DecisionTable;
-using Jalnetor.Framework.Logging;
-using Jalnetor.Framework.Messages;
-using Jalnetor.Framework.Utils;
-using Jalnetor.Metadata.BusinessComponent;
+using Xiap.Accounts.BusinessComponent;
+using Xiap.Accounts.BusinessLogic.Repository;
+using Xiap.Framework;
+using Xiap.Framework.Common;
+using Xiap.Framework.DecisionTable;
+using Xiap.Framework.Logging;
+using Xiap.Framework.Messages;
+using Xiap.Framework.Utils;
+using Xiap.Metadata.BusinessComponent;
 
 namespace TeldeLix.ScheduleExtract
 {
@@ -143,7 +143,7 @@ namespace TeldeLix.ScheduleExtract
 
 					// The batch entry must exist before the control log, because the log links the
 					// new batch id to the run.
-					batchControlLogId = BatchControl.AddBatchEntryWithErrorLog((short)BatchTypeEnum.SchedulePAndT, schedulePAndTRun.SchedulePAndTRunReference);
+					batchControlLogId = Xiap.Framework.Common.BatchControl.AddBatchEntryWithErrorLog((short)BatchTypeEnum.SchedulePAndT, schedulePAndTRun.SchedulePAndTRunReference);
 
 					scheduleExtractRepository.AddSchedulePAndTRunControlLog(batchControlLogId, schedulePAndTRunID);
 				}
@@ -192,7 +192,7 @@ namespace TeldeLix.ScheduleExtract
 					string ScheduleFRunReference = GetNodeInnerText("ScheduleFRunReference", xmlParameters);
 					// The batch entry is created before the company and type check and outside any
 					// transaction, so a check failure below leaves this entry in place.
-					long BatchControlLogID = BatchControl.AddBatchEntryWithErrorLog((short)BatchTypeEnum.ScheduleF, ScheduleFRunReference);
+					long BatchControlLogID = Xiap.Framework.Common.BatchControl.AddBatchEntryWithErrorLog((short)BatchTypeEnum.ScheduleF, ScheduleFRunReference);
 
 					invocationsArg.Add(new InvocationArg("BatchControlLogID", BatchControlLogID));
 					invocationsArg.Add(new InvocationArg("SearchRequestID", searchRequest.SearchRequestID));

@@ -6,7 +6,7 @@ namespace Xiap.Framework.Utils
 {
     public static class SerialisationUtils
     {
-        public static string ToXmlString<T>(T value)
+        public static string ToXmlString<T>(this T value)
         {
             using (var writer = new StringWriter())
             {

@@ -37,6 +37,8 @@ namespace Xiap.Metadata.BusinessComponent
         public long BatchErrorLogHeaderID { get; set; }
         public long BatchControlLogID { get; set; }
 
+        /// <summary>Computed from the store, so not written to the store file.</summary>
+        [IgnoreDataMember]
         public IEnumerable<BatchErrorLogDetail> BatchErrorLogDetail
         {
             get { return Store.Current.BatchErrorLogDetails.Where(d => d.BatchErrorLogHeaderID == BatchErrorLogHeaderID).ToList(); }

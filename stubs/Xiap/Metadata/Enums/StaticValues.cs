@@ -20,7 +20,12 @@ namespace Xiap.Metadata.Data.Enums
             LDRExtract = 8,
             LDRReturn = 9,
             MULTIYEARPROCESS = 10,
-            TotalEarnings = 11
+            TotalEarnings = 11,
+            SchedulePAndT = 12,
+            ScheduleF = 13,
+            AutomaticBankStatementLoad = 14,
+            ProductComparison = 15,
+            ProductModification = 16
         }
 
         public enum BatchStatus : short

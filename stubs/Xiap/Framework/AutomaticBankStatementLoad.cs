@@ -1,0 +1,53 @@
+// Stand-in for the platform's automatic bank statement load: submitting adds the batch for a saved
+// search and queues it for the platform's loader; stopping cancels the batch.
+using System;
+using System.Linq;
+using Xiap.Framework.Utils;
+using Xiap.Metadata.BusinessComponent;
+using Xiap.Metadata.Data.Enums;
+using Xiap.StandIn;
+
+namespace Xiap.Framework.Common
+{
+    public interface IAutomaticBankStatementLoadProcess
+    {
+        void SubmitBatchRequest(long searchRequestId);
+        void StopBatchProcess(long batchControlLogId);
+    }
+
+    [StandInFor(typeof(IAutomaticBankStatementLoadProcess))]
+    public class AutomaticBankStatementLoadProcess : IAutomaticBankStatementLoadProcess
+    {
+        private const string Receiver = "AutomaticBankStatementLoad";
+
+        public void SubmitBatchRequest(long searchRequestId)
+        {
+            var searchRequest = ObjectFactory.Resolve<IMetadataQuery>().GetSearchRequest(searchRequestId);
+            if (searchRequest == null)
+            {
+                throw new ArgumentException(string.Format("No search request {0}", searchRequestId));
+            }
+
+            long batchControlLogId = BatchControl.AddBatchEntryWithErrorLog((short)BatchTypeEnum.AutomaticBankStatementLoad, searchRequest.SearchRequestDescription);
+            var args = new[] { new InvocationArg("BatchControlLogID", batchControlLogId.ToString()), new InvocationArg("SearchRequestID", searchRequestId.ToString()) };
+            using (var writer = ObjectFactory.Resolve<IMessageWriter>())
+            {
+                writer.Open(MessageQueueSettings.Contract, MessageQueueSettings.SendService, MessageQueueSettings.ReceiveService);
+                writer.Send(MessageQueueSettings.MessageType, new AsynchronousInvocationMessage(Receiver, args).ToXmlString());
+            }
+        }
+
+        /// <summary>Cancels the load batch; throws for an unknown batch or one of another type.</summary>
+        public void StopBatchProcess(long batchControlLogId)
+        {
+            var log = Store.Current.BatchControlLogs.FirstOrDefault(b => b.BatchControlLogID == batchControlLogId);
+            if (log == null || log.BatchType != (short)BatchTypeEnum.AutomaticBankStatementLoad)
+            {
+                throw new ArgumentException(string.Format("No automatic bank statement load batch {0}", batchControlLogId));
+            }
+
+            log.BatchStatus = (short)StaticValues.BatchStatus.Cancelled;
+            Store.Commit();
+        }
+    }
+}

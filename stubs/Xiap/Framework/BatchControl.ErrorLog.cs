@@ -1,0 +1,24 @@
+// Stand-in for the platform's batch control: a batch entry that comes with its error-log header.
+using Xiap.Metadata.BusinessComponent;
+using Xiap.Metadata.Data.Enums;
+using Xiap.StandIn;
+
+namespace Xiap.Framework.Common
+{
+    public static partial class BatchControl
+    {
+        /// <summary>Adds an unprocessed batch control log entry with an empty error log; returns its BatchControlLogID.</summary>
+        public static long AddBatchEntryWithErrorLog(short batchType, string description)
+        {
+            long batchControlLogId = AddBatchEntry((StaticValues.BatchType)batchType, description, null, StaticValues.BatchStatus.Unprocessed);
+            var store = Store.Current;
+            lock (store)
+            {
+                store.BatchErrorLogHeaders.Add(new BatchErrorLogHeader { BatchErrorLogHeaderID = store.NextId(), BatchControlLogID = batchControlLogId });
+            }
+
+            Store.Commit();
+            return batchControlLogId;
+        }
+    }
+}
