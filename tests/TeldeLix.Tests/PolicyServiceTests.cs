@@ -9,7 +9,7 @@ using TeldeLix.Underwriting;
 using Xiap.Accounts.BusinessComponent;
 using Xiap.Framework.Common.CurrencyService;
 using Xiap.Framework.Common.Statistics;
-using Xiap.Framework.Data.InsuranceDirectory;
+using Xiap.InsuranceDirectory.BusinessComponent;
 using Xiap.Framework.Utils;
 using Xiap.Metadata.BusinessComponent;
 using Xiap.Metadata.Data.Enums;

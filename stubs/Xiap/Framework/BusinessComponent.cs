@@ -1,8 +1,7 @@
-// Stand-in for the platform's business component marker and the retrieval depth of a component
-// converted to its data object.
+// Stand-in for the platform's business component: the common type of its business objects, and
+// the retrieval depth of a component converted to its data object.
 namespace Xiap.Framework
 {
-    /// <summary>A component of a platform entity tree (header, section, instalment pattern, ...).</summary>
     public interface IBusinessComponent
     {
     }

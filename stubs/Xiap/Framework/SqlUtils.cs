@@ -58,7 +58,7 @@ namespace Xiap.Framework.Utils
             var builder = new SqliteConnectionStringBuilder(connectionString);
             if (builder.DataSource.StartsWith("~") && HostingEnvironment.IsHosted)
             {
-                // MapPath needs a request context, which a WCF call does not have under Mono.
+                // MapPath is empty on a WCF request thread under Mono: the application root is not.
                 builder.DataSource = Path.Combine(HostingEnvironment.ApplicationPhysicalPath, builder.DataSource.TrimStart('~', '/'));
             }
 

@@ -5,12 +5,12 @@ namespace Xiap.Framework.Validation
 {
     public static class ArgumentCheck
     {
-        /// <summary>Throws ArgumentNullException when the argument is null.</summary>
-        public static void ArgumentNullCheck(object argument, string name)
+        /// <summary>Throws ArgumentNullException when the value is null.</summary>
+        public static void ArgumentNullCheck(object value, string argumentName)
         {
-            if (argument == null)
+            if (value == null)
             {
-                throw new ArgumentNullException(name);
+                throw new ArgumentNullException(argumentName);
             }
         }
     }

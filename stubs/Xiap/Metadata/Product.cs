@@ -1,5 +1,5 @@
-// Stand-in for the platform's product metadata: product versions with their instalment patterns
-// and premium transactions, records of the store.
+// Stand-in for the platform's products: product versions with their instalment patterns and
+// premium transactions, records of the store, and the helper that reads them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,16 +40,16 @@ namespace Xiap.Metadata.BusinessComponent
 
     public static class ProductHelper
     {
-        /// <summary>The product code of the version; throws for an unknown version.</summary>
+        /// <summary>The code of the product the version belongs to; throws for an unknown version.</summary>
         public static string GetProductCode(long productVersionID)
         {
-            var product = Store.Current.ProductVersions.FirstOrDefault(p => p.ProductVersionID == productVersionID);
-            if (product == null)
+            var version = Store.Current.ProductVersions.FirstOrDefault(v => v.ProductVersionID == productVersionID);
+            if (version == null)
             {
-                throw new ArgumentException(string.Format("No product version {0}", productVersionID));
+                throw new InvalidOperationException(string.Format("Product version {0} does not exist", productVersionID));
             }
 
-            return product.ProductCode;
+            return version.ProductCode;
         }
     }
 }

@@ -2,6 +2,18 @@
 -- Every schema (Uw, Claims, Code, ...) is the same SQLite file, so a table is named once.
 CREATE TABLE IF NOT EXISTS StandInSchemaVersion (Version INTEGER);
 
+-- Claims: claim headers and details, detail types, write-back responses, name involvements, and
+-- the policy headers claims point at (Uw.Header, in the underwriting policy block below).
+CREATE TABLE IF NOT EXISTS ClaimHeader (ClaimHeaderID INTEGER PRIMARY KEY, ClaimReference TEXT, InsuranceMarketClaimHeaderReference TEXT, PolicyHeaderID INTEGER);
+CREATE TABLE IF NOT EXISTS ClaimDetail (ClaimDetailID INTEGER PRIMARY KEY, ClaimHeaderID INTEGER, ClaimDetailReference TEXT, InsuranceMarketClaimDetailReference TEXT, CustomReference10 TEXT, ClaimDetailTypeCode TEXT);
+CREATE TABLE IF NOT EXISTS ClaimDetailType (Code TEXT PRIMARY KEY, IsFGUProcessingAllowed INTEGER);
+CREATE TABLE IF NOT EXISTS WriteBackClaimDetail (WriteBackClaimDetailID INTEGER PRIMARY KEY, ClaimDetailID INTEGER);
+CREATE TABLE IF NOT EXISTS WriteBackTransaction (WriteBackTransactionID INTEGER PRIMARY KEY, WriteBackClaimDetailID INTEGER, TransactionReference TEXT);
+CREATE TABLE IF NOT EXISTS WriteBackTransactionVersion (WriteBackTransactionVersionID INTEGER PRIMARY KEY, WriteBackTransactionID INTEGER);
+CREATE TABLE IF NOT EXISTS WriteBackTransactionVersionResponse (WriteBackTransactionVersionResponseID INTEGER PRIMARY KEY, WriteBackTransactionVersionID INTEGER, UUID TEXT);
+CREATE TABLE IF NOT EXISTS ClaimInvolvement (ClaimInvolvementID INTEGER PRIMARY KEY, ClaimHeaderID INTEGER);
+CREATE TABLE IF NOT EXISTS ClaimNameInvolvement (ClaimNameInvolvementID INTEGER PRIMARY KEY, ClaimInvolvementID INTEGER, NameID INTEGER, NameInvolvementType INTEGER);
+
 -- Underwriting policy service: headers, their links, latest versions (lineslip earning method),
 -- name involvements, terms and the accounting company they book to; accounting companies (names,
 -- currencies, bank accounts) and the member companies that use them; bureau-settled ledger items
