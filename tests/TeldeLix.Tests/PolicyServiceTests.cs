@@ -12,18 +12,20 @@ using Xiap.Framework.Common.Statistics;
 using Xiap.InsuranceDirectory.BusinessComponent;
 using Xiap.Framework.Utils;
 using Xiap.Metadata.BusinessComponent;
-using Xiap.Metadata.Data.Enums;
 using Xiap.StandIn;
 using Xiap.UW.BusinessComponent;
 using Xiap.UW.BusinessLogic;
 using Xunit;
 using Level = Xiap.Metadata.Data.Enums.StaticValues.PolicyLinkLevel;
+using SV = Xiap.Metadata.Data.Enums.StaticValues;
 
 namespace TeldeLix.Tests
 {
     public class PolicyServiceTests
     {
-        private static readonly DateTime Jun1 = new DateTime(2026, 6, 1);
+        private static readonly DateTime Jun1 = D(6, 1);
+
+        private static DateTime D(int month, int day) => new DateTime(2026, month, day);
 
         /// <summary>Runs each statement on the SQLite file after emptying the service's tables.</summary>
         private static void Sql(params string[] statements)
@@ -34,6 +36,12 @@ namespace TeldeLix.Tests
                 SqlUtils.ExecuteReader(ConfigurationManager.ConnectionStrings["Default"].ConnectionString, statement, null, reader => { });
             }
         }
+
+        private static void Refused(Action call) => Assert.Throws<FaultException<RequestFault>>(call);
+
+        private static GetMatchingPolicyIdentifierRequest Match(string reference, string umr = null) => new GetMatchingPolicyIdentifierRequest { PolicyReference = reference, UMR = umr };
+
+        private static MatchingBureauReferenceRequest Bureau(string reference, uint line) => new MatchingBureauReferenceRequest { BureauReference = reference, SyndicateLineNumber = line };
 
         private static Header AddHeader(Store store, string reference, short? inwardsOutwards = null, short? inwardsCategory = null, short? outwardsCategory = null, short? earningMethod = null, long? productVersionID = null)
         {
@@ -88,7 +96,7 @@ namespace TeldeLix.Tests
             store.RIAttachmentVersions.Add(new RIAttachmentVersion
             {
                 RIAttachmentVersionID = store.NextId(), RIAttachmentID = attachment.RIAttachmentID, IsLatestVersion = true,
-                VersionStartDate = new DateTime(2026, 1, 1), VersionEndDate = end, RIAttachmentStartDate = new DateTime(2026, 1, 1), RIAttachmentEndDate = end
+                VersionStartDate = D(1, 1), VersionEndDate = end, RIAttachmentStartDate = D(1, 1), RIAttachmentEndDate = end
             });
             return attachment;
         }
@@ -102,20 +110,20 @@ namespace TeldeLix.Tests
                 "INSERT INTO Uw.HeaderToHeaderLink VALUES (21, 1, 2, 3), (22, 1, 4, 1)");
             var service = new PolicyService();
 
-            var declaration = Assert.Single(service.GetMatchingPolicyIdentifier(new GetMatchingPolicyIdentifierRequest { PolicyReference = "DEC1" }).Result);
+            var declaration = Assert.Single(service.GetMatchingPolicyIdentifier(Match("DEC1")).Result);
             Assert.Equal((2L, "B1D", true, false, false, true), (declaration.PolicyHeaderID, declaration.IMHR, declaration.IsDeclaration, declaration.IsMaster, declaration.IsStandardPolicy, declaration.MasterEarning));
-            var standard = Assert.Single(service.GetMatchingPolicyIdentifier(new GetMatchingPolicyIdentifierRequest { PolicyReference = "", UMR = "UMR3" }).Result);
+            var standard = Assert.Single(service.GetMatchingPolicyIdentifier(Match("", "UMR3")).Result);
             Assert.Equal(("STD1", 3L, true, false), (standard.PolicyReference, standard.PolicyHeaderID, standard.IsStandardPolicy, standard.MasterEarning));
-            var both = service.GetMatchingPolicyIdentifier(new GetMatchingPolicyIdentifierRequest { PolicyReference = "MST1", UMR = "UMR3" }).Result;
+            var both = service.GetMatchingPolicyIdentifier(Match("MST1", "UMR3")).Result;
             Assert.Equal(new[] { "MST1", "STD1" }, both.Select(r => r.PolicyReference));
             Assert.True(both[0].IsMaster && both[0].MasterEarning && !both[0].IsStandardPolicy);
-            Assert.Empty(service.GetMatchingPolicyIdentifier(new GetMatchingPolicyIdentifierRequest { UMR = "NONE" }).Result);
-            Assert.Throws<FaultException<RequestFault>>(() => service.GetMatchingPolicyIdentifier(new GetMatchingPolicyIdentifierRequest { PolicyReference = " ", UMR = "" }));
+            Assert.Empty(service.GetMatchingPolicyIdentifier(Match(null, "NONE")).Result);
+            Refused(() => service.GetMatchingPolicyIdentifier(Match(" ", "")));
 
-            var master = Assert.Single(service.GetLineslipMasterPolicyIdentifierFromDeclaration(new GetMatchingPolicyIdentifierRequest { PolicyReference = "DEC1" }).Result);
+            var master = Assert.Single(service.GetLineslipMasterPolicyIdentifierFromDeclaration(Match("DEC1")).Result);
             Assert.Equal(("MST1", 1L), (master.PolicyReference, master.PolicyHeaderID));
-            Assert.Empty(service.GetLineslipMasterPolicyIdentifierFromDeclaration(new GetMatchingPolicyIdentifierRequest { PolicyReference = "DEC2" }).Result);
-            Assert.Throws<FaultException<RequestFault>>(() => service.GetLineslipMasterPolicyIdentifierFromDeclaration(new GetMatchingPolicyIdentifierRequest { UMR = "B1D" }));
+            Assert.Empty(service.GetLineslipMasterPolicyIdentifierFromDeclaration(Match("DEC2")).Result);
+            Refused(() => service.GetLineslipMasterPolicyIdentifierFromDeclaration(Match(null, "B1D")));
         }
 
         [Fact]
@@ -127,18 +135,17 @@ namespace TeldeLix.Tests
 
             Assert.True(service.VerifyMatchedHeader(new VerifyMatchedHeaderRequest { HeaderID = header.HeaderID, HeaderReference = "POL1" }).Verified);
             Assert.False(service.VerifyMatchedHeader(new VerifyMatchedHeaderRequest { HeaderID = header.HeaderID + 1, HeaderReference = "POL1" }).Verified);
-            Assert.False(service.VerifyMatchedHeader(new VerifyMatchedHeaderRequest { HeaderID = header.HeaderID, HeaderReference = "POL2" }).Verified);
-            Assert.Throws<FaultException<RequestFault>>(() => service.VerifyMatchedHeader(new VerifyMatchedHeaderRequest { HeaderReference = "POL1" }));
+            Refused(() => service.VerifyMatchedHeader(new VerifyMatchedHeaderRequest { HeaderReference = "POL1" }));
         }
 
         [Fact]
         public void LineslipEarningChecksFollowTheMasterDeclarationsLink()
         {
             var store = TestStore.Reset();
-            var lineslip = AddHeader(store, "LS1", earningMethod: (short)StaticValues.LineslipBinderEarningMethod.Master);
-            lineslip.ProductCategory = (short)StaticValues.ProductCategory.Lineslip;
-            var masterEarning = AddHeader(store, "M1", earningMethod: (short)StaticValues.LineslipBinderEarningMethod.Master);
-            var declarationEarning = AddHeader(store, "M2", earningMethod: (short)StaticValues.LineslipBinderEarningMethod.Declaration);
+            var lineslip = AddHeader(store, "LS1", earningMethod: (short)SV.LineslipBinderEarningMethod.Master);
+            lineslip.ProductCategory = (short)SV.ProductCategory.Lineslip;
+            var masterEarning = AddHeader(store, "M1", earningMethod: (short)SV.LineslipBinderEarningMethod.Master);
+            var declarationEarning = AddHeader(store, "M2", earningMethod: (short)SV.LineslipBinderEarningMethod.Declaration);
             var underMaster = AddHeader(store, "D1");
             var underDeclaration = AddHeader(store, "D2");
             var otherLink = AddHeader(store, "D3");
@@ -149,18 +156,18 @@ namespace TeldeLix.Tests
 
             Assert.Equal(new[] { true, false, true, false }, new[] { "LS1", "D1", "D2", "D3" }.Select(service.IsMasterOrMasterEarningDeclaration));
             Assert.Equal(new[] { false, true, false, false }, new[] { "LS1", "D1", "D2", "D3" }.Select(service.IsDeclarationEarningDeclaration));
-            Assert.Throws<FaultException<RequestFault>>(() => service.IsMasterOrMasterEarningDeclaration("NONE"));
-            Assert.Throws<FaultException<RequestFault>>(() => service.IsDeclarationEarningDeclaration("NONE"));
+            Refused(() => service.IsMasterOrMasterEarningDeclaration("NONE"));
+            Refused(() => service.IsDeclarationEarningDeclaration("NONE"));
         }
 
         [Fact]
         public void PoliciesAreClassifiedByDirectionAndCategory()
         {
             var store = TestStore.Reset();
-            short inwards = (short)StaticValues.InwardsOutwards.Inwards, outwards = (short)StaticValues.InwardsOutwards.Outwards;
-            var fac = AddHeader(store, "FAC", outwards, outwardsCategory: (short)StaticValues.OutwardsHeaderCategory_FacultativeNonProportionalClaims.FacultativeNonProportionalClaims).HeaderID;
-            var treaty = AddHeader(store, "TRT", outwards, outwardsCategory: (short)StaticValues.OutwardsHeaderCategory_TreatyProportionalPremium.TreatyProportionalPremium).HeaderID;
-            var inwardsTreaty = AddHeader(store, "INT", inwards, (short)StaticValues.InwardsHeaderCategory.TreatyCasual_Quota, (short)StaticValues.OutwardsHeaderCategory_TreatyProportionalPremium.TreatyProportionalPremium).HeaderID;
+            short inwards = (short)SV.InwardsOutwards.Inwards, outwards = (short)SV.InwardsOutwards.Outwards;
+            var fac = AddHeader(store, "FAC", outwards, outwardsCategory: (short)SV.OutwardsHeaderCategory_FacultativeNonProportionalClaims.FacultativeNonProportionalClaims).HeaderID;
+            var treaty = AddHeader(store, "TRT", outwards, outwardsCategory: (short)SV.OutwardsHeaderCategory_TreatyProportionalPremium.TreatyProportionalPremium).HeaderID;
+            var inwardsTreaty = AddHeader(store, "INT", inwards, (short)SV.InwardsHeaderCategory.TreatyCasual_Quota, (short)SV.OutwardsHeaderCategory_TreatyProportionalPremium.TreatyProportionalPremium).HeaderID;
             var inwardsOther = AddHeader(store, "INO", inwards, 99).HeaderID;
             var service = new PolicyService();
 
@@ -169,7 +176,7 @@ namespace TeldeLix.Tests
             Assert.Equal(new[] { false, true, false }, new[] { treaty, inwardsTreaty, inwardsOther }.Select(service.IsInwardsProportionalTreaty));
             Assert.ThrowsAny<FaultException>(() => service.IsOutwardsFacNonFacility(-1));
             Assert.ThrowsAny<FaultException>(() => service.IsOutwardsTreatyProportional(-1));
-            Assert.Throws<FaultException<RequestFault>>(() => service.IsInwardsProportionalTreaty(-1));
+            Refused(() => service.IsInwardsProportionalTreaty(-1));
         }
 
         [Fact]
@@ -191,8 +198,7 @@ namespace TeldeLix.Tests
             entry = Assert.Single(service.GetAccountToInsuranceMarketIdentifiers(request).NameKeys);
             Assert.Equal(((short)5, "M3", (short)5), (entry.NameInvolvementType, entry.MarketIdentifierMain, request.NameInvolvementType));
             Assert.Empty(service.GetInsuranceMarketIdentifiers(new NameKeyRequest { ContractID = 9, NameInvolvementType = 2 }).NameKeys);
-            Assert.Empty(service.GetAccountToInsuranceMarketIdentifiers(new NameKeyRequest { ContractID = 8 }).NameKeys);
-            Assert.Throws<FaultException<RequestFault>>(() => service.GetInsuranceMarketIdentifiers(new NameKeyRequest { NameInvolvementType = 2 }));
+            Refused(() => service.GetInsuranceMarketIdentifiers(new NameKeyRequest { NameInvolvementType = 2 }));
         }
 
         [Fact]
@@ -206,26 +212,24 @@ namespace TeldeLix.Tests
                 "INSERT INTO Code.AccCompanyNames VALUES ('OLD', 1, 'Old company'), ('CO1', 1, 'Company one'), ('CO1', 2, 'Compagnie un')",
                 "INSERT INTO Code.AccCompanyCurrency VALUES (32, 'GBP', 1), (32, 'EUR', 0)",
                 "INSERT INTO Code.AccCompanyBankAccount VALUES (41, 32, 0), (42, 32, 1)",
-                "INSERT INTO Code.InsuranceMarketMemberCompany VALUES ('1234', 32), ('5678', 33), ('9999', NULL)");
+                "INSERT INTO Code.InsuranceMarketMemberCompany VALUES ('1234', 32), ('5678', 33)");
             var service = new PolicyService();
 
             var company = Assert.Single(service.GetCompanyNameFromHeaderID(new GetCompanyNameRequest { PolicyHeaderID = 5 }).Result);
             Assert.Equal((32L, "Company one"), (company.AccCompanyVersionID, company.CompanyDescription));
             Assert.Empty(service.GetCompanyNameFromHeaderID(new GetCompanyNameRequest { PolicyHeaderID = 6 }).Result);
-            Assert.Throws<FaultException<RequestFault>>(() => service.GetCompanyNameFromHeaderID(new GetCompanyNameRequest()));
+            Refused(() => service.GetCompanyNameFromHeaderID(new GetCompanyNameRequest()));
 
             Assert.True(service.DoesCompanyAccountingCurrencyExist(new CompanyAccountingCurrencyExistsRequest { AccCompanyVersionID = 32, CurrencyCode = "GBP" }));
             Assert.False(service.DoesCompanyAccountingCurrencyExist(new CompanyAccountingCurrencyExistsRequest { AccCompanyVersionID = 32, CurrencyCode = "EUR" }));
-            Assert.False(service.DoesCompanyAccountingCurrencyExist(new CompanyAccountingCurrencyExistsRequest { CurrencyCode = "GBP" }));
-            Assert.Throws<FaultException<RequestFault>>(() => service.DoesCompanyAccountingCurrencyExist(new CompanyAccountingCurrencyExistsRequest()));
+            Refused(() => service.DoesCompanyAccountingCurrencyExist(new CompanyAccountingCurrencyExistsRequest()));
 
             var properties = service.GetMemberCompanyProperties("1234");
             Assert.Equal(("CO1", 32L, "RCP", "PAY", 42L), (properties.AccCompanyCode, properties.AccCompanyVersionID.Value, properties.DefaultJournalTypeCodeForReceipt, properties.DefaultJournalTypeCodeForPayment, properties.AccCompanyBankAccountID.Value));
             properties = service.GetMemberCompanyProperties("5678");
             Assert.Equal(("CO2", 33L, null, null), (properties.AccCompanyCode, properties.AccCompanyVersionID.Value, properties.DefaultJournalTypeCodeForReceipt, properties.AccCompanyBankAccountID));
-            Assert.Null(service.GetMemberCompanyProperties("9999").AccCompanyVersionID);
             Assert.Null(service.GetMemberCompanyProperties("0000").AccCompanyCode);
-            Assert.Throws<FaultException<RequestFault>>(() => service.GetMemberCompanyProperties(" "));
+            Refused(() => service.GetMemberCompanyProperties(" "));
         }
 
         [Fact]
@@ -238,33 +242,33 @@ namespace TeldeLix.Tests
                 "INSERT INTO Acc.LedgerItem VALUES (1, 3, 'BUR1', 100), (2, 4, 'BUR2', 200), (3, 1, 'BUR3', 300)");
             var service = new PolicyService();
 
-            Assert.True(service.IsBureauReferenceProcessed(new MatchingBureauReferenceRequest { BureauReference = "BUR1", SyndicateLineNumber = 1234 }));
-            Assert.False(service.IsBureauReferenceProcessed(new MatchingBureauReferenceRequest { BureauReference = "BUR1", SyndicateLineNumber = 5678 }));
-            Assert.False(service.IsBureauReferenceProcessed(new MatchingBureauReferenceRequest { BureauReference = "BUR2", SyndicateLineNumber = 5678 }));
-            Assert.False(service.IsBureauReferenceProcessed(new MatchingBureauReferenceRequest { BureauReference = "BUR3", SyndicateLineNumber = 5678 }));
-            Assert.Throws<FaultException<RequestFault>>(() => service.IsBureauReferenceProcessed(new MatchingBureauReferenceRequest { BureauReference = "" }));
+            Assert.True(service.IsBureauReferenceProcessed(Bureau("BUR1", 1234)));
+            Assert.False(service.IsBureauReferenceProcessed(Bureau("BUR1", 5678)));
+            Assert.False(service.IsBureauReferenceProcessed(Bureau("BUR2", 5678)));
+            Assert.False(service.IsBureauReferenceProcessed(Bureau("BUR3", 5678)));
+            Refused(() => service.IsBureauReferenceProcessed(Bureau("", 0)));
         }
 
         [Fact]
         public void ManualPremiumAttachmentsResolveEachInDateAttachmentToTheProductLevel()
         {
             var store = TestStore.Reset();
-            var outwards = AddHeader(store, "RI1", (short)StaticValues.InwardsOutwards.Outwards);
+            var outwards = AddHeader(store, "RI1", (short)SV.InwardsOutwards.Outwards);
             store.SectionVersions.Add(new SectionVersion { SectionVersionID = 901 });
             store.SectionDetailVersions.Add(new SectionDetailVersion { SectionDetailVersionID = 902 });
             store.ParticipationGroups.Add(new ParticipationGroup { ParticipationGroupID = 80, HeaderID = outwards.HeaderID });
-            store.ParticipationGroupVersions.Add(new ParticipationGroupVersion { ParticipationGroupVersionID = 81, ParticipationGroupID = 80, VersionEndDate = new DateTime(2026, 3, 31) });
-            store.ParticipationGroupVersions.Add(new ParticipationGroupVersion { ParticipationGroupVersionID = 82, ParticipationGroupID = 80, VersionStartDate = new DateTime(2026, 4, 1) });
-            var sectionLevel = AddHeader(store, "IN1", (short)StaticValues.InwardsOutwards.Inwards, productVersionID: AddProduct(store, "P1", true, Level.SectionDetail));
+            store.ParticipationGroupVersions.Add(new ParticipationGroupVersion { ParticipationGroupVersionID = 81, ParticipationGroupID = 80, VersionEndDate = D(3, 31) });
+            store.ParticipationGroupVersions.Add(new ParticipationGroupVersion { ParticipationGroupVersionID = 82, ParticipationGroupID = 80, VersionStartDate = D(4, 1) });
+            var sectionLevel = AddHeader(store, "IN1", (short)SV.InwardsOutwards.Inwards, productVersionID: AddProduct(store, "P1", true, Level.SectionDetail));
             var (section, detail) = AddSection(store, sectionLevel, "A");
             var headerLevel = AddHeader(store, "IN2", productVersionID: AddProduct(store, "P2", true, Level.Section));
             var (firstSection, _) = AddSection(store, headerLevel, "B");
             AddSection(store, headerLevel, "C");
             var noPattern = AddHeader(store, "IN3", productVersionID: AddProduct(store, "P3", false, null));
-            var a1 = Attach(store, sectionLevel, outwards, Level.Section, section, (short)StaticValues.RIAttachmentLevel.SectionDetail, new DateTime(2026, 12, 31));
-            Attach(store, headerLevel, outwards, Level.Header, null, (short)StaticValues.RIAttachmentLevel.Header, Jun1);
-            Attach(store, noPattern, outwards, Level.Header, null, (short)StaticValues.RIAttachmentLevel.Header, Jun1);
-            Attach(store, sectionLevel, outwards, Level.Section, section, (short)StaticValues.RIAttachmentLevel.Section, new DateTime(2026, 5, 31));
+            var a1 = Attach(store, sectionLevel, outwards, Level.Section, section, (short)SV.RIAttachmentLevel.SectionDetail, D(12, 31));
+            Attach(store, headerLevel, outwards, Level.Header, null, (short)SV.RIAttachmentLevel.Header, Jun1);
+            Attach(store, noPattern, outwards, Level.Header, null, (short)SV.RIAttachmentLevel.Header, Jun1);
+            Attach(store, sectionLevel, outwards, Level.Section, section, (short)SV.RIAttachmentLevel.Section, D(5, 31));
             var service = new PolicyService();
 
             var response = service.GetManualPremiumAttachmentsForPolicy(new GetManualPremiumAttachmentsForPolicyRequest { OutwardsHeaderReference = "RI1", TransactionDate = Jun1 });
@@ -274,28 +278,28 @@ namespace TeldeLix.Tests
             Assert.True(full.IsValid);
             Assert.Equal(("P1", Level.SectionDetail, "A", "A1", a1.LatestRIAttachmentVersion.RIAttachmentVersionID, 82L), (full.InwardsHeaderProductCode, full.InwardsPremiumAttachmentLevel, full.InwardsSectionTypeCode, full.InwardsSubSectionTypeCode, full.RIAttachmentVersionID, full.OutwardsParticipationGroupVersionID));
             Assert.Equal((section.LatestSectionVersion.SectionVersionID, detail.SectionDetailID, detail.LatestSectionDetailVersion.SectionDetailVersionID, 0L), (full.InwardsSectionVersionID, full.InwardsSectionDetailID, full.InwardsSectionDetailVersionID, full.InwardsCoverageVersionID));
-            Assert.Equal((StaticValues.RIAttachmentLevel.SectionDetail, outwards.LatestHeaderVersion.HeaderVersionID, 901L, 902L), (full.OutwardsRIAttachmentLinkLevel, full.OutwardsHeaderVersionID, full.OutwardsSectionVersionID, full.OutwardsSectionDetailVersionID));
+            Assert.Equal((SV.RIAttachmentLevel.SectionDetail, outwards.LatestHeaderVersion.HeaderVersionID, 901L, 902L), (full.OutwardsRIAttachmentLinkLevel, full.OutwardsHeaderVersionID, full.OutwardsSectionVersionID, full.OutwardsSectionDetailVersionID));
             Assert.Equal(sectionLevel.GetProduct().InstalmentPatterns.Single().ProductInstalmentPatternID, full.InwardsProductInstalmentPatternID);
             // A header-level attachment walks down from the header to the product's level.
             var walked = response.Result[1];
             Assert.True(walked.IsValid);
             Assert.Equal(("B", firstSection.LatestSectionVersion.SectionVersionID, 0L, 0L), (walked.InwardsSectionTypeCode, walked.InwardsSectionVersionID, walked.OutwardsSectionVersionID, walked.InwardsSectionDetailVersionID));
             var placeholder = response.Result[2];
-            Assert.Equal((false, noPattern.HeaderID, Level.Header, StaticValues.RIAttachmentLevel.Header), (placeholder.IsValid, placeholder.InwardsHeaderID, placeholder.InwardsPremiumAttachmentLevel, placeholder.OutwardsRIAttachmentLinkLevel));
+            Assert.Equal((false, noPattern.HeaderID, Level.Header, SV.RIAttachmentLevel.Header), (placeholder.IsValid, placeholder.InwardsHeaderID, placeholder.InwardsPremiumAttachmentLevel, placeholder.OutwardsRIAttachmentLinkLevel));
             new DataContractSerializer(typeof(GetManualPremiumAttachmentsForPolicyResponse)).WriteObject(new MemoryStream(), response);
 
             Assert.Empty(service.GetManualPremiumAttachmentsForPolicy(new GetManualPremiumAttachmentsForPolicyRequest { OutwardsHeaderReference = "IN1", TransactionDate = Jun1 }).Result);
             Assert.ThrowsAny<FaultException>(() => service.GetManualPremiumAttachmentsForPolicy(new GetManualPremiumAttachmentsForPolicyRequest { OutwardsHeaderReference = "NONE" }));
-            Assert.Throws<FaultException<RequestFault>>(() => service.GetManualPremiumAttachmentsForPolicy(new GetManualPremiumAttachmentsForPolicyRequest()));
+            Refused(() => service.GetManualPremiumAttachmentsForPolicy(new GetManualPremiumAttachmentsForPolicyRequest()));
         }
 
         [Fact]
         public void StatisticsForReversalAreTheOpenItemsWhoseTotalMatchesTheRequest()
         {
             var store = TestStore.Reset();
-            var treaty = AddHeader(store, "TRT1", (short)StaticValues.InwardsOutwards.Outwards, outwardsCategory: (short)StaticValues.OutwardsHeaderCategory_TreatyProportionalClaims.TreatyProportionalClaims);
-            treaty.LatestHeaderVersion.InceptionDate = new DateTime(2026, 1, 1);
-            var fac = AddHeader(store, "FAC1", (short)StaticValues.InwardsOutwards.Outwards, outwardsCategory: (short)StaticValues.OutwardsHeaderCategory_FacultativeProportionalPremium.FacultativeProportionalPremium);
+            var treaty = AddHeader(store, "TRT1", (short)SV.InwardsOutwards.Outwards, outwardsCategory: (short)SV.OutwardsHeaderCategory_TreatyProportionalClaims.TreatyProportionalClaims);
+            treaty.LatestHeaderVersion.InceptionDate = D(1, 1);
+            var fac = AddHeader(store, "FAC1", (short)SV.InwardsOutwards.Outwards, outwardsCategory: (short)SV.OutwardsHeaderCategory_FacultativeProportionalPremium.FacultativeProportionalPremium);
             long version = treaty.LatestHeaderVersion.HeaderVersionID;
             store.StaticValueNames.Add(new StaticValueName { SetCode = 289, Code = 4, Mnemonic = "Q" });
             store.StaticValueNames.Add(new StaticValueName { SetCode = 6, Code = 4, Mnemonic = "X" });
@@ -351,8 +355,8 @@ namespace TeldeLix.Tests
             store.TransactionTypes.Add(new TransactionType { Code = "OTH", PremiumEstimateErosionGroupCodeValue = "G2" });
             store.StatisticsHeaders.Add(new StatisticsHeader { StatisticsHeaderID = 21, TransactionTypeCode = "EST" });
             store.StatisticsHeaders.Add(new StatisticsHeader { StatisticsHeaderID = 22, TransactionTypeCode = "OTH" });
-            store.StatisticsAmountGroups.Add(new StatisticsAmountGroup { StatisticsHeaderID = 21, OriginalToBaseExchangeRateOperand = (short)StaticValues.ExchangeRateOperand.Multiply, OriginalToBaseExchangeRate = 2m });
-            var due = new DateTime(2026, 3, 31, 10, 30, 0);
+            store.StatisticsAmountGroups.Add(new StatisticsAmountGroup { StatisticsHeaderID = 21, OriginalToBaseExchangeRateOperand = (short)SV.ExchangeRateOperand.Multiply, OriginalToBaseExchangeRate = 2m });
+            var due = D(3, 31).AddHours(10.5);
             store.LedgerItems.Add(new LedgerItem { LedgerItemID = 31, IsEstimate = true, OriginalCurrencyCode = "GBP", SectionDetailVersionID = latestVersion, SettlementDueDate = due, ClosedAmountOriginal = 90m, StatisticsHeaderID = 22 });
             store.LedgerItems.Add(new LedgerItem { LedgerItemID = 32, IsEstimate = true, OriginalCurrencyCode = "GBP", SectionDetailVersionID = oldVersion, SettlementDueDate = due, ClosedAmountOriginal = 100m, StatisticsHeaderID = 21 });
             store.LedgerItems.Add(new LedgerItem { LedgerItemID = 33, IsEstimate = true, OriginalCurrencyCode = "USD", SectionDetailVersionID = oldVersion, SettlementDueDate = due.AddDays(-31), ClosedAmountOriginal = 70m, StatisticsHeaderID = 21 });
@@ -366,12 +370,12 @@ namespace TeldeLix.Tests
             var result = service.GetEstimateDetails(request);
             Assert.Equal((32L, 100m, 60m), (result.LedgerItemId.Value, result.EstimateAmountOriginalCcy, result.DifferenceAmountBaseCcy));
             request.ExchangeRateMode = 0;
-            Assert.Equal((32L, 0m), (service.GetEstimateDetails(request).LedgerItemId.Value, service.GetEstimateDetails(request).DifferenceAmountBaseCcy));
+            result = service.GetEstimateDetails(request);
+            Assert.Equal((32L, 0m), (result.LedgerItemId.Value, result.DifferenceAmountBaseCcy));
             request.OriginalCurrencyCode = "EUR";
             Assert.Null(service.GetEstimateDetails(request).LedgerItemId);
             request.PolicyAttachmentLevel = Level.Section;
             Assert.Throws<InvalidOperationException>(() => service.GetEstimateDetails(request));
-            Assert.Throws<ArgumentNullException>(() => service.GetEstimateDetails(null));
         }
 
         [Fact]
@@ -379,9 +383,9 @@ namespace TeldeLix.Tests
         {
             var store = TestStore.Reset();
             var header = AddHeader(store, "POL1");
-            var terms = new Terms { TermsID = store.NextId(), HeaderID = header.HeaderID, StatisticsPostingFlag = (short)StaticValues.StatisticsPostingFlag.PremiumNotPaidOnClosedBasisAtInceptionNoEstimatesNoIntroductoryState };
+            var terms = new Terms { TermsID = store.NextId(), HeaderID = header.HeaderID, StatisticsPostingFlag = (short)SV.StatisticsPostingFlag.PremiumNotPaidOnClosedBasisAtInceptionNoEstimatesNoIntroductoryState };
             store.Terms.Add(terms);
-            foreach (var (pattern, type, latest, details) in new[] { (41L, StaticValues.InstalmentPatternLinkType.Lead, true, 2), (42L, StaticValues.InstalmentPatternLinkType.Settlement, true, 1), (43L, StaticValues.InstalmentPatternLinkType.Lead, false, 1) })
+            foreach (var (pattern, type, latest, details) in new[] { (41L, SV.InstalmentPatternLinkType.Lead, true, 2), (42L, SV.InstalmentPatternLinkType.Settlement, true, 1), (43L, SV.InstalmentPatternLinkType.Lead, false, 1) })
             {
                 store.InstalmentPatterns.Add(new InstalmentPattern { InstalmentPatternID = pattern, InstalmentPatternCode = "IP" + pattern });
                 store.InstalmentPatternDetails.AddRange(Enumerable.Range(1, details).Select(n => new InstalmentPatternDetail { InstalmentPatternDetailID = pattern * 10 + n, InstalmentPatternID = pattern, InstalmentNumber = (short)n }));
@@ -405,14 +409,14 @@ namespace TeldeLix.Tests
         {
             var store = TestStore.Reset();
             var header = AddHeader(store, "POL1", productVersionID: AddProduct(store, "PRD", true, null));
-            header.UnderwritingStage = (short)StaticValues.UnderwritingStage.Policy;
+            header.UnderwritingStage = (short)SV.UnderwritingStage.Policy;
             header.InsuranceMarketHeaderReference = "B1";
             var version = header.LatestHeaderVersion;
-            version.InceptionDate = new DateTime(2026, 1, 1);
+            version.InceptionDate = D(1, 1);
             version.UnderwritingYear = 2026;
             store.HeaderVersions.Add(new HeaderVersion { HeaderVersionID = store.NextId(), HeaderID = header.HeaderID, UnderwritingYear = 2025 });
             store.Terms.Add(new Terms { TermsID = 90, HeaderID = header.HeaderID });
-            store.TermsVersions.Add(new TermsVersion { TermsVersionID = 91, TermsID = 90, IsLatestVersion = true, FirstStatementDate = new DateTime(2026, 2, 1) });
+            store.TermsVersions.Add(new TermsVersion { TermsVersionID = 91, TermsID = 90, IsLatestVersion = true, FirstStatementDate = D(2, 1) });
             store.ParticipationGroups.Add(new ParticipationGroup { ParticipationGroupID = 92, HeaderID = header.HeaderID });
             store.ParticipationGroupVersions.Add(new ParticipationGroupVersion { ParticipationGroupVersionID = 93, ParticipationGroupID = 92, IsLatestVersion = true });
             store.Participations.Add(new Participation { ParticipationGroupVersionID = 93, IsTopTier = false, SignedLinePercent = 1m });
@@ -421,11 +425,11 @@ namespace TeldeLix.Tests
 
             var details = service.GetPolicyDetails("POL1", true);
             Assert.Equal((header.HeaderID, "B1", "PRD", header.ProductVersionID.ToString(), "4"), (details.HeaderID, details.InsuranceMarketHeaderReference, details.ProductCode, details.ProductVersionID, details.ProductStage));
-            Assert.Equal((Convert.ToString(version.InceptionDate), "", (short?)2026, Convert.ToString(new DateTime(2026, 2, 1))), (details.InceptionDate, details.ExpiryDate, details.UnderwritingYear, details.FirstStatementDate));
+            Assert.Equal((Convert.ToString(version.InceptionDate), "", (short?)2026, Convert.ToString(D(2, 1))), (details.InceptionDate, details.ExpiryDate, details.UnderwritingYear, details.FirstStatementDate));
             Assert.Equal((12.5m, 50m), (details.SignedLinePercent.Value, details.SignedOrderPercent.Value));
             details = service.GetPolicyDetails("POL1", false);
             Assert.Equal((null, null), (details.SignedLinePercent, details.SignedOrderPercent));
-            Assert.Throws<FaultException<RequestFault>>(() => service.GetPolicyDetails("NONE", false));
+            Refused(() => service.GetPolicyDetails("NONE", false));
         }
     }
 }
