@@ -6,8 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using Xiap.Claims.BusinessComponent;
-using Xiap.InsuranceDirectory.BusinessComponent;
 using Xiap.Metadata.BusinessComponent;
 using Xiap.Metadata.Data.Enums;
 using Xiap.StandIn;

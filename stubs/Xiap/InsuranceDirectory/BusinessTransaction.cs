@@ -2,6 +2,7 @@
 // name works on copies of its components; Complete() writes the name and its addresses, usages,
 // financial accounts and company/person versions to the store, Cancel() discards them.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Xiap.InsuranceDirectory.BusinessComponent;
@@ -93,7 +94,7 @@ namespace Xiap.InsuranceDirectory.BusinessTransaction
             }
         }
 
-        private static void Replace<T>(System.Collections.Generic.List<T> stored, System.Collections.Generic.List<T> working, long nameID)
+        private static void Replace<T>(List<T> stored, List<T> working, long nameID)
             where T : IDBusinessComponent
         {
             stored.RemoveAll(c => NameIDOf(c) == nameID);
@@ -123,11 +124,11 @@ namespace Xiap.InsuranceDirectory.BusinessTransaction
             var name = new Name { NameID = store.NextId(), NameType = (short)nameType };
             name.Working = new NameComponents
             {
-                NameUsages = new System.Collections.Generic.List<NameUsage>(),
-                NameFinancialAccounts = new System.Collections.Generic.List<NameFinancialAccount>(),
-                NameToAddresses = new System.Collections.Generic.List<NameToAddress>(),
-                CompanyDetailVersions = new System.Collections.Generic.List<CompanyDetailVersion>(),
-                PersonDetailVersions = new System.Collections.Generic.List<PersonDetailVersion>()
+                NameUsages = new List<NameUsage>(),
+                NameFinancialAccounts = new List<NameFinancialAccount>(),
+                NameToAddresses = new List<NameToAddress>(),
+                CompanyDetailVersions = new List<CompanyDetailVersion>(),
+                PersonDetailVersions = new List<PersonDetailVersion>()
             };
             if (nameType == StaticValues.NameType.Company)
             {
