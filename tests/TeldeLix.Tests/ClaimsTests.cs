@@ -45,7 +45,7 @@ namespace TeldeLix.Tests
             Sql(more.Concat(new[] {"INSERT INTO ClaimHeader VALUES (1, 'CL1', 'UCR1', 10), (2, 'CL2', 'UCR1', 20), (3, 'CL3', 'UCR3', 10)",
                 "INSERT INTO ClaimDetail VALUES (11, 1, 'CL1-1', 'LCO1', '0001', 'FGU'), (12, 1, 'CL1-2', 'LCO2', '0002', 'STD'), (21, 2, 'CL2-1', 'LCO1', '0009', 'STD')",
                 "INSERT INTO ClaimDetailType VALUES ('FGU', 1), ('STD', 0)",
-                "INSERT INTO Header VALUES (10, 'POL10'), (20, 'POL20')" }).ToArray());
+                "INSERT INTO Header (HeaderID, HeaderReference) VALUES (10, 'POL10'), (20, 'POL20')" }).ToArray());
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for the platform's metadata entities: market member companies, accounting company
-// versions and their currencies, and product claim definitions, records of the store.
+// versions and their currencies, product claim definitions and static value names, records of
+// the store.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,6 +8,16 @@ using Xiap.StandIn;
 
 namespace Xiap.Metadata.BusinessComponent
 {
+    /// <summary>The name of a static value: Code within the value set SetCode, in a language.</summary>
+    public class StaticValueName
+    {
+        public int SetCode { get; set; }
+        public short Code { get; set; }
+        public short LanguageID { get; set; }
+        public string Mnemonic { get; set; }
+        public string LongDescription { get; set; }
+    }
+
     public class InsuranceMarketMemberCompany
     {
         public long InsuranceMarketMemberCompanyID { get; set; }
@@ -44,6 +55,8 @@ namespace Xiap.Metadata.BusinessComponent
 
     public class MetadataEntities : IDisposable
     {
+        public IQueryable<StaticValueName> StaticValueNames => Store.Current.StaticValueNames.AsQueryable();
+
         public IEnumerable<InsuranceMarketMemberCompany> InsuranceMarketMemberCompany => Store.Current.InsuranceMarketMemberCompanies;
 
         /// <summary>The claim definition of the product version; throws when it has none.</summary>
