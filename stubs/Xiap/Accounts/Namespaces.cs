@@ -4,7 +4,6 @@ namespace Xiap.Accounts.BusinessComponent.Journal { internal static class Namesp
 namespace Xiap.Framework.Data.Accounts { internal static class NamespaceMarker { } }
 namespace Xiap.Framework.Data.Claims { internal static class NamespaceMarker { } }
 namespace Xiap.Framework.Data.Reports { internal static class NamespaceMarker { } }
-namespace Xiap.Framework.Extensions { internal static class NamespaceMarker { } }
 namespace Xiap.Framework.Metadata { internal static class NamespaceMarker { } }
 namespace Xiap.Framework.Scheduling { internal static class NamespaceMarker { } }
 namespace Xiap.Framework.Exceptions { internal static class NamespaceMarker { } }
@@ -13,7 +12,6 @@ namespace Xiap.LDRModel { internal static class NamespaceMarker { } }
 namespace Xiap.LDRModel.Pocos { internal static class NamespaceMarker { } }
 namespace Xiap.LDRModel.Repositories { internal static class NamespaceMarker { } }
 namespace Xiap.UW.BusinessLogic.Repository { internal static class NamespaceMarker { } }
-namespace Xiap.UW.Data { internal static class NamespaceMarker { } }
 
 namespace Xiap.Framework.Data.Underwriting
 {

@@ -1,6 +1,6 @@
 // Stand-in for the platform's accounts records: accounting companies and their periods, ledger
-// accounts and postings, account transactions, statement runs and headers, outward statement runs
-// and groups, all records of the store. Periods are numbers yyyymm.
+// postings (to the ledger accounts beside the ledger items), account transactions, statement runs
+// and headers, outward statement runs and groups, all records of the store. Periods are yyyymm.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,23 +35,6 @@ namespace Xiap.Accounts.BusinessComponent
         public List<LedgerAccount> LedgerAccounts()
         {
             return Store.Current.LedgerAccounts.Where(a => a.AccCompanyCode == AccCompanyCode).ToList();
-        }
-    }
-
-    public class LedgerAccount
-    {
-        public long LedgerAccountID { get; set; }
-        public string AccCompanyCode { get; set; }
-        public string LedgerAccountCode { get; set; }
-        public bool IsRevenueAccount { get; set; }
-        public bool IsRetainedEarningsAccount { get; set; }
-        public int? BroughtForwardPeriod { get; set; }
-        public decimal BroughtForwardBalance { get; set; }
-
-        /// <summary>The sum of the account's postings up to and including the period.</summary>
-        public decimal BalanceAt(int period)
-        {
-            return Store.Current.LedgerPostings.Where(p => p.LedgerAccountID == LedgerAccountID && p.Period <= period).Sum(p => p.Amount);
         }
     }
 

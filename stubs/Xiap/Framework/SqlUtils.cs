@@ -58,7 +58,7 @@ namespace Xiap.Framework.Utils
             var builder = new SqliteConnectionStringBuilder(connectionString);
             if (builder.DataSource.StartsWith("~") && HostingEnvironment.IsHosted)
             {
-                // A service call has no HttpContext, so MapPath gives null there: the path is taken from the application's root.
+                // MapPath is empty on a WCF request thread under Mono: the application root is not.
                 builder.DataSource = Path.Combine(HostingEnvironment.ApplicationPhysicalPath, builder.DataSource.TrimStart('~', '/'));
             }
 

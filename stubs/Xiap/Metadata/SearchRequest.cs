@@ -16,16 +16,14 @@ namespace Xiap.Metadata.BusinessComponent
         [DataMember] public string SearchCriteria { get; set; }
     }
 
-    /// <summary>A data contract, so that the store file holds the record without its navigation.</summary>
-    [DataContract]
     public class BatchControlLog
     {
-        [DataMember] public long BatchControlLogID { get; set; }
-        [DataMember] public short? BatchType { get; set; }
-        [DataMember] public short? BatchStatus { get; set; }
-        [DataMember] public short? CompletionStatus { get; set; }
-        [DataMember] public string Description { get; set; }
-        [DataMember] public string BatchParameters { get; set; }
+        public long BatchControlLogID { get; set; }
+        public short? BatchType { get; set; }
+        public short? BatchStatus { get; set; }
+        public short? CompletionStatus { get; set; }
+        public string Description { get; set; }
+        public string BatchParameters { get; set; }
 
         /// <summary>The batch's error-log header, null when it has none.</summary>
         public BatchErrorLogHeader BatchErrorLogHeader
@@ -34,12 +32,13 @@ namespace Xiap.Metadata.BusinessComponent
         }
     }
 
-    [DataContract]
     public class BatchErrorLogHeader
     {
-        [DataMember] public long BatchErrorLogHeaderID { get; set; }
-        [DataMember] public long BatchControlLogID { get; set; }
+        public long BatchErrorLogHeaderID { get; set; }
+        public long BatchControlLogID { get; set; }
 
+        /// <summary>Computed from the store, so not written to the store file.</summary>
+        [IgnoreDataMember]
         public IEnumerable<BatchErrorLogDetail> BatchErrorLogDetail
         {
             get { return Store.Current.BatchErrorLogDetails.Where(d => d.BatchErrorLogHeaderID == BatchErrorLogHeaderID).ToList(); }
@@ -63,6 +62,12 @@ namespace Xiap.Metadata.BusinessComponent
         /// <summary>The batch control log, or null when it does not exist.</summary>
         BatchControlLog GetBatchControlLog(long batchControlLogId);
 
+        /// <summary>The premium processing type, or null when it does not exist.</summary>
+        PremiumProcessingType GetPremiumProcessingType(string code);
+
+        /// <summary>The transaction type, or null when it does not exist.</summary>
+        TransactionType GetTransactionType(string code);
+
         /// <summary>The member company whose code is the syndicate, or null.</summary>
         InsuranceMarketMemberCompany GetInsuranceMarketMemberCompany(string syndicate);
     }
@@ -78,6 +83,16 @@ namespace Xiap.Metadata.BusinessComponent
         public BatchControlLog GetBatchControlLog(long batchControlLogId)
         {
             return Store.Current.BatchControlLogs.FirstOrDefault(b => b.BatchControlLogID == batchControlLogId);
+        }
+
+        public PremiumProcessingType GetPremiumProcessingType(string code)
+        {
+            return Store.Current.PremiumProcessingTypes.FirstOrDefault(p => p.Code == code);
+        }
+
+        public TransactionType GetTransactionType(string code)
+        {
+            return Store.Current.TransactionTypes.FirstOrDefault(t => t.Code == code);
         }
 
         public InsuranceMarketMemberCompany GetInsuranceMarketMemberCompany(string syndicate)

@@ -1,4 +1,4 @@
-// Stand-in for the platform's database: the accounting records (accounts, ledgers, statements,
+// Stand-in for the platform's database: the accounting records (companies, ledger postings, statements,
 // period ends, trial balances, earnings extracts, LDR logs).
 using System.Collections.Generic;
 using System.Runtime.Serialization;
@@ -14,7 +14,6 @@ namespace Xiap.StandIn
     public partial class Store
     {
         [DataMember] private List<AccCompany> accCompanies;
-        [DataMember] private List<LedgerAccount> ledgerAccounts;
         [DataMember] private List<LedgerPosting> ledgerPostings;
         [DataMember] private List<AccountTransaction> accountTransactions;
         [DataMember] private List<StatementRun> statementRuns;
@@ -30,7 +29,6 @@ namespace Xiap.StandIn
         [DataMember] private List<LDRExtractControlLog> ldrExtractControlLogs;
 
         public List<AccCompany> AccCompanies => Records(ref accCompanies);
-        public List<LedgerAccount> LedgerAccounts => Records(ref ledgerAccounts);
         public List<LedgerPosting> LedgerPostings => Records(ref ledgerPostings);
         public List<AccountTransaction> AccountTransactions => Records(ref accountTransactions);
         public List<StatementRun> StatementRuns => Records(ref statementRuns);

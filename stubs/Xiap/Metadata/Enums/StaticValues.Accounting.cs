@@ -1,5 +1,5 @@
 // Stand-in for the platform's static values: the enums of the accounting batches (LDR, statements,
-// period end) and the underwriting values LDR compares headers with.
+// period end) and the authorisation status LDR compares headers with.
 namespace Xiap.Metadata.Data.Enums
 {
     public static partial class StaticValues
@@ -8,12 +8,6 @@ namespace Xiap.Metadata.Data.Enums
         {
             NotAuthorised = 1,
             Authorised = 2
-        }
-
-        public enum InwardsOutwards : short
-        {
-            Inwards = 1,
-            Outwards = 2
         }
 
         public enum StatementRunStatus : short

@@ -21,10 +21,15 @@ namespace Xiap.Metadata.Data.Enums
             LDRReturn = 9,
             MULTIYEARPROCESS = 10,
             TotalEarnings = 11,
-            PeriodEnd = 12,
-            TrialBalance = 13,
-            StatementRun = 14,
-            OutwardStatementRun = 15
+            SchedulePAndT = 12,
+            ScheduleF = 13,
+            AutomaticBankStatementLoad = 14,
+            ProductComparison = 15,
+            ProductModification = 16,
+            PeriodEnd = 17,
+            TrialBalance = 18,
+            StatementRun = 19,
+            OutwardStatementRun = 20
         }
 
         public enum BatchStatus : short
