@@ -150,7 +150,7 @@ namespace TeldeLix.BatchControl
             {
                 if (request.CompletionStatus != null)
                 {
-                    Xiap.Framework.Common.BatchControl.UpdateRenewalCompletionStatus(request.RenewalControlLogId, request.AutomaticRenewalStatus);
+                    Xiap.Framework.Common.BatchControl.UpdateRenewalCompletionStatus(request.RenewalControlLogId, request.CompletionStatus.Value);
                 }
                 else
                 {

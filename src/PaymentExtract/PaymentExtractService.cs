@@ -30,7 +30,7 @@ namespace TeldeLix.PaymentExtract
             if (batchControlLog == null)
             {
                 // An unknown log id fails here before any process is resolved.
-                throw new Exception("Batch Control Log" + batchControlLogId.ToString() +" does not exist");
+                throw new Exception("Batch Control Log " + batchControlLogId.ToString() +" does not exist");
             }
 
             // hook into ObjectFactory using BatchType to get IPaymentExtractProcess

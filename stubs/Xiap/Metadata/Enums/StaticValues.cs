@@ -20,7 +20,12 @@ namespace Xiap.Metadata.Data.Enums
             LDRExtract = 8,
             LDRReturn = 9,
             MULTIYEARPROCESS = 10,
-            TotalEarnings = 11
+            TotalEarnings = 11,
+            ClaimBatchUpload = 12,
+            InvoiceExtract = 13,
+            OverdueReminder = 14,
+            JournalBatchUpload = 15,
+            PayToSchedule = 16
         }
 
         public enum BatchStatus : short

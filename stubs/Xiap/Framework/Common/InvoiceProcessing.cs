@@ -1,0 +1,59 @@
+// Stand-in for the platform's invoice extract: a submitted extract is a batch of the store, each
+// invoice request is recorded against its batch, and stopping cancels the batch.
+using System;
+using System.Runtime.Serialization;
+using Xiap.Metadata.BusinessComponent;
+using Xiap.Metadata.Data.Enums;
+using Xiap.StandIn;
+
+namespace Xiap.Framework.Common.InvoiceProcessing
+{
+    [DataContract]
+    public class InvoiceExtractRequest
+    {
+        [DataMember] public long InvoiceExtractRequestID { get; set; }
+        [DataMember] public long BatchControlLogID { get; set; }
+        [DataMember] public string InvoiceReference { get; set; }
+    }
+
+    public interface IInvoiceExtractProcess
+    {
+        void SubmitBatchRequest(long searchRequestId);
+        void ProcessInvoiceRequest(InvoiceExtractRequest request);
+        void StopBatchProcess(long batchControlLogId);
+    }
+
+    [StandInFor(typeof(IInvoiceExtractProcess))]
+    public class InvoiceExtractProcess : IInvoiceExtractProcess
+    {
+        public void SubmitBatchRequest(long searchRequestId)
+        {
+            var search = new MetadataQuery().GetSearchRequest(searchRequestId);
+            if (search == null)
+            {
+                throw new InvalidOperationException(string.Format("No search request {0}", searchRequestId));
+            }
+
+            BatchControl.AddBatchEntry(StaticValues.BatchType.InvoiceExtract, search.SearchRequestDescription, searchRequestId.ToString(), StaticValues.BatchStatus.Unprocessed);
+        }
+
+        /// <summary>Records the request against its batch.</summary>
+        public void ProcessInvoiceRequest(InvoiceExtractRequest request)
+        {
+            BatchControl.Batch(request.BatchControlLogID);
+            var store = Store.Current;
+            lock (store)
+            {
+                request.InvoiceExtractRequestID = store.NextId();
+                store.InvoiceExtractRequests.Add(request);
+            }
+
+            Store.Commit();
+        }
+
+        public void StopBatchProcess(long batchControlLogId)
+        {
+            BatchControl.UpdateBatchStatus(batchControlLogId, StaticValues.BatchStatus.Cancelled, null, false);
+        }
+    }
+}
