@@ -32,10 +32,12 @@ namespace Xiap.Metadata.BusinessComponent
         }
     }
 
+    /// <summary>A data contract, so that the store file holds the IDs only and not the details (a get-only collection).</summary>
+    [DataContract]
     public class BatchErrorLogHeader
     {
-        public long BatchErrorLogHeaderID { get; set; }
-        public long BatchControlLogID { get; set; }
+        [DataMember] public long BatchErrorLogHeaderID { get; set; }
+        [DataMember] public long BatchControlLogID { get; set; }
 
         public IEnumerable<BatchErrorLogDetail> BatchErrorLogDetail
         {
