@@ -73,14 +73,15 @@ namespace Xiap.Accounts.BusinessLogic.JournalImport
             try
             {
                 new JavaScriptSerializer().DeserializeObject(jsonData);
-                Stage(new JournalBatchUpload { BatchControlLogID = batchControlLogId, ProcessingDetailsCode = processingDetailsCode, FileFormat = "JSON", Data = jsonData, JournalsCreated = true });
-                BatchControl.UpdateBatchStatus(batchControlLogId, StaticValues.BatchStatus.Completed, StaticValues.CompletionStatus.Success, true);
             }
-            catch (ArgumentException e)
+            catch (Exception e)
             {
                 BatchControl.AddErrorLogDetail(BatchControl.GetBatchErrorLogHeaderID(batchControlLogId), StaticValues.MessageLevel.Error, e.Message, null);
+                return Messages(batchControlLogId);
             }
 
+            Stage(new JournalBatchUpload { BatchControlLogID = batchControlLogId, ProcessingDetailsCode = processingDetailsCode, FileFormat = "JSON", Data = jsonData, JournalsCreated = true });
+            BatchControl.UpdateBatchStatus(batchControlLogId, StaticValues.BatchStatus.Completed, StaticValues.CompletionStatus.Success, true);
             return Messages(batchControlLogId);
         }
 
