@@ -62,44 +62,54 @@ namespace TeldeLix.Tests
         [Fact]
         public void ModulePassesOtherRequestsAndRefusesMetadataQueriesOverPlainHttp()
         {
-            TestStore.Reset();
-
-            Assert.Equal(200, Authenticate("AgedDebt/AgedDebtService.svc", "wsdl", false, null).StatusCode);
-            Assert.Equal(200, Authenticate("Metadata/MetadataRetrievalService.svc", "", false, null).StatusCode);
-            var refused = Authenticate("Metadata/MetadataRetrievalService.svc", "wsdl", false, "WRAP access_user=\"tester\"");
-            Assert.Equal(401, refused.StatusCode);
-            Assert.Equal("WRAP", refused.Headers["WWW-Authenticate"]);
+            Assert.Equal("200", Authenticate("AgedDebt/AgedDebtService.svc", "wsdl", false, null));
+            Assert.Equal("200", Authenticate("Metadata/MetadataRetrievalService.svc", "", false, null));
+            Assert.Equal("401 WRAP", Authenticate("Metadata/MetadataRetrievalService.svc", "wsdl", false, "WRAP access_user=\"tester\""));
         }
 
         [Fact]
         public void ModuleAdmitsAKnownWrapUserOverHttpsOnly()
         {
-            TestStore.Reset();
             const string path = "Metadata/MetadataRetrievalService.svc";
 
-            Assert.Equal(200, Authenticate(path, "wsdl", true, "WRAP access_user=\"tester\"").StatusCode);
-            Assert.Equal(401, Authenticate(path, "wsdl", true, "WRAP access_user=\"nobody\"").StatusCode);
-            Assert.Equal(401, Authenticate(path, "wsdl", true, "Basic dGVzdGVyOng=").StatusCode);
-            Assert.Equal(401, Authenticate(path, "wsdl", true, "WRAP access_token=\"<token/>\"").StatusCode);
-            Assert.Equal(401, Authenticate(path, "wsdl", true, null).StatusCode);
+            Assert.Equal("200", Authenticate(path, "wsdl", true, "WRAP access_user=\"tester\""));
+            Assert.Equal("401 WRAP", Authenticate(path, "wsdl", true, "WRAP access_user=\"nobody\""));
+            Assert.Equal("401 WRAP", Authenticate(path, "wsdl", true, "Basic dGVzdGVyOng="));
+            Assert.Equal("401 WRAP", Authenticate(path, "wsdl", true, "WRAP access_token=\"<token/>\""));
+            Assert.Equal("401 WRAP", Authenticate(path, "wsdl", true, null));
         }
 
-        /// <summary>Runs the module's AuthenticateRequest handler on a request and returns the response.</summary>
-        private static HttpResponse Authenticate(string page, string query, bool secure, string authorization)
+        /// <summary>
+        /// The status (and WWW-Authenticate header) after the module's AuthenticateRequest handler ran on
+        /// the request, as the user "tester". It runs in an application domain of its own, because
+        /// ASP.NET, once started, changes how the configuration is read for the other tests.
+        /// </summary>
+        private static string Authenticate(string page, string query, bool secure, string authorization)
         {
-            var context = new HttpContext(new Request(page, query, secure, authorization));
-            HttpContext.Current = context;
+            var domain = AppDomain.CreateDomain("module", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
+                var module = (ModuleRun)domain.CreateInstanceAndUnwrap(typeof(ModuleRun).Assembly.FullName, typeof(ModuleRun).FullName);
+                return module.Run(page, query, secure, authorization);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private class ModuleRun : MarshalByRefObject
+        {
+            public string Run(string page, string query, bool secure, string authorization)
+            {
+                TestStore.Reset();
+                var context = new HttpContext(new Request(page, query, secure, authorization));
+                HttpContext.Current = context;
                 var application = new HttpApplication();
                 typeof(HttpApplication).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).First(f => f.FieldType == typeof(HttpContext)).SetValue(application, context);
                 typeof(BelrovelCustomAuthenticationModule).GetMethod("ContextAuthenticateRequest", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(new BelrovelCustomAuthenticationModule(), new object[] { application, EventArgs.Empty });
-                return context.Response;
-            }
-            finally
-            {
-                HttpContext.Current = null;
+                return (context.Response.StatusCode + " " + context.Response.Headers["WWW-Authenticate"]).Trim();
             }
         }
 
