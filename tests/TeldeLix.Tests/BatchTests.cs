@@ -200,7 +200,7 @@ namespace TeldeLix.Tests
             Assert.Null(service.InitiateUpload(StaticValues.BatchType.ClaimBatchUpload, "CLM", "claims.csv", "December claims"));
             var (receiver, args) = store.Invocation();
             Assert.Equal("ClaimBatchUpload", receiver);
-            Assert.Equal(new[] { "12", "CLM", "claims.csv", "December claims" }, args.Select(a => a.Single()));
+            Assert.Equal(new[] { "17", "CLM", "claims.csv", "December claims" }, args.Select(a => a.Single()));
 
             var context = service.StartBatchProcessing(StaticValues.BatchType.ClaimBatchUpload, "claims.csv", false, "December claims", "F-1", "CLM");
             var transaction = service.StartTransactionProcessing(StaticValues.BatchType.ClaimBatchUpload, context, "CLM-1;1000");

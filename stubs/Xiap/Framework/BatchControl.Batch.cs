@@ -1,4 +1,4 @@
-// Stand-in for the platform's batch control: the error logs, batch status, renewal requests of
+// Stand-in for the platform's batch control: the error-log details, batch status, renewal requests of
 // a renewal batch and the queue housekeeping, all on the store's records.
 using System;
 using System.Linq;
@@ -10,20 +10,6 @@ namespace Xiap.Framework.Common
 {
     public static partial class BatchControl
     {
-        /// <summary>Adds a batch control log entry (unprocessed) with its error-log header; returns the BatchControlLogID.</summary>
-        public static long AddBatchEntryWithErrorLog(short batchType, string description)
-        {
-            long batchControlLogId = AddBatchEntry((StaticValues.BatchType)batchType, description, null, StaticValues.BatchStatus.Unprocessed);
-            var store = Store.Current;
-            lock (store)
-            {
-                store.BatchErrorLogHeaders.Add(new BatchErrorLogHeader { BatchErrorLogHeaderID = store.NextId(), BatchControlLogID = batchControlLogId });
-            }
-
-            Store.Commit();
-            return batchControlLogId;
-        }
-
         /// <summary>The batch's error-log header ID; throws when the batch has none.</summary>
         public static long GetBatchErrorLogHeaderID(long batchControlLogId)
         {

@@ -6,11 +6,11 @@ namespace Xiap.Framework.Validation
     public static class ArgumentCheck
     {
         /// <summary>Throws ArgumentNullException when the value is null.</summary>
-        public static void ArgumentNullCheck(object value, string name)
+        public static void ArgumentNullCheck(object value, string argumentName)
         {
             if (value == null)
             {
-                throw new ArgumentNullException(name);
+                throw new ArgumentNullException(argumentName);
             }
         }
     }

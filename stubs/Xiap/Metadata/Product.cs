@@ -1,8 +1,11 @@
-// Stand-in for the platform's product metadata: product versions are records of the store, each
-// in force from its start date to its end date (open when null). A claim product version also
-// names the claim stage it defines; an underwriting (policy) product version has none.
+// Stand-in for the platform's products: product versions with their instalment patterns and
+// premium transactions, records of the store, and the helper that reads them. Each version is in
+// force from its start date to its end date (open when null); a claim product version also names
+// the claim stage it defines, an underwriting (policy) product version has none.
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Xiap.StandIn;
 
 namespace Xiap.Metadata.BusinessComponent
@@ -14,17 +17,41 @@ namespace Xiap.Metadata.BusinessComponent
         public DateTime VersionStartDate { get; set; }
         public DateTime? VersionEndDate { get; set; }
         public short? ClaimStage { get; set; }
+
+        [IgnoreDataMember]
+        public IEnumerable<ProductInstalmentPattern> InstalmentPatterns => Store.Current.ProductInstalmentPatterns.Where(p => p.ProductVersionID == ProductVersionID).ToList();
+
+        [IgnoreDataMember]
+        public IEnumerable<ProductPremiumTransaction> ProductPremiumTransactions => Store.Current.ProductPremiumTransactions.Where(p => p.ProductVersionID == ProductVersionID).ToList();
+    }
+
+    public class ProductInstalmentPattern
+    {
+        public long ProductInstalmentPatternID { get; set; }
+        public long ProductVersionID { get; set; }
+        public string InstalmentPatternCode { get; set; }
+    }
+
+    /// <summary>A premium transaction of a product, with the levels a manual premium attachment is allowed at.</summary>
+    public class ProductPremiumTransaction
+    {
+        public long ProductPremiumTransactionID { get; set; }
+        public long ProductVersionID { get; set; }
+        public bool? IsManualPremiumAttachmentAtPolicyLevelAllowed { get; set; }
+        public bool? IsManualPremiumAttachmentAtSectionLevelAllowed { get; set; }
+        public bool? IsManualPremiumAttachmentAtSectionDetailLevelAllowed { get; set; }
+        public bool? IsManualPremiumAttachmentAtCoverageLevelAllowed { get; set; }
     }
 
     public static class ProductHelper
     {
-        /// <summary>The product code of the version; throws for an unknown version.</summary>
-        public static string GetProductCode(long productVersionId)
+        /// <summary>The code of the product the version belongs to; throws for an unknown version.</summary>
+        public static string GetProductCode(long productVersionID)
         {
-            var version = Store.Current.ProductVersions.FirstOrDefault(v => v.ProductVersionID == productVersionId);
+            var version = Store.Current.ProductVersions.FirstOrDefault(v => v.ProductVersionID == productVersionID);
             if (version == null)
             {
-                throw new ArgumentException(string.Format("No product version {0}", productVersionId));
+                throw new InvalidOperationException(string.Format("Product version {0} does not exist", productVersionID));
             }
 
             return version.ProductCode;

@@ -39,6 +39,8 @@ namespace Xiap.Metadata.BusinessComponent
         [DataMember] public long BatchErrorLogHeaderID { get; set; }
         [DataMember] public long BatchControlLogID { get; set; }
 
+        /// <summary>Computed from the store, so not written to the store file.</summary>
+        [IgnoreDataMember]
         public IEnumerable<BatchErrorLogDetail> BatchErrorLogDetail
         {
             get { return Store.Current.BatchErrorLogDetails.Where(d => d.BatchErrorLogHeaderID == BatchErrorLogHeaderID).ToList(); }
@@ -61,6 +63,12 @@ namespace Xiap.Metadata.BusinessComponent
 
         /// <summary>The batch control log, or null when it does not exist.</summary>
         BatchControlLog GetBatchControlLog(long batchControlLogId);
+
+        /// <summary>The premium processing type, or null when it does not exist.</summary>
+        PremiumProcessingType GetPremiumProcessingType(string code);
+
+        /// <summary>The transaction type, or null when it does not exist.</summary>
+        TransactionType GetTransactionType(string code);
     }
 
     [StandInFor(typeof(IMetadataQuery))]
@@ -74,6 +82,16 @@ namespace Xiap.Metadata.BusinessComponent
         public BatchControlLog GetBatchControlLog(long batchControlLogId)
         {
             return Store.Current.BatchControlLogs.FirstOrDefault(b => b.BatchControlLogID == batchControlLogId);
+        }
+
+        public PremiumProcessingType GetPremiumProcessingType(string code)
+        {
+            return Store.Current.PremiumProcessingTypes.FirstOrDefault(p => p.Code == code);
+        }
+
+        public TransactionType GetTransactionType(string code)
+        {
+            return Store.Current.TransactionTypes.FirstOrDefault(t => t.Code == code);
         }
     }
 }

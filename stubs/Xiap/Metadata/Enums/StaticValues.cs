@@ -21,11 +21,16 @@ namespace Xiap.Metadata.Data.Enums
             LDRReturn = 9,
             MULTIYEARPROCESS = 10,
             TotalEarnings = 11,
-            ClaimBatchUpload = 12,
-            InvoiceExtract = 13,
-            OverdueReminder = 14,
-            JournalBatchUpload = 15,
-            PayToSchedule = 16
+            SchedulePAndT = 12,
+            ScheduleF = 13,
+            AutomaticBankStatementLoad = 14,
+            ProductComparison = 15,
+            ProductModification = 16,
+            ClaimBatchUpload = 17,
+            InvoiceExtract = 18,
+            OverdueReminder = 19,
+            JournalBatchUpload = 20,
+            PayToSchedule = 21
         }
 
         public enum BatchStatus : short
