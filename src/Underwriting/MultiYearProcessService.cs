@@ -53,7 +53,7 @@ namespace TeldeLix.Underwriting
                                               })).Value.ToString();
                     
                     //Add entry to batch control
-                    long batchControlID = BatchControl.AddBatchEntry(StaticValues.BatchType.MULTIYEARPROCESS, searchRequest.SearchRequestDescription, batchIdentifier, StaticValues.BatchStatus.NOTSTARTED);
+                    long batchControlID = Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.MULTIYEARPROCESS, searchRequest.SearchRequestDescription, batchIdentifier, StaticValues.BatchStatus.NOTSTARTED);
                     
                     // The receiver uses these to link its work to this batch row and to the search
                     // that started it; both are passed as strings.

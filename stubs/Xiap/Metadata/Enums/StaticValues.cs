@@ -52,11 +52,12 @@ namespace Xiap.Metadata.Data.Enums
             Error = 3
         }
 
+        /// <summary>Quote and Quotation are two names of the quote stage (the callers use both).</summary>
         public enum UnderwritingStage : short
         {
             Submission = 1,
             Quotation = 2,
-            Quote = 3,
+            Quote = 2,
             Policy = 4
         }
 

@@ -1,0 +1,17 @@
+// Stand-in for the platform's argument checks.
+using System;
+
+namespace Xiap.Framework.Validation
+{
+    public static class ArgumentCheck
+    {
+        /// <summary>Throws ArgumentNullException when the value is null.</summary>
+        public static void ArgumentNullCheck(object value, string name)
+        {
+            if (value == null)
+            {
+                throw new ArgumentNullException(name);
+            }
+        }
+    }
+}

@@ -1,0 +1,120 @@
+// Stand-in for the platform's underwriting business logic: following a renewal link back to the
+// renewed header, the multi-year process (a policy whose latest version runs for more than a
+// year gets its second year's contract: a policy linked from it as MultiYear, once), the header
+// data collection ("HeaderDetail": the header by headerReference or reference, with its versions,
+// only the one in force on dateTime when given) and the policy-to-quote reference look-up
+// ("QuoteFromPolicy": the quote linked to the policy as QuoteToPolicy).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using Xiap.Framework;
+using Xiap.Framework.Common;
+using Xiap.Metadata.Data.Enums;
+using Xiap.StandIn;
+using Xiap.UW.BusinessComponent;
+
+namespace Xiap.UW.BusinessLogic
+{
+    public static class UWBusinessLogicHelper
+    {
+        /// <summary>The header the given one was renewed from; null when it is not a renewal.</summary>
+        public static Header GetRenewedHeader(Header header)
+        {
+            return header.HeaderToHeaderLinkTos.FirstOrDefault(l => l.HeaderLinkType == (short)StaticValues.LinkTypeValues.Renewal)?.HeaderFrom;
+        }
+
+        internal static Header Policy(string headerReference)
+        {
+            var header = Store.Current.Headers.FirstOrDefault(h => h.HeaderReference == headerReference && h.UnderwritingStage == (short)StaticValues.UnderwritingStage.Policy);
+            if (header == null)
+            {
+                throw new InvalidOperationException(string.Format("No policy with reference '{0}'", headerReference));
+            }
+
+            return header;
+        }
+    }
+
+    public interface IMultiYearProcess
+    {
+        bool CreateMultiYearContract(long batchControlLogId, string headerReference);
+    }
+
+    [StandInFor(typeof(IMultiYearProcess))]
+    public class MultiYearProcess : IMultiYearProcess
+    {
+        /// <summary>Creates the policy's second-year contract; false when it is not multi-year or already has one.</summary>
+        public bool CreateMultiYearContract(long batchControlLogId, string headerReference)
+        {
+            var store = Store.Current;
+            if (!store.BatchControlLogs.Any(b => b.BatchControlLogID == batchControlLogId))
+            {
+                throw new InvalidOperationException(string.Format("No batch control log {0}", batchControlLogId));
+            }
+
+            var policy = UWBusinessLogicHelper.Policy(headerReference);
+            var version = policy.LatestHeaderVersion;
+            if (version?.InceptionDate == null || version.ExpiryDate == null || version.ExpiryDate <= version.InceptionDate.Value.AddYears(1)
+                || policy.HeaderToHeaderLinkFroms.Any(l => l.HeaderLinkType == (short)StaticValues.LinkTypeValues.MultiYear))
+            {
+                return false;
+            }
+
+            DateTime inception = version.InceptionDate.Value.AddYears(1);
+            var contract = policy.Copy();
+            lock (store)
+            {
+                contract.HeaderID = store.NextId();
+                contract.HeaderReference = string.Format("{0}/{1}", policy.HeaderReference, inception.Year);
+                store.Headers.Add(contract);
+                store.HeaderVersions.Add(new HeaderVersion { HeaderVersionID = store.NextId(), HeaderID = contract.HeaderID, IsLatestVersion = true, InceptionDate = inception, ExpiryDate = new[] { inception.AddYears(1), version.ExpiryDate.Value }.Min() });
+                store.HeaderToHeaderLinks.Add(new HeaderToHeaderLink { HeaderToHeaderLinkID = store.NextId(), HeaderIDFrom = policy.HeaderID, HeaderIDTo = contract.HeaderID, HeaderLinkType = (short)StaticValues.LinkTypeValues.MultiYear });
+            }
+
+            Store.Commit();
+            return true;
+        }
+    }
+
+    [StandInFor(typeof(IDataCollection), "HeaderDetail")]
+    public class HeaderDetailCollection : IDataCollection
+    {
+        public XmlElement GetData(Dictionary<string, object> parameters)
+        {
+            object reference, date;
+            if (!parameters.TryGetValue("headerReference", out reference))
+            {
+                parameters.TryGetValue("reference", out reference);
+            }
+
+            var header = Store.Current.Headers.FirstOrDefault(h => h.HeaderReference == (string)reference);
+            if (header == null)
+            {
+                throw new ArgumentException(string.Format("No header with reference '{0}'", reference));
+            }
+
+            parameters.TryGetValue("dateTime", out date);
+            var versions = header.HeaderVersions.Where(v => date == null || (v.InceptionDate <= (DateTime)date && (DateTime)date < v.ExpiryDate));
+            var xml = new XElement("Header",
+                new XElement("HeaderReference", header.HeaderReference),
+                new XElement("UnderwritingStage", (StaticValues.UnderwritingStage?)header.UnderwritingStage),
+                new XElement("HeaderStatusCode", header.HeaderStatusCode),
+                versions.Select(v => new XElement("HeaderVersion", new XElement("InceptionDate", v.InceptionDate), new XElement("ExpiryDate", v.ExpiryDate))));
+            var document = new XmlDocument();
+            return (XmlElement)document.ReadNode(xml.CreateReader());
+        }
+    }
+
+    [StandInFor(typeof(IReferenceLookup), "QuoteFromPolicy")]
+    public class QuoteFromPolicyLookup : IReferenceLookup
+    {
+        /// <summary>The reference of the quote the policy came from; empty when it has none.</summary>
+        public string GetQuoteReferenceFromPolicy(string policyReference)
+        {
+            var link = UWBusinessLogicHelper.Policy(policyReference).HeaderToHeaderLinkTos.FirstOrDefault(l => l.HeaderLinkType == (short)StaticValues.LinkTypeValues.QuoteToPolicy);
+            return link?.HeaderFrom?.HeaderReference ?? string.Empty;
+        }
+    }
+}
