@@ -37,6 +37,7 @@ namespace Xiap.Metadata.BusinessComponent
         public long BatchErrorLogHeaderID { get; set; }
         public long BatchControlLogID { get; set; }
 
+        [IgnoreDataMember]
         public IEnumerable<BatchErrorLogDetail> BatchErrorLogDetail
         {
             get { return Store.Current.BatchErrorLogDetails.Where(d => d.BatchErrorLogHeaderID == BatchErrorLogHeaderID).ToList(); }
