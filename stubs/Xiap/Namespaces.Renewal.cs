@@ -2,9 +2,6 @@
 // use nothing from.
 namespace Xiap.Framework.Exceptions { internal static class NamespaceMarker { } }
 namespace Xiap.Framework.ServiceHost { internal static class NamespaceMarker { } }
-namespace Xiap.Framework.Metadata { internal static class NamespaceMarker { } }
-namespace Xiap.Framework.BusinessComponent.Format.Control { internal static class NamespaceMarker { } }
 namespace Xiap.Framework.Services.DataReplication { internal static class NamespaceMarker { } }
 namespace Xiap.LDRModel { internal static class NamespaceMarker { } }
-namespace Xiap.Metadata.Data { internal static class NamespaceMarker { } }
 namespace Xiap.Metadata.Data.Filters { internal static class NamespaceMarker { } }

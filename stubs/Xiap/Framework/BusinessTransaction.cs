@@ -2,7 +2,7 @@
 // Complete() writes the work to the store (or throws ProcessException when its validation finds
 // errors); Cancel() discards it and is harmless after Complete() or when called twice. Work
 // completed inside an ambient System.Transactions scope is undone when that scope does not
-// complete.
+// complete. The factory makes a transaction by its type name.
 using System;
 using System.Collections.Generic;
 using System.Transactions;
@@ -14,11 +14,22 @@ namespace Xiap.Framework.BusinessTransaction
     public interface IBusinessTransaction
     {
         object Component { get; }
-        string Reference { get; }
-        ProcessResultsCollection Results { get; }
-        TransactionContext Context { get; }
         void Complete();
         void Cancel();
+    }
+
+    public static class BusinessTransactionFactory
+    {
+        public static IBusinessTransaction GetBusinessTransactionByName(string typeName, string[] parameters)
+        {
+            switch (typeName)
+            {
+                case "Framework.DecisionTable":
+                    return new Common.DecisionTable.DecisionTableTransaction(parameters);
+                default:
+                    throw new InvalidOperationException(string.Format("No business transaction is named '{0}'", typeName));
+            }
+        }
     }
 
     public class TransactionContext

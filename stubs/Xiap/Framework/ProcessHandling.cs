@@ -34,6 +34,12 @@ namespace Xiap.Framework.ProcessHandling
         {
         }
 
+        public ProcessResult(string messageTitle, string message)
+        {
+            MessageTitle = messageTitle;
+            Message = message;
+        }
+
         /// <summary>A result on the component: the message of the key, filled from the arguments.</summary>
         public ProcessResult(object component, object field, ErrorSeverity severity, string key, params object[] args)
         {

@@ -17,6 +17,7 @@ namespace Xiap.UW.BusinessTransaction
     {
         Header Header { get; }
         UWContext UWContext { get; }
+        ProcessResultsCollection Results { get; }
     }
 
     public class UWContext
