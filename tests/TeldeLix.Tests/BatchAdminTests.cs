@@ -325,8 +325,8 @@ namespace TeldeLix.Tests
         public void ProductComparisonRunsItsBatchesKeepsTheReportAndGivesTheHighestLevelLogged()
         {
             var store = TestStore.Reset();
-            long comparison = BatchControl.AddBatchEntryWithErrorLog((short)StaticValues.BatchType.ProductComparison, "Compare");
-            long modification = BatchControl.AddBatchEntryWithErrorLog((short)StaticValues.BatchType.ProductModification, "Modify");
+            long comparison = Xiap.Framework.Common.BatchControl.AddBatchEntryWithErrorLog((short)StaticValues.BatchType.ProductComparison, "Compare");
+            long modification = Xiap.Framework.Common.BatchControl.AddBatchEntryWithErrorLog((short)StaticValues.BatchType.ProductModification, "Modify");
             LogErrors(store, comparison, 1, 2);
             var service = new ProductComparisonService();
 

@@ -50,8 +50,8 @@ namespace TeldeLix.Tests
         /// <summary>A renewal batch holding one request for the header.</summary>
         private static RenewalControlLog Request(Store store, Header header, StaticValues.BatchType type)
         {
-            long batch = BatchControl.AddBatchEntry(type, "Run", "1", StaticValues.BatchStatus.InProgress);
-            BatchControl.AddRenewalRequest(batch, (Stage)header.UnderwritingStage, header.HeaderID);
+            long batch = Xiap.Framework.Common.BatchControl.AddBatchEntry(type, "Run", "1", StaticValues.BatchStatus.InProgress);
+            Xiap.Framework.Common.BatchControl.AddRenewalRequest(batch, (Stage)header.UnderwritingStage, header.HeaderID);
             return store.RenewalControlLogs.Last();
         }
 
@@ -77,6 +77,10 @@ namespace TeldeLix.Tests
             Assert.Equal(@"Release3Workflow\PreRenewalProcess", process.ProcessName);
             Assert.Equal("Batch Renewal (" + batch.BatchControlLogID + ")", process.Folio);
             Assert.Equal("tester", process.UserName);
+
+            new BatchControl.ControlService().StopBatchProcess(batch.BatchControlLogID);
+
+            Assert.True(process.Terminated);
         }
 
         [Fact]
@@ -255,7 +259,7 @@ namespace TeldeLix.Tests
             var store = TestStore.Reset();
             var policy = AddHeader(store, "POL1", Stage.Policy, years: 3);
             AddHeader(store, "POL2", Stage.Policy);
-            long batch = BatchControl.AddBatchEntry(StaticValues.BatchType.MULTIYEARPROCESS, "Multi-year", "POL1", StaticValues.BatchStatus.NOTSTARTED);
+            long batch = Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.MULTIYEARPROCESS, "Multi-year", "POL1", StaticValues.BatchStatus.NOTSTARTED);
             var service = new MultiYearProcessService();
 
             Assert.True(service.ProcessMultiYear(batch, "POL1"));

@@ -1,6 +1,7 @@
 // Stand-in for the platform's metadata entities: market member companies, accounting company
-// versions and their currencies, product claim definitions and static value names, records of
-// the store.
+// versions and their currencies, product claim definitions, static value names and renewal
+// requests, records of the store, and queryable views of the batch records (the same records
+// IMetadataQuery and BatchControl read and write).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,8 +54,10 @@ namespace Xiap.Metadata.BusinessComponent
         public byte? ReserveAmountMaximumNumberOfDecimalPlaces { get; set; }
     }
 
-    public class MetadataEntities : IDisposable
+    public partial class MetadataEntities : IDisposable
     {
+        public EntityQuery<BatchControlLog> BatchControlLog => new EntityQuery<BatchControlLog>(Store.Current.BatchControlLogs);
+
         public IQueryable<StaticValueName> StaticValueNames => Store.Current.StaticValueNames.AsQueryable();
 
         public IEnumerable<InsuranceMarketMemberCompany> InsuranceMarketMemberCompany => Store.Current.InsuranceMarketMemberCompanies;

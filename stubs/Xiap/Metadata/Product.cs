@@ -1,5 +1,7 @@
-// Stand-in for the platform's products: product versions with their instalment patterns,
-// premium transactions and header statuses, records of the store, and the helper that reads them.
+// Stand-in for the platform's products: product versions with their instalment patterns, header
+// statuses and premium transactions, records of the store, and the helper that reads them. Each
+// version is in force from its start date to its end date (open when null); a claim product
+// version also names the claim stage it defines, an underwriting (policy) product version has none.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +14,9 @@ namespace Xiap.Metadata.BusinessComponent
     {
         public long ProductVersionID { get; set; }
         public string ProductCode { get; set; }
+        public DateTime VersionStartDate { get; set; }
+        public DateTime? VersionEndDate { get; set; }
+        public short? ClaimStage { get; set; }
 
         [IgnoreDataMember]
         public IEnumerable<ProductInstalmentPattern> InstalmentPatterns => Store.Current.ProductInstalmentPatterns.Where(p => p.ProductVersionID == ProductVersionID).ToList();
@@ -56,6 +61,32 @@ namespace Xiap.Metadata.BusinessComponent
             }
 
             return version.ProductCode;
+        }
+
+        /// <summary>The ID of the product's underwriting version in force at the date; throws when there is none.</summary>
+        public static long GetProductVersionID(string productCode, DateTime date)
+        {
+            return InForce(productCode, date, null);
+        }
+
+        /// <summary>The ID of the product's claim version for the stage in force at the date; throws when there is none.</summary>
+        public static long GetClaimProductVersionID(string productCode, DateTime date, short claimStage)
+        {
+            return InForce(productCode, date, claimStage);
+        }
+
+        private static long InForce(string productCode, DateTime date, short? claimStage)
+        {
+            var version = Store.Current.ProductVersions
+                .Where(v => v.ProductCode == productCode && v.ClaimStage == claimStage && v.VersionStartDate <= date && (v.VersionEndDate == null || date <= v.VersionEndDate))
+                .OrderByDescending(v => v.VersionStartDate)
+                .FirstOrDefault();
+            if (version == null)
+            {
+                throw new ArgumentException(string.Format("No version of product {0} in force on {1:yyyy-MM-dd}", productCode, date));
+            }
+
+            return version.ProductVersionID;
         }
     }
 }

@@ -25,7 +25,12 @@ namespace Xiap.Metadata.Data.Enums
             ScheduleF = 13,
             AutomaticBankStatementLoad = 14,
             ProductComparison = 15,
-            ProductModification = 16
+            ProductModification = 16,
+            ClaimBatchUpload = 17,
+            InvoiceExtract = 18,
+            OverdueReminder = 19,
+            JournalBatchUpload = 20,
+            PayToSchedule = 21
         }
 
         public enum BatchStatus : short
