@@ -1,7 +1,7 @@
-// Stand-in for the platform's products: product versions with their instalment patterns and
-// premium transactions, records of the store, and the helper that reads them. Each version is in
-// force from its start date to its end date (open when null); a claim product version also names
-// the claim stage it defines, an underwriting (policy) product version has none.
+// Stand-in for the platform's products: product versions with their instalment patterns, header
+// statuses and premium transactions, records of the store, and the helper that reads them. Each
+// version is in force from its start date to its end date (open when null); a claim product
+// version also names the claim stage it defines, an underwriting (policy) product version has none.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +23,12 @@ namespace Xiap.Metadata.BusinessComponent
 
         [IgnoreDataMember]
         public IEnumerable<ProductPremiumTransaction> ProductPremiumTransactions => Store.Current.ProductPremiumTransactions.Where(p => p.ProductVersionID == ProductVersionID).ToList();
+
+        [IgnoreDataMember]
+        public IEnumerable<ProductHeaderStatus> ProductHeaderStatuses => Store.Current.ProductHeaderStatuses.Where(s => s.ProductVersionID == ProductVersionID).ToList();
+
+        [IgnoreDataMember]
+        public IEnumerable<ProductHeaderStatusTransition> ProductHeaderStatusTransitions => Store.Current.ProductHeaderStatusTransitions.Where(t => t.ProductVersionID == ProductVersionID).ToList();
     }
 
     public class ProductInstalmentPattern

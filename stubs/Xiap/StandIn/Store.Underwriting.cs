@@ -1,6 +1,6 @@
 // Stand-in for the platform's database: the underwriting records (headers and their versions,
 // terms, participations, links, sections, section details, coverages, RI attachments,
-// instalment patterns and their links, messaging accounting currencies).
+// instalment patterns and their links, messaging accounting currencies, events).
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Xiap.UW.BusinessComponent;
@@ -31,6 +31,7 @@ namespace Xiap.StandIn
         [DataMember] private List<InstalmentPatternLink> instalmentPatternLinks;
         [DataMember] private List<InstalmentPatternLinkVersion> instalmentPatternLinkVersions;
         [DataMember] private List<MessagingAccountingCurrency> messagingAccountingCurrencies;
+        [DataMember] private List<UwEvent> uwEvents;
 
         public List<Header> Headers => Records(ref headers);
         public List<HeaderVersion> HeaderVersions => Records(ref headerVersions);
@@ -53,5 +54,6 @@ namespace Xiap.StandIn
         public List<InstalmentPatternLink> InstalmentPatternLinks => Records(ref instalmentPatternLinks);
         public List<InstalmentPatternLinkVersion> InstalmentPatternLinkVersions => Records(ref instalmentPatternLinkVersions);
         public List<MessagingAccountingCurrency> MessagingAccountingCurrencies => Records(ref messagingAccountingCurrencies);
+        public List<UwEvent> UwEvents => Records(ref uwEvents);
     }
 }

@@ -1,6 +1,7 @@
-// Stand-in for the platform's underwriting entities: headers (policies) with their versions,
-// terms, participation groups and header-to-header links. Records of the store; the navigation
-// properties are read from the store (the collections are marked to stay out of the store file).
+// Stand-in for the platform's underwriting entities: headers (submissions, quotes, policies) with
+// their versions, terms, participation groups, header-to-header links and events. Records of the
+// store; the navigation properties are read from the store (the collections are marked to stay
+// out of the store file).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +9,7 @@ using System.Runtime.Serialization;
 using Xiap.Framework;
 using Xiap.Metadata.BusinessComponent;
 using Xiap.StandIn;
+using Xiap.UW.Data;
 
 namespace Xiap.UW.BusinessComponent
 {
@@ -23,6 +25,10 @@ namespace Xiap.UW.BusinessComponent
         public short? HeaderAuthorisationStatus { get; set; }
         public short? HeaderAuthorisationType { get; set; }
         public short? HeaderSigningStatus { get; set; }
+        public string HeaderStatusCode { get; set; }
+        public short? RenewalStatus { get; set; }
+        public short? RenewalProcessType { get; set; }
+        public short? AutomaticRenewalStage { get; set; }
 
         [IgnoreDataMember]
         public IEnumerable<HeaderVersion> HeaderVersions => Store.Current.HeaderVersions.Where(v => v.HeaderID == HeaderID).ToList();
@@ -40,6 +46,10 @@ namespace Xiap.UW.BusinessComponent
         [IgnoreDataMember]
         public IEnumerable<HeaderToHeaderLink> HeaderToHeaderLinkTos => Store.Current.HeaderToHeaderLinks.Where(l => l.HeaderIDTo == HeaderID).ToList();
 
+        /// <summary>The links whose From end is this header.</summary>
+        [IgnoreDataMember]
+        public IEnumerable<HeaderToHeaderLink> HeaderToHeaderLinkFroms => Store.Current.HeaderToHeaderLinks.Where(l => l.HeaderIDFrom == HeaderID).ToList();
+
         [IgnoreDataMember]
         public IEnumerable<Section> Section => Store.Current.Sections.Where(s => s.HeaderID == HeaderID).ToList();
 
@@ -47,6 +57,29 @@ namespace Xiap.UW.BusinessComponent
         public ProductVersion GetProduct()
         {
             return Store.Current.ProductVersions.FirstOrDefault(p => p.ProductVersionID == ProductVersionID);
+        }
+
+        public HeaderVersion GetLatestVersion()
+        {
+            return LatestHeaderVersion;
+        }
+
+        /// <summary>Adds an event of the product's event type to the header.</summary>
+        public UwEvent AddNewUwEvent(long productUwEventId)
+        {
+            var store = Store.Current;
+            var uwEvent = new UwEvent { UwEventID = store.NextId(), HeaderID = HeaderID, ProductUwEventID = productUwEventId };
+            lock (store)
+            {
+                store.UwEvents.Add(uwEvent);
+            }
+
+            return uwEvent;
+        }
+
+        internal Header Copy()
+        {
+            return (Header)MemberwiseClone();
         }
     }
 
@@ -126,5 +159,23 @@ namespace Xiap.UW.BusinessComponent
         public Header HeaderFrom => Store.Current.Headers.FirstOrDefault(h => h.HeaderID == HeaderIDFrom);
 
         public Header HeaderTo => Store.Current.Headers.FirstOrDefault(h => h.HeaderID == HeaderIDTo);
+    }
+
+    public class UwEvent
+    {
+        public long UwEventID { get; set; }
+        public long HeaderID { get; set; }
+        public long? ProductUwEventID { get; set; }
+
+        /// <summary>Copies the data's values onto the event.</summary>
+        public void UpdateData(UwEventData data, bool includeProductEvent)
+        {
+            if (includeProductEvent)
+            {
+                ProductUwEventID = data.ProductUwEventID;
+            }
+
+            Store.Commit();
+        }
     }
 }

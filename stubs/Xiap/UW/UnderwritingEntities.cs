@@ -7,6 +7,7 @@ namespace Xiap.UW.BusinessComponent
 {
     public class UnderwritingEntities : IDisposable
     {
+        public IQueryable<Header> Header => Store.Current.Headers.ToList().AsQueryable();
         public IQueryable<UwTransactionProcessorRequest> UwTransactionProcessorRequest => Store.Current.UwTransactionProcessorRequests.AsQueryable();
 
         public void Dispose()

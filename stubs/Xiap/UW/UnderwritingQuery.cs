@@ -15,6 +15,9 @@ namespace Xiap.UW.BusinessComponent
         /// <summary>The header with that reference, or null.</summary>
         Header GetHeader(string headerReference);
 
+        /// <summary>The stage of the header with the reference; 0 when there is none.</summary>
+        short? GetUnderwritingStage(string headerReference);
+
         /// <summary>The RI attachments of the outwards policy (attached to any of its header versions).</summary>
         IEnumerable<RIAttachment> GetRiAttachmentForOutwardPolicy(long outwardsHeaderID);
 
@@ -46,6 +49,12 @@ namespace Xiap.UW.BusinessComponent
         public Header GetHeader(string headerReference)
         {
             return Store.Current.Headers.FirstOrDefault(h => h.HeaderReference == headerReference);
+        }
+
+        public short? GetUnderwritingStage(string headerReference)
+        {
+            var header = GetHeader(headerReference);
+            return header == null ? (short)0 : header.UnderwritingStage;
         }
 
         public IEnumerable<RIAttachment> GetRiAttachmentForOutwardPolicy(long outwardsHeaderID)
