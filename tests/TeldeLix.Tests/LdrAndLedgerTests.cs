@@ -72,8 +72,8 @@ namespace TeldeLix.Tests
         public void LdrReturnFileSubmitLinksTheNewBatchToItsExtract()
         {
             var store = TestStore.Reset(LdrRight);
-            long extract = BatchControl.AddBatchEntry(StaticValues.BatchType.LDRExtract, "LDR Q3", "1", StaticValues.BatchStatus.Completed);
-            BatchControl.AddLDRExtractControlLogEntry(extract, Uuid, null, "UK1", "2525", "MAR");
+            long extract = Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.LDRExtract, "LDR Q3", "1", StaticValues.BatchStatus.Completed);
+            Xiap.Framework.Common.BatchControl.AddLDRExtractControlLogEntry(extract, Uuid, null, "UK1", "2525", "MAR");
             var search = store.AddSearchRequest("LDR Q3 return", "<LDRReturn><LDRExtractHeaderUUID>" + Uuid + "</LDRExtractHeaderUUID></LDRReturn>");
 
             long batch = new LloydsDirectReportingService().SubmitProcessReturnFileBatchRequest(search.SearchRequestID);
@@ -96,7 +96,7 @@ namespace TeldeLix.Tests
         public void LdrResubmitsQueueTheBatchAndCompletionFollowsItsStatus()
         {
             var store = TestStore.Reset(LdrRight);
-            long batch = BatchControl.AddBatchEntry(StaticValues.BatchType.LDRExtract, "LDR", "1", StaticValues.BatchStatus.InProgress);
+            long batch = Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.LDRExtract, "LDR", "1", StaticValues.BatchStatus.InProgress);
             var service = new LloydsDirectReportingService();
 
             service.ResubmitLDRExtract(batch);
@@ -283,7 +283,7 @@ namespace TeldeLix.Tests
             store.LedgerPostings.Add(new LedgerPosting { LedgerAccountID = 10, Period = 202405, Amount = -30m });
             store.LedgerPostings.Add(new LedgerPosting { LedgerAccountID = 10, Period = 202404, Amount = 7m });
             store.LedgerPostings.Add(new LedgerPosting { LedgerAccountID = 20, Period = 202405, Amount = 5m });
-            long batch = BatchControl.AddBatchEntry(StaticValues.BatchType.GLExtract, "GL", null, StaticValues.BatchStatus.InProgress);
+            long batch = Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.GLExtract, "GL", null, StaticValues.BatchStatus.InProgress);
 
             new ExternalGLExtractService().RunExternalExtractProcess(batch, "UK1", 202405);
 

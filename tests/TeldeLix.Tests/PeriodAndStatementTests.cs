@@ -285,7 +285,7 @@ namespace TeldeLix.Tests
             AddItem(store, "RE2", "2026-11-15", -5m, true);
             AddItem(store, "RE2", "2026-12-15", 7m, true);
             AddItem(store, "BRK1", "2026-11-15", 9m);
-            long batch = BatchControl.AddBatchEntry(StaticValues.BatchType.OutwardStatementRun, "Outwards", null, StaticValues.BatchStatus.Submit);
+            long batch = Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.OutwardStatementRun, "Outwards", null, StaticValues.BatchStatus.Submit);
             var run = new OutwardStatementRun { OutwardStatementRunID = store.NextId(), BatchControlLogID = batch, StatementTypeCode = "OUTWARDS", RunDate = new DateTime(2026, 11, 30) };
             store.OutwardStatementRuns.Add(run);
             var process = new OutwardStatementProcessService();

@@ -6,9 +6,7 @@ namespace Xiap.Framework.Data.Claims { internal static class NamespaceMarker { }
 namespace Xiap.Framework.Data.Reports { internal static class NamespaceMarker { } }
 namespace Xiap.Framework.Metadata { internal static class NamespaceMarker { } }
 namespace Xiap.Framework.Scheduling { internal static class NamespaceMarker { } }
-namespace Xiap.Framework.Exceptions { internal static class NamespaceMarker { } }
 namespace Xiap.Metadata.Data.XML { internal static class NamespaceMarker { } }
-namespace Xiap.LDRModel { internal static class NamespaceMarker { } }
 namespace Xiap.LDRModel.Pocos { internal static class NamespaceMarker { } }
 namespace Xiap.LDRModel.Repositories { internal static class NamespaceMarker { } }
 namespace Xiap.UW.BusinessLogic.Repository { internal static class NamespaceMarker { } }

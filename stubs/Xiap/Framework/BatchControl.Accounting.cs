@@ -56,18 +56,6 @@ namespace Xiap.Framework.Common
             Store.Commit();
         }
 
-        /// <summary>The batch control log; throws for an unknown batch.</summary>
-        internal static BatchControlLog Batch(long batchControlLogId)
-        {
-            var batch = Store.Current.BatchControlLogs.FirstOrDefault(b => b.BatchControlLogID == batchControlLogId);
-            if (batch == null)
-            {
-                throw new ArgumentException(string.Format("No batch control log {0}", batchControlLogId));
-            }
-
-            return batch;
-        }
-
         /// <summary>Sets the batch's status (and completion status when given) and logs the error text, if any.</summary>
         internal static void UpdateBatch(long batchControlLogId, StaticValues.BatchStatus batchStatus, short? completionStatus, string errorText)
         {

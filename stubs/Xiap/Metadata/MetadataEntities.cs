@@ -1,6 +1,7 @@
 // Stand-in for the platform's metadata entities: market member companies, accounting company
-// versions and their currencies, product claim definitions, static value names and users (the
-// store's users), records of the store.
+// versions and their currencies, product claim definitions, static value names, users (the
+// store's users) and renewal requests, records of the store, and queryable views of the batch
+// records (the same records IMetadataQuery and BatchControl read and write).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,8 +62,10 @@ namespace Xiap.Metadata.BusinessComponent
         public string Surname { get; set; }
     }
 
-    public class MetadataEntities : IDisposable
+    public partial class MetadataEntities : IDisposable
     {
+        public EntityQuery<BatchControlLog> BatchControlLog => new EntityQuery<BatchControlLog>(Store.Current.BatchControlLogs);
+
         public List<User> GetUsersByUserId(List<long> userIds)
         {
             return Store.Current.Users.Where(u => userIds.Contains(u.UserID))
@@ -104,6 +107,24 @@ namespace Xiap.Metadata.BusinessComponent
         public static MetadataEntities GetMetadataEntities()
         {
             return new MetadataEntities();
+        }
+    }
+
+    /// <summary>One renewal request of a renewal batch, with its progress.</summary>
+    public class RenewalControlLog
+    {
+        public long RenewalControlLogID { get; set; }
+        public long BatchControlLogID { get; set; }
+        public long? SourceHeaderID { get; set; }
+        public short? SourceUnderwritingStage { get; set; }
+        public short? AutomaticRenewalStatus { get; set; }
+        public short? CompletionStatus { get; set; }
+        public short? TargetUnderwritingStage { get; set; }
+        public long? TargetHeaderID { get; set; }
+
+        public BatchControlLog BatchControlLog
+        {
+            get { return Store.Current.BatchControlLogs.FirstOrDefault(b => b.BatchControlLogID == BatchControlLogID); }
         }
     }
 }

@@ -26,10 +26,15 @@ namespace Xiap.Metadata.Data.Enums
             AutomaticBankStatementLoad = 14,
             ProductComparison = 15,
             ProductModification = 16,
-            PeriodEnd = 17,
-            TrialBalance = 18,
-            StatementRun = 19,
-            OutwardStatementRun = 20
+            ClaimBatchUpload = 17,
+            InvoiceExtract = 18,
+            OverdueReminder = 19,
+            JournalBatchUpload = 20,
+            PayToSchedule = 21,
+            PeriodEnd = 22,
+            TrialBalance = 23,
+            StatementRun = 24,
+            OutwardStatementRun = 25
         }
 
         public enum BatchStatus : short
@@ -61,11 +66,12 @@ namespace Xiap.Metadata.Data.Enums
             Error = 3
         }
 
+        /// <summary>Quote and Quotation are two names of the quote stage (the callers use both).</summary>
         public enum UnderwritingStage : short
         {
             Submission = 1,
             Quotation = 2,
-            Quote = 3,
+            Quote = 2,
             Policy = 4
         }
 
