@@ -87,9 +87,11 @@ namespace TeldeLix.Tests
             Assert.Equal(batch.ToString(), args["BatchControlLogID"].Single());
             Assert.Equal(Uuid, args["LDRExtractHeaderUUID"].Single());
 
-            // Only an extract batch answers for the UUID: a return whose UUID has no extract fails.
+            // Only an extract batch answers for the UUID: a return whose UUID has no extract fails, and its batch row rolls back.
             var orphan = store.AddSearchRequest("Orphan", "<R><LDRExtractHeaderUUID>" + Guid.NewGuid() + "</LDRExtractHeaderUUID></R>");
             Assert.Throws<NullReferenceException>(() => new LloydsDirectReportingService().SubmitProcessReturnFileBatchRequest(orphan.SearchRequestID));
+            Assert.Equal(2, store.BatchControlLogs.Count);
+            Assert.Single(store.QueuedMessages);
         }
 
         [Fact]

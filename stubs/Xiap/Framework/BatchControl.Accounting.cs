@@ -39,20 +39,22 @@ namespace Xiap.Framework.Common
         public static void AddLDRExtractControlLogEntry(long batchControlLogId, string ldrExtractHeaderUUID, string fileName, string accCompanyCode, string insuranceMarketMemberCompanyCode, string productCode)
         {
             var store = Store.Current;
+            var entry = new LDRExtractControlLog
+            {
+                LDRExtractControlLogID = store.NextId(),
+                BatchControlLogID = batchControlLogId,
+                LDRExtractHeaderUUID = ldrExtractHeaderUUID,
+                FileName = fileName,
+                AccCompanyCode = accCompanyCode,
+                InsuranceMarketMemberCompanyCode = insuranceMarketMemberCompanyCode,
+                ProductCode = productCode
+            };
             lock (store)
             {
-                store.LDRExtractControlLogs.Add(new LDRExtractControlLog
-                {
-                    LDRExtractControlLogID = store.NextId(),
-                    BatchControlLogID = batchControlLogId,
-                    LDRExtractHeaderUUID = ldrExtractHeaderUUID,
-                    FileName = fileName,
-                    AccCompanyCode = accCompanyCode,
-                    InsuranceMarketMemberCompanyCode = insuranceMarketMemberCompanyCode,
-                    ProductCode = productCode
-                });
+                store.LDRExtractControlLogs.Add(entry);
             }
 
+            StoreTransaction.OnRollback(() => store.LDRExtractControlLogs.Remove(entry));
             Store.Commit();
         }
 

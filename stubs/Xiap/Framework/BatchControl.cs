@@ -1,5 +1,6 @@
 // Stand-in for the platform's batch control: batch control logs and their error logs, records
-// of the store that IMetadataQuery and the metadata entities read.
+// of the store that IMetadataQuery and the metadata entities read. An entry added inside a
+// transaction scope that does not complete is taken out again.
 using System.Linq;
 using Xiap.Metadata.BusinessComponent;
 using Xiap.Metadata.Data.Enums;
@@ -25,6 +26,8 @@ namespace Xiap.Framework.Common
             {
                 store.BatchControlLogs.Add(log);
             }
+
+            StoreTransaction.OnRollback(() => store.BatchControlLogs.Remove(log));
 
             Store.Commit();
             return log.BatchControlLogID;

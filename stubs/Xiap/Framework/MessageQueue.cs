@@ -1,5 +1,6 @@
 // Stand-in for the platform's asynchronous invocation queue: a sent message is kept in the
-// store's queue (contract, services, message type, body). Its receivers belong to the platform.
+// store's queue (contract, services, message type, body); a send inside a transaction scope that
+// does not complete is taken back. Its receivers belong to the platform.
 using System;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -86,19 +87,21 @@ namespace Xiap.Framework.Common
             }
 
             var store = Store.Current;
+            var message = new QueuedMessage
+            {
+                QueuedMessageID = store.NextId(),
+                Contract = contract,
+                SendService = sendService,
+                ReceiveService = receiveService,
+                MessageType = messageType,
+                Body = body
+            };
             lock (store)
             {
-                store.QueuedMessages.Add(new QueuedMessage
-                {
-                    QueuedMessageID = store.NextId(),
-                    Contract = contract,
-                    SendService = sendService,
-                    ReceiveService = receiveService,
-                    MessageType = messageType,
-                    Body = body
-                });
+                store.QueuedMessages.Add(message);
             }
 
+            StoreTransaction.OnRollback(() => store.QueuedMessages.Remove(message));
             Store.Commit();
         }
 

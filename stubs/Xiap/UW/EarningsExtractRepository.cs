@@ -30,14 +30,17 @@ namespace Xiap.UW.Data.Repository
         public void AddEarningsExtractControlLog(long batchControlLogId, Dictionary<string, string> criteria)
         {
             var store = Store.Current;
+            var log = new EarningsExtractControlLog
+            {
+                BatchControlLogID = batchControlLogId,
+                Criteria = criteria.Select(c => new EarningsExtractCriterion { Name = c.Key, Value = c.Value }).ToList()
+            };
             lock (store)
             {
-                store.EarningsExtractControlLogs.Add(new EarningsExtractControlLog
-                {
-                    BatchControlLogID = batchControlLogId,
-                    Criteria = criteria.Select(c => new EarningsExtractCriterion { Name = c.Key, Value = c.Value }).ToList()
-                });
+                store.EarningsExtractControlLogs.Add(log);
             }
+
+            StoreTransaction.OnRollback(() => store.EarningsExtractControlLogs.Remove(log));
 
             Store.Commit();
         }
