@@ -232,7 +232,7 @@ namespace TeldeLix.ComponentPath
             ArgumentCheck.ArgumentNullOrEmptyCheck(request.ComponentData, "request.ComponentData");
 
             if (request.TransactionParameters != null)
-                throw new InvalidOperationException("Request for ComponentPath Create should not have transaction parameters");
+                throw new InvalidOperationException("Request for ComponentPath Update should not have transaction parameters");
 
             if (_Logger.IsInfoEnabled)
                 _Logger.Info("ComponentPath--> Update request started:");

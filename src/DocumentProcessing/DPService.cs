@@ -177,7 +177,7 @@ namespace TeldeLix.DocumentProcessing
                     //ProductDocument
                     if (logEntry.Document != null && logEntry.Document.ProductDocument != null)
                     {
-                        Document doc = logEntry.Document;
+                        Xiap.Metadata.Data.Document doc = logEntry.Document;
                         //Property access
                         documentLogInfo = new DocumentLogInfo
                             {
@@ -236,11 +236,13 @@ namespace TeldeLix.DocumentProcessing
                                                 logEntry.Document.ProductDocument.ProductEventReference.EntityKey.
                                                     EntityKeyValues[0].Value;
                                         }
+                                        // Otherwise it is set only while some log of the
+                                        // document is in none of the finished states.
                                         else if (logs.Where(
-                                            b => b.DocumentStatus != (byte)StaticValues.DocumentStatus.Completed ||
+                                            b => b.DocumentStatus != (byte)StaticValues.DocumentStatus.Completed &&
                                                  b.DocumentStatus !=
-                                                 (byte)StaticValues.DocumentStatus.SucceededWithWarnings ||
-                                                 b.DocumentStatus != (byte)StaticValues.DocumentStatus.Complete ||
+                                                 (byte)StaticValues.DocumentStatus.SucceededWithWarnings &&
+                                                 b.DocumentStatus != (byte)StaticValues.DocumentStatus.Complete &&
                                                  b.DocumentStatus != (byte)StaticValues.DocumentStatus.RejectedFinal
                                                 ).Count() > 0)
                                         {
@@ -281,7 +283,7 @@ namespace TeldeLix.DocumentProcessing
                     //InternalNameUsageTypeDocument
                     else if (logEntry.Document != null && logEntry.Document.InternalNameUsageTypeDocument != null)
                     {
-                        Document doc = logEntry.Document;
+                        Xiap.Metadata.Data.Document doc = logEntry.Document;
                         //Property access
                         documentLogInfo = new DocumentLogInfo
                         {
@@ -310,7 +312,7 @@ namespace TeldeLix.DocumentProcessing
                     //InternalLedgerAccountDocument
                     else if (logEntry.Document != null && logEntry.Document.InternalLedgerAccountDocument != null)
                     {
-                        Document doc = logEntry.Document;
+                        Xiap.Metadata.Data.Document doc = logEntry.Document;
                         //Property access
                         documentLogInfo = new DocumentLogInfo
                         {
@@ -361,7 +363,7 @@ namespace TeldeLix.DocumentProcessing
         /// document. It returns null when the document is not a ledger account document or has no
         /// link.
         /// </summary>
-        private string GetMetadataDocumentReferenceForNextDocument(Document document)
+        private string GetMetadataDocumentReferenceForNextDocument(Xiap.Metadata.Data.Document document)
         {
             if (document.InternalLedgerAccountDocument != null)
             {

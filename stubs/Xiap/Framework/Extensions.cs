@@ -1,0 +1,23 @@
+// Stand-in for the platform's collection extensions.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Xiap.Framework.Extensions
+{
+    public static class EnumerableExtensions
+    {
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (T item in items)
+            {
+                action(item);
+            }
+        }
+
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> items)
+        {
+            return items == null || !items.Any();
+        }
+    }
+}

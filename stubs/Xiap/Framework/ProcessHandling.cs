@@ -1,0 +1,68 @@
+// Stand-in for the platform's process results: the messages a business transaction's
+// processing and validation produce, with their severities.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Xiap.Framework.ProcessHandling
+{
+    /// <summary>Ordered: a higher level is more severe.</summary>
+    public enum XiapSeverityLevel
+    {
+        None = 0,
+        Information = 1,
+        Warning = 2,
+        Error = 3
+    }
+
+    public class ProcessResult
+    {
+        public XiapSeverityLevel Severity { get; set; }
+        public string MessageTitle { get; set; }
+        public string Message { get; set; }
+
+        public override string ToString()
+        {
+            return string.Format("{0}: {1}", MessageTitle, Message);
+        }
+    }
+
+    public class ProcessResultsCollection
+    {
+        private readonly List<ProcessResult> results = new List<ProcessResult>();
+
+        public IEnumerable<ProcessResult> Results => results;
+
+        /// <summary>The highest severity of the results, None when there are none.</summary>
+        public XiapSeverityLevel MaximumSeverity => results.Count == 0 ? XiapSeverityLevel.None : results.Max(r => r.Severity);
+
+        public void Add(ProcessResult result)
+        {
+            results.Add(result);
+        }
+    }
+
+    public class ProcessException : Exception
+    {
+        public ProcessException(ProcessResultsCollection errors)
+            : base(string.Join("; ", errors.Results.Select(r => r.ToString())))
+        {
+            Errors = errors;
+        }
+
+        public ProcessResultsCollection Errors { get; }
+    }
+
+    /// <summary>How much validation a processing step runs.</summary>
+    public class ValidationLevel
+    {
+        private ValidationLevel()
+        {
+        }
+
+        public static ValidationLevel None()
+        {
+            return new ValidationLevel();
+        }
+    }
+}
