@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using TeldeLix.ComponentPath;
+using Xiap.Framework;
 using Xiap.Framework.DataMapping;
 using Xiap.Framework.DataMapping.ComponentPath;
 using Xiap.StandIn;

@@ -1,6 +1,5 @@
-// Stand-in for the platform's claims: claim headers and details, write-back (ECF) claim headers,
-// documents and their access parties, claim documents, and the business transactions and query
-// that create and read them. All are records of the store.
+// Stand-in for the platform's claims: write-back (ECF) claim headers, documents and their access
+// parties, claim documents, and the business transactions that create them. Records of the store.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,25 +14,6 @@ using Xiap.StandIn;
 
 namespace Xiap.Claims.BusinessComponent
 {
-    [DataContract(Namespace = "")]
-    public class ClaimHeader
-    {
-        [DataMember] public long ClaimHeaderID { get; set; }
-        [DataMember] public string ClaimReference { get; set; }
-        /// <summary>The unique claim reference (UCR).</summary>
-        [DataMember] public string InsuranceMarketClaimHeaderReference { get; set; }
-
-        public IEnumerable<WriteBackClaimHeader> WriteBackClaimHeaders => Store.Current.WriteBackClaimHeaders.Where(w => w.ClaimHeaderID == ClaimHeaderID).ToList();
-    }
-
-    [DataContract(Namespace = "")]
-    public class ClaimDetail
-    {
-        [DataMember] public long ClaimDetailID { get; set; }
-        [DataMember] public long ClaimHeaderID { get; set; }
-        [DataMember] public string ClaimDetailReference { get; set; }
-    }
-
     [DataContract(Namespace = "")]
     public class WriteBackClaimHeader
     {
@@ -92,50 +72,6 @@ namespace Xiap.Claims.BusinessComponent
         public ClaimDocument(Document record)
             : base(record)
         {
-        }
-    }
-
-    public interface IClaimsQuery
-    {
-        string GetClaimDetailReference(long claimDetailID);
-
-        /// <summary>The claim with that unique claim reference, or null.</summary>
-        ClaimHeader GetClaimHeaderByUCR(string ucr);
-
-        /// <summary>The control log of the claim's document for the write-back document, or null.</summary>
-        DocumentControlLog LoadDocumentControlLogForWritebackDocument(long claimHeaderID, long writeBackDocumentID);
-
-        /// <summary>The write-back documents of the policy with that unique market reference.</summary>
-        IEnumerable<WriteBackDocument> GetWriteBackPolicyDocuments(string umr);
-    }
-
-    [StandInFor(typeof(IClaimsQuery))]
-    public class ClaimsQuery : IClaimsQuery
-    {
-        public string GetClaimDetailReference(long claimDetailID)
-        {
-            var detail = Store.Current.ClaimDetails.FirstOrDefault(d => d.ClaimDetailID == claimDetailID);
-            if (detail == null)
-            {
-                throw new InvalidOperationException(string.Format("No claim detail {0}", claimDetailID));
-            }
-
-            return detail.ClaimDetailReference;
-        }
-
-        public ClaimHeader GetClaimHeaderByUCR(string ucr)
-        {
-            return Store.Current.ClaimHeaders.FirstOrDefault(c => c.InsuranceMarketClaimHeaderReference == ucr);
-        }
-
-        public DocumentControlLog LoadDocumentControlLogForWritebackDocument(long claimHeaderID, long writeBackDocumentID)
-        {
-            return Store.Current.DocumentControlLogs.FirstOrDefault(l => l.Document != null && l.Document.ClaimHeaderID == claimHeaderID && l.Document.WriteBackDocumentID == writeBackDocumentID);
-        }
-
-        public IEnumerable<WriteBackDocument> GetWriteBackPolicyDocuments(string umr)
-        {
-            return Store.Current.WriteBackDocuments.Where(d => d.UniqueMarketReference == umr).ToList();
         }
     }
 }
@@ -257,33 +193,6 @@ namespace Xiap.Claims.BusinessTransaction
         protected override void Discard()
         {
             document.NewAccessParties.Clear();
-        }
-    }
-
-    public static class ClaimsBusinessTransactionFactory
-    {
-        /// <summary>A transaction creating a document of the claim from the product document.</summary>
-        public static IBusinessTransaction CreateDocument(string claimReference, bool isProduced, string productDocumentReference)
-        {
-            var claim = Store.Current.ClaimHeaders.FirstOrDefault(c => c.ClaimReference == claimReference);
-            if (claim == null)
-            {
-                throw new InvalidOperationException(string.Format("No claim {0}", claimReference));
-            }
-
-            var record = new Document { DocumentID = Store.Current.NextId(), ClaimHeaderID = claim.ClaimHeaderID, ProductDocumentID = ProductDocuments.Find(productDocumentReference) };
-            return new DocumentTransaction(new ClaimDocument(record));
-        }
-
-        public static IBusinessTransaction CreateWritebackDocumentAccessParties(long writeBackDocumentID)
-        {
-            var document = Store.Current.WriteBackDocuments.FirstOrDefault(d => d.WriteBackDocumentID == writeBackDocumentID);
-            if (document == null)
-            {
-                throw new InvalidOperationException(string.Format("No write-back document {0}", writeBackDocumentID));
-            }
-
-            return new CreateWritebackDocumentAccessParties(document);
         }
     }
 }

@@ -1,8 +1,8 @@
-// Stand-in for the platform's business transactions: a unit of work on the store's records.
-// Complete() writes the work to the store (or throws ProcessException when its validation finds
-// errors); Cancel() discards it and is harmless after Complete() or when called twice. Work
-// completed inside an ambient System.Transactions scope is undone when that scope does not
-// complete.
+// Stand-in for the platform's business transactions: a unit of work on the store's records,
+// and the factory that makes one by its type name. Complete() writes the work to the store (or
+// throws ProcessException when its validation finds errors); Cancel() discards it and is harmless
+// after Complete() or when called twice. Work completed inside an ambient System.Transactions
+// scope is undone when that scope does not complete.
 using System;
 using System.Collections.Generic;
 using System.Transactions;
@@ -19,6 +19,20 @@ namespace Xiap.Framework.BusinessTransaction
         TransactionContext Context { get; }
         void Complete();
         void Cancel();
+    }
+
+    public static class BusinessTransactionFactory
+    {
+        public static IBusinessTransaction GetBusinessTransactionByName(string typeName, string[] parameters)
+        {
+            switch (typeName)
+            {
+                case "Framework.DecisionTable":
+                    return new Common.DecisionTable.DecisionTableTransaction(parameters);
+                default:
+                    throw new InvalidOperationException(string.Format("No business transaction is named '{0}'", typeName));
+            }
+        }
     }
 
     public class TransactionContext
@@ -115,15 +129,9 @@ namespace Xiap.Framework.BusinessTransaction
     /// Undoes store writes made inside an ambient transaction that does not complete: the store as
     /// it was before the first write in that transaction is put back.
     /// </summary>
-    internal class AmbientUndo : IEnlistmentNotification
+    internal static class AmbientUndo
     {
         [ThreadStatic] private static Transaction enlistedIn;
-        private readonly Store before;
-
-        private AmbientUndo(Store before)
-        {
-            this.before = before;
-        }
 
         public static void Enlist(Store store)
         {
@@ -134,29 +142,8 @@ namespace Xiap.Framework.BusinessTransaction
             }
 
             enlistedIn = ambient;
-            ambient.EnlistVolatile(new AmbientUndo(store.Copy()), EnlistmentOptions.None);
-        }
-
-        public void Prepare(PreparingEnlistment preparingEnlistment)
-        {
-            preparingEnlistment.Prepared();
-        }
-
-        public void Commit(Enlistment enlistment)
-        {
-            enlistment.Done();
-        }
-
-        public void Rollback(Enlistment enlistment)
-        {
-            Store.Current.RestoreFrom(before);
-            Store.Commit();
-            enlistment.Done();
-        }
-
-        public void InDoubt(Enlistment enlistment)
-        {
-            enlistment.Done();
+            Store before = store.Copy();
+            StoreTransaction.OnRollback(() => Store.Current.RestoreFrom(before));
         }
     }
 }

@@ -20,12 +20,6 @@ namespace Xiap.Framework.DataMapping.ComponentPath
         OriginalOnly = 1
     }
 
-    public enum RetrievalType
-    {
-        SingleNode = 0,
-        ReturnHierarchy = 1
-    }
-
     public enum LookupMode
     {
         UseNewTransaction = 0,

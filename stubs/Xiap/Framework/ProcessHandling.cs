@@ -1,5 +1,5 @@
-// Stand-in for the platform's process results: the messages a business transaction's
-// processing and validation produce, with their severities.
+// Stand-in for the platform's process results: the messages a platform process or a business
+// transaction's validation adds for its caller, with their severities.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,13 +17,21 @@ namespace Xiap.Framework.ProcessHandling
 
     public class ProcessResult
     {
-        public XiapSeverityLevel Severity { get; set; }
-        public string MessageTitle { get; set; }
-        public string Message { get; set; }
+        public ProcessResult(string messageTitle, string message)
+        {
+            MessageTitle = messageTitle;
+            Message = message;
+        }
+
+        public string MessageTitle { get; }
+
+        public string Message { get; }
+
+        public XiapSeverityLevel Severity { get; set; } = XiapSeverityLevel.Error;
 
         public override string ToString()
         {
-            return string.Format("{0}: {1}", MessageTitle, Message);
+            return MessageTitle + ": " + Message;
         }
     }
 

@@ -1,41 +1,78 @@
-// Stand-in for the platform's metadata entity context: query sets over the store's records.
-// Include(path) is accepted for any path: navigation properties are always computed.
+// Stand-in for the platform's metadata entities: market member companies, accounting company
+// versions and their currencies, product claim definitions, static value names and renewal
+// requests, records of the store, and queryable views of the batch records (the same records
+// IMetadataQuery and BatchControl read and write).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
-using Xiap.Metadata.Data;
 using Xiap.StandIn;
 
 namespace Xiap.Metadata.BusinessComponent
 {
-    public class EntitySet<T> : IQueryable<T>
+    /// <summary>The name of a static value: Code within the value set SetCode, in a language.</summary>
+    public class StaticValueName
     {
-        private readonly IQueryable<T> records;
-
-        public EntitySet(IEnumerable<T> records)
-        {
-            this.records = records.AsQueryable();
-        }
-
-        public EntitySet<T> Include(string path)
-        {
-            return this;
-        }
-
-        public Type ElementType => records.ElementType;
-        public Expression Expression => records.Expression;
-        public IQueryProvider Provider => records.Provider;
-        public IEnumerator<T> GetEnumerator() => records.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public int SetCode { get; set; }
+        public short Code { get; set; }
+        public short LanguageID { get; set; }
+        public string Mnemonic { get; set; }
+        public string LongDescription { get; set; }
     }
 
-    public class MetadataEntities : IDisposable
+    public class InsuranceMarketMemberCompany
     {
-        public EntitySet<DocumentControlLog> DocumentControlLog => new EntitySet<DocumentControlLog>(Store.Current.DocumentControlLogs);
+        public long InsuranceMarketMemberCompanyID { get; set; }
+        public string Code { get; set; }
+        public long? AccCompanyVersionIDValue { get; set; }
 
-        public EntitySet<LedgerAccountDocumentAttachment> LedgerAccountDocumentAttachment => new EntitySet<LedgerAccountDocumentAttachment>(Store.Current.LedgerAccountDocumentAttachments);
+        public AccCompanyVersion AccCompanyVersion
+        {
+            get { return Store.Current.AccCompanyVersions.FirstOrDefault(v => v.AccCompanyVersionID == AccCompanyVersionIDValue); }
+        }
+    }
+
+    public class AccCompanyVersion
+    {
+        public long AccCompanyVersionID { get; set; }
+        public string AccCompanyCode { get; set; }
+        public DateTime? VersionStartDate { get; set; }
+        public DateTime? VersionEndDate { get; set; }
+    }
+
+    /// <summary>The decimal places of a currency for an accounting company version.</summary>
+    public class AccCompanyCurrency
+    {
+        public long AccCompanyVersionID { get; set; }
+        public string CurrencyCode { get; set; }
+        public short DecimalPlaces { get; set; }
+    }
+
+    public class ProductClaimDefinition
+    {
+        public long ProductClaimDefinitionID { get; set; }
+        public long ProductVersionID { get; set; }
+        public byte? ReserveAmountMaximumNumberOfDecimalPlaces { get; set; }
+    }
+
+    public partial class MetadataEntities : IDisposable
+    {
+        public EntityQuery<BatchControlLog> BatchControlLog => new EntityQuery<BatchControlLog>(Store.Current.BatchControlLogs);
+
+        public IQueryable<StaticValueName> StaticValueNames => Store.Current.StaticValueNames.AsQueryable();
+
+        public IEnumerable<InsuranceMarketMemberCompany> InsuranceMarketMemberCompany => Store.Current.InsuranceMarketMemberCompanies;
+
+        /// <summary>The claim definition of the product version; throws when it has none.</summary>
+        public ProductClaimDefinition GetProductClaimDefinition(long claimProductVersionID)
+        {
+            var definition = Store.Current.ProductClaimDefinitions.FirstOrDefault(d => d.ProductVersionID == claimProductVersionID);
+            if (definition == null)
+            {
+                throw new InvalidOperationException(string.Format("Product version {0} has no claim definition", claimProductVersionID));
+            }
+
+            return definition;
+        }
 
         public void Dispose()
         {
@@ -47,6 +84,50 @@ namespace Xiap.Metadata.BusinessComponent
         public static MetadataEntities GetMetadataEntities()
         {
             return new MetadataEntities();
+        }
+    }
+
+    /// <summary>One renewal request of a renewal batch, with its progress.</summary>
+    public class RenewalControlLog
+    {
+        public long RenewalControlLogID { get; set; }
+        public long BatchControlLogID { get; set; }
+        public long? SourceHeaderID { get; set; }
+        public short? SourceUnderwritingStage { get; set; }
+        public short? AutomaticRenewalStatus { get; set; }
+        public short? CompletionStatus { get; set; }
+        public short? TargetUnderwritingStage { get; set; }
+        public long? TargetHeaderID { get; set; }
+
+        public BatchControlLog BatchControlLog
+        {
+            get { return Store.Current.BatchControlLogs.FirstOrDefault(b => b.BatchControlLogID == BatchControlLogID); }
+        }
+    }
+}
+
+namespace Xiap.Framework.Utils
+{
+    using Xiap.Metadata.BusinessComponent;
+
+    public static class CurrencyUtils
+    {
+        /// <summary>The currency's decimal places for the accounting company's version in force at the date; throws when there is none.</summary>
+        public static int GetDecimalPlacesForCurrency(string accCompanyCode, DateTime date, string currencyCode)
+        {
+            var store = Store.Current;
+            var places = from version in store.AccCompanyVersions
+                         where version.AccCompanyCode == accCompanyCode
+                               && (version.VersionStartDate ?? DateTime.MinValue) <= date && date <= (version.VersionEndDate ?? DateTime.MaxValue)
+                         join currency in store.AccCompanyCurrencies on version.AccCompanyVersionID equals currency.AccCompanyVersionID
+                         where currency.CurrencyCode == currencyCode
+                         select (int)currency.DecimalPlaces;
+            if (!places.Any())
+            {
+                throw new InvalidOperationException(string.Format("Currency {0} is not set up for accounting company {1} on {2:d}", currencyCode, accCompanyCode, date));
+            }
+
+            return places.First();
         }
     }
 }
