@@ -1,10 +1,11 @@
 // Stand-in for the platform's accounts entities: ledger accounts of member companies and the
 // ledger items posted to them, records of the store, with the queries and the default ledger
-// account process the underwriting policy service calls.
+// account process the underwriting policy service calls, and the statement runs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xiap.Framework;
+using Xiap.Framework.Common.Statements;
 using Xiap.Framework.Common.Statistics;
 using Xiap.Framework.ProcessHandling;
 using Xiap.Metadata.Data.Enums;
@@ -19,6 +20,19 @@ namespace Xiap.Accounts.BusinessComponent
 
         /// <summary>The member name the account is kept for; null for every name of the company.</summary>
         public string InsuranceMarketMemberName { get; set; }
+
+        public string AccCompanyCode { get; set; }
+        public string LedgerAccountCode { get; set; }
+        public bool IsRevenueAccount { get; set; }
+        public bool IsRetainedEarningsAccount { get; set; }
+        public int? BroughtForwardPeriod { get; set; }
+        public decimal BroughtForwardBalance { get; set; }
+
+        /// <summary>The sum of the account's ledger postings up to and including the period (yyyymm).</summary>
+        public decimal BalanceAt(int period)
+        {
+            return Store.Current.LedgerPostings.Where(p => p.LedgerAccountID == LedgerAccountID && p.Period <= period).Sum(p => p.Amount);
+        }
     }
 
     public class LedgerItem
@@ -60,6 +74,9 @@ namespace Xiap.Accounts.BusinessComponent
         /// policy for that treaty account period.
         /// </summary>
         IEnumerable<LedgerItem> GetLedgerItemsForStatisticsReversal(long ledgerAccountID, string accountingCurrencyCode, string originalCurrencyCode, string headerReference, short treatyAccountPeriodYear, short treatyAccountPeriodFrequency, short treatyAccountPeriodOrdinal, long headerVersionID);
+
+        /// <summary>Every statement run, latest first.</summary>
+        List<StatementRunItem> GetStatementRuns();
     }
 
     [StandInFor(typeof(IAccountEntities), "IAccountEntities")]
@@ -93,6 +110,12 @@ namespace Xiap.Accounts.BusinessComponent
                              && li.TreatyAccountPeriodOrdinal == treatyAccountPeriodOrdinal
                              && li.CurrentOpenAmountAccounting.GetValueOrDefault() != 0)
                 .ToList();
+        }
+
+        public List<StatementRunItem> GetStatementRuns()
+        {
+            return Store.Current.StatementRuns.OrderByDescending(r => r.StatementRunDate).ThenByDescending(r => r.StatementRunID)
+                .Select(r => new StatementRunItem { StatementRunID = r.StatementRunID, StatementTypeCode = r.StatementTypeCode, LastRunDate = r.StatementRunDate, Status = (StaticValues.StatementRunStatus)r.Status }).ToList();
         }
 
         public void Dispose()

@@ -73,6 +73,9 @@ namespace Xiap.Claims.BusinessComponent
 
         /// <summary>The write-back documents of the policy with that unique market reference.</summary>
         IEnumerable<WriteBackDocument> GetWriteBackPolicyDocuments(string umr);
+
+        /// <summary>The claim reference of the claim header, or null when there is none.</summary>
+        string GetClaimHeaderReference(long claimHeaderID);
     }
 
     [StandInFor(typeof(IClaimsQuery))]
@@ -107,6 +110,11 @@ namespace Xiap.Claims.BusinessComponent
         public IEnumerable<WriteBackDocument> GetWriteBackPolicyDocuments(string umr)
         {
             return Store.Current.WriteBackDocuments.Where(d => d.UniqueMarketReference == umr).ToList();
+        }
+
+        public string GetClaimHeaderReference(long claimHeaderID)
+        {
+            return Store.Current.ClaimHeaders.Where(h => h.ClaimHeaderID == claimHeaderID).Select(h => h.ClaimReference).FirstOrDefault();
         }
     }
 }

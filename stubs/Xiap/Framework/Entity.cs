@@ -293,7 +293,7 @@ namespace Xiap.Framework.Entity
                 {
                     if (!component.Values.TryGetValue(property, out string value) || string.IsNullOrEmpty(value))
                     {
-                        results.Add(new ProcessResult(component.ComponentType, string.Format("{0} is required", property)));
+                        results.Add(new ProcessResult(component.ComponentType, string.Format("{0} is required", property)) { Severity = XiapSeverityLevel.Error });
                     }
                 }
             }

@@ -1,5 +1,5 @@
-// Stand-in for the platform's process results: the messages a platform process or a business
-// transaction's validation adds for its caller, with their severities.
+// Stand-in for the platform's process results: the messages a business transaction's
+// processing and validation produce, with their severities.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,23 +15,50 @@ namespace Xiap.Framework.ProcessHandling
         Error = 3
     }
 
+    /// <summary>The severity a platform process gives a result; a validation failure is an error.</summary>
+    public enum ErrorSeverity
+    {
+        Information = 1,
+        Warning = 2,
+        Validation = 3
+    }
+
+    public enum ProcessInvocationPoint
+    {
+        Invocation = 1
+    }
+
     public class ProcessResult
     {
+        public ProcessResult()
+        {
+        }
+
         public ProcessResult(string messageTitle, string message)
         {
             MessageTitle = messageTitle;
             Message = message;
         }
 
-        public string MessageTitle { get; }
+        /// <summary>A result on the component: the message of the key, filled from the arguments.</summary>
+        public ProcessResult(object component, object field, ErrorSeverity severity, string key, params object[] args)
+        {
+            Component = component;
+            Key = key;
+            Severity = (XiapSeverityLevel)severity;
+            MessageTitle = key;
+            Message = Messages.MessageServiceFactory.GetMessageBody(key, args);
+        }
 
-        public string Message { get; }
-
-        public XiapSeverityLevel Severity { get; set; } = XiapSeverityLevel.Error;
+        public object Component { get; }
+        public string Key { get; }
+        public XiapSeverityLevel Severity { get; set; }
+        public string MessageTitle { get; set; }
+        public string Message { get; set; }
 
         public override string ToString()
         {
-            return MessageTitle + ": " + Message;
+            return string.Format("{0}: {1}", MessageTitle, Message);
         }
     }
 
@@ -45,6 +72,11 @@ namespace Xiap.Framework.ProcessHandling
         public XiapSeverityLevel MaximumSeverity => results.Count == 0 ? XiapSeverityLevel.None : results.Max(r => r.Severity);
 
         public void Add(ProcessResult result)
+        {
+            results.Add(result);
+        }
+
+        public void Add(string key, ProcessInvocationPoint invocationPoint, ProcessResult result)
         {
             results.Add(result);
         }

@@ -230,6 +230,7 @@ namespace Xiap.InsuranceDirectory.BusinessComponent
         public string LegalName { get; set; }
         public string InsuranceMarketIdentifierMain { get; set; }
         public string InsuranceMarketIdentifierAlternative { get; set; }
+        public string DUNSNumber { get; set; }
 
         public void UpdateData(CompanyDetailData data, bool ignoreNull)
         {

@@ -1,7 +1,7 @@
 // Stand-in for the platform's metadata entities: market member companies, accounting company
-// versions and their currencies, product claim definitions, static value names and renewal
-// requests, records of the store, and queryable views of the batch records (the same records
-// IMetadataQuery and BatchControl read and write).
+// versions and their currencies, product claim definitions, static value names, users (the
+// store's users) and renewal requests, records of the store, and queryable views of the batch
+// records (the same records IMetadataQuery and BatchControl read and write).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +24,7 @@ namespace Xiap.Metadata.BusinessComponent
         public long InsuranceMarketMemberCompanyID { get; set; }
         public string Code { get; set; }
         public long? AccCompanyVersionIDValue { get; set; }
+        public string BrokerNumber { get; set; }
 
         public AccCompanyVersion AccCompanyVersion
         {
@@ -54,9 +55,22 @@ namespace Xiap.Metadata.BusinessComponent
         public byte? ReserveAmountMaximumNumberOfDecimalPlaces { get; set; }
     }
 
+    public class User
+    {
+        public long UserID { get; set; }
+        public string Forename { get; set; }
+        public string Surname { get; set; }
+    }
+
     public partial class MetadataEntities : IDisposable
     {
         public EntityQuery<BatchControlLog> BatchControlLog => new EntityQuery<BatchControlLog>(Store.Current.BatchControlLogs);
+
+        public List<User> GetUsersByUserId(List<long> userIds)
+        {
+            return Store.Current.Users.Where(u => userIds.Contains(u.UserID))
+                .Select(u => new User { UserID = u.UserID, Forename = u.Forename, Surname = u.Surname }).ToList();
+        }
 
         public IQueryable<StaticValueName> StaticValueNames => Store.Current.StaticValueNames.AsQueryable();
 
@@ -76,6 +90,15 @@ namespace Xiap.Metadata.BusinessComponent
 
         public void Dispose()
         {
+        }
+    }
+
+    public static class StaticValueCache
+    {
+        /// <summary>The names (every language) of the static value set.</summary>
+        public static IEnumerable<StaticValueName> StaticValueNames(int setCode)
+        {
+            return Store.Current.StaticValueNames.Where(n => n.SetCode == setCode).ToList();
         }
     }
 

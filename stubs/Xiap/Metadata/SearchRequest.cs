@@ -69,6 +69,9 @@ namespace Xiap.Metadata.BusinessComponent
 
         /// <summary>The transaction type, or null when it does not exist.</summary>
         TransactionType GetTransactionType(string code);
+
+        /// <summary>The member company whose code is the syndicate, or null.</summary>
+        InsuranceMarketMemberCompany GetInsuranceMarketMemberCompany(string syndicate);
     }
 
     [StandInFor(typeof(IMetadataQuery))]
@@ -92,6 +95,11 @@ namespace Xiap.Metadata.BusinessComponent
         public TransactionType GetTransactionType(string code)
         {
             return Store.Current.TransactionTypes.FirstOrDefault(t => t.Code == code);
+        }
+
+        public InsuranceMarketMemberCompany GetInsuranceMarketMemberCompany(string syndicate)
+        {
+            return Store.Current.InsuranceMarketMemberCompanies.FirstOrDefault(c => c.Code == syndicate);
         }
     }
 }

@@ -2,6 +2,10 @@
 -- Every schema (Uw, Claims, Code, ...) is the same SQLite file, so a table is named once.
 CREATE TABLE IF NOT EXISTS StandInSchemaVersion (Version INTEGER);
 
+-- Accounting: GL extract holding tables (FindUnpostedExtractsForPreviousPeriods).
+CREATE TABLE IF NOT EXISTS GLExtractHoldingHeader (GLExtractHoldingHeaderID INTEGER PRIMARY KEY, AccCompanyCode NVARCHAR(20), RunPeriod INT);
+CREATE TABLE IF NOT EXISTS GLExtractHoldingDetail (GLExtractHoldingHeaderID INTEGER, IsPostedToGL BIT);
+
 -- Claims: claim headers and details, detail types, write-back responses, name involvements, and
 -- the policy headers claims point at (Uw.Header, in the underwriting policy block below).
 CREATE TABLE IF NOT EXISTS ClaimHeader (ClaimHeaderID INTEGER PRIMARY KEY, ClaimReference TEXT, InsuranceMarketClaimHeaderReference TEXT, PolicyHeaderID INTEGER);

@@ -16,6 +16,12 @@ namespace Xiap.UW.BusinessComponent
         /// <summary>The header with that reference, or null.</summary>
         Header GetHeader(string headerReference);
 
+        /// <summary>The reference of the header, or null when there is none.</summary>
+        string GetPolicyReference(long headerID);
+
+        /// <summary>The stage of the header with the reference; 0 when there is none.</summary>
+        short? GetUnderwritingStage(string headerReference);
+
         /// <summary>The RI attachments of the outwards policy (attached to any of its header versions).</summary>
         IEnumerable<RIAttachment> GetRiAttachmentForOutwardPolicy(long outwardsHeaderID);
 
@@ -53,6 +59,17 @@ namespace Xiap.UW.BusinessComponent
         public Header GetHeader(string headerReference)
         {
             return Store.Current.Headers.FirstOrDefault(h => h.HeaderReference == headerReference);
+        }
+
+        public string GetPolicyReference(long headerID)
+        {
+            return Store.Current.Headers.Where(h => h.HeaderID == headerID).Select(h => h.HeaderReference).FirstOrDefault();
+        }
+
+        public short? GetUnderwritingStage(string headerReference)
+        {
+            var header = GetHeader(headerReference);
+            return header == null ? (short)0 : header.UnderwritingStage;
         }
 
         public IEnumerable<RIAttachment> GetRiAttachmentForOutwardPolicy(long outwardsHeaderID)
