@@ -1,8 +1,8 @@
-// Stand-in for the platform's business transactions: a unit of work on the store's records.
-// Complete() writes the work to the store (or throws ProcessException when its validation finds
-// errors); Cancel() discards it and is harmless after Complete() or when called twice. Work
-// completed inside an ambient System.Transactions scope is undone when that scope does not
-// complete. The factory makes a transaction by its type name.
+// Stand-in for the platform's business transactions: a unit of work on the store's records,
+// and the factory that makes one by its type name. Complete() writes the work to the store (or
+// throws ProcessException when its validation finds errors); Cancel() discards it and is harmless
+// after Complete() or when called twice. Work completed inside an ambient System.Transactions
+// scope is undone when that scope does not complete.
 using System;
 using System.Collections.Generic;
 using System.Transactions;
@@ -14,6 +14,9 @@ namespace Xiap.Framework.BusinessTransaction
     public interface IBusinessTransaction
     {
         object Component { get; }
+        string Reference { get; }
+        ProcessResultsCollection Results { get; }
+        TransactionContext Context { get; }
         void Complete();
         void Cancel();
     }
@@ -101,7 +104,16 @@ namespace Xiap.Framework.BusinessTransaction
 
         public void Cancel()
         {
-            cancelled = !completed;
+            if (!completed && !cancelled)
+            {
+                cancelled = true;
+                Discard();
+            }
+        }
+
+        /// <summary>Drops the work of a cancelled transaction.</summary>
+        protected virtual void Discard()
+        {
         }
 
         /// <summary>Adds a result for each rule the work breaks.</summary>
@@ -117,15 +129,9 @@ namespace Xiap.Framework.BusinessTransaction
     /// Undoes store writes made inside an ambient transaction that does not complete: the store as
     /// it was before the first write in that transaction is put back.
     /// </summary>
-    internal class AmbientUndo : IEnlistmentNotification
+    internal static class AmbientUndo
     {
         [ThreadStatic] private static Transaction enlistedIn;
-        private readonly Store before;
-
-        private AmbientUndo(Store before)
-        {
-            this.before = before;
-        }
 
         public static void Enlist(Store store)
         {
@@ -136,29 +142,8 @@ namespace Xiap.Framework.BusinessTransaction
             }
 
             enlistedIn = ambient;
-            ambient.EnlistVolatile(new AmbientUndo(store.Copy()), EnlistmentOptions.None);
-        }
-
-        public void Prepare(PreparingEnlistment preparingEnlistment)
-        {
-            preparingEnlistment.Prepared();
-        }
-
-        public void Commit(Enlistment enlistment)
-        {
-            enlistment.Done();
-        }
-
-        public void Rollback(Enlistment enlistment)
-        {
-            Store.Current.RestoreFrom(before);
-            Store.Commit();
-            enlistment.Done();
-        }
-
-        public void InDoubt(Enlistment enlistment)
-        {
-            enlistment.Done();
+            Store before = store.Copy();
+            StoreTransaction.OnRollback(() => Store.Current.RestoreFrom(before));
         }
     }
 }

@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Linq;
 using Xiap.Framework.BusinessTransaction;
 using Xiap.Framework.Metadata;
+using Xiap.Framework.ProcessHandling;
 using Xiap.StandIn;
 
 namespace Xiap.Framework.Common.DecisionTable
@@ -199,6 +200,13 @@ namespace Xiap.Framework.Common.DecisionTable
         }
 
         public object Component => component;
+
+        /// <summary>An evaluation is not kept, so it has no reference.</summary>
+        public string Reference => null;
+
+        public ProcessResultsCollection Results { get; } = new ProcessResultsCollection();
+
+        public TransactionContext Context { get; } = new TransactionContext(Guid.NewGuid().ToString());
 
         public void Complete()
         {

@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Xiap.Framework;
+using Xiap.Framework.Data.InsuranceDirectory;
 using Xiap.InsuranceDirectory.BusinessComponent;
 using Xiap.StandIn;
 
@@ -19,6 +20,7 @@ namespace Xiap.Framework.Data.InsuranceDirectory
         string LegalName { get; }
         string InsuranceMarketIdentifierMain { get; }
         string InsuranceMarketIdentifierAlternative { get; }
+        string DUNSNumber { get; }
     }
 
     public interface IInsuranceDirectoryService
@@ -58,6 +60,9 @@ namespace Xiap.InsuranceDirectory.BusinessComponent
 
         /// <summary>The name whose latest company version carries both market identifiers, or null when there is none.</summary>
         Name GetNameForMarketIdentifiers(string insuranceMarketIdentifierMain, string insuranceMarketIdentifierAlternative);
+
+        /// <summary>The latest company detail whose main market identifier is the broker number, or null.</summary>
+        ICompany GetCompanyForMemberCompany(string brokerNumber);
     }
 
     [StandInFor(typeof(IInsuranceDirectoryQuery))]
@@ -78,6 +83,11 @@ namespace Xiap.InsuranceDirectory.BusinessComponent
             var company = Store.Current.CompanyDetailVersions.FirstOrDefault(c => c.IsLatestVersion
                 && c.InsuranceMarketIdentifierMain == insuranceMarketIdentifierMain && c.InsuranceMarketIdentifierAlternative == insuranceMarketIdentifierAlternative);
             return company == null ? null : Store.Current.Names.FirstOrDefault(n => n.NameID == company.NameID);
+        }
+
+        public ICompany GetCompanyForMemberCompany(string brokerNumber)
+        {
+            return Store.Current.CompanyDetailVersions.FirstOrDefault(c => c.IsLatestVersion && c.InsuranceMarketIdentifierMain == brokerNumber);
         }
     }
 }

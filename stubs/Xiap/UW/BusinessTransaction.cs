@@ -6,6 +6,8 @@
 using System;
 using System.Linq;
 using Xiap.Framework.BusinessTransaction;
+using Xiap.Framework.DPService;
+using Xiap.Metadata.Data;
 using Xiap.Framework.ProcessHandling;
 using Xiap.Metadata.Data.Enums;
 using Xiap.StandIn;
@@ -17,7 +19,6 @@ namespace Xiap.UW.BusinessTransaction
     {
         Header Header { get; }
         UWContext UWContext { get; }
-        ProcessResultsCollection Results { get; }
     }
 
     public class UWContext
@@ -27,6 +28,19 @@ namespace Xiap.UW.BusinessTransaction
 
     public static class UWBusinessTransactionFactory
     {
+        /// <summary>A transaction creating a document of the policy from the product document.</summary>
+        public static IBusinessTransaction CreateDocument(string headerReference, bool isProduced, string productDocumentReference, long? headerVersionId, long? sectionId)
+        {
+            var header = Store.Current.Headers.FirstOrDefault(h => h.HeaderReference == headerReference);
+            if (header == null)
+            {
+                throw new InvalidOperationException(string.Format("No policy {0}", headerReference));
+            }
+
+            var record = new Document { DocumentID = Store.Current.NextId(), HeaderID = header.HeaderID, ProductDocumentID = ProductDocuments.Find(productDocumentReference) };
+            return new DocumentTransaction(new UwDocument(record));
+        }
+
         public static IUWBusinessTransaction AmendSubmission(string headerReference, bool option)
         {
             return new AmendHeaderTransaction(Find(headerReference, StaticValues.UnderwritingStage.Submission));

@@ -94,8 +94,12 @@ namespace Xiap.UW.BusinessComponent
         public short? InwardsHeaderCategory { get; set; }
         public short? OutwardsHeaderCategory { get; set; }
         public short? LineslipBinderEarningMethod { get; set; }
+        public string HeaderTitle { get; set; }
+        public bool? IsLDRProcessingActive { get; set; }
 
         public Header Header => Store.Current.Headers.FirstOrDefault(h => h.HeaderID == HeaderID);
+
+        public string HeaderReference => Header?.HeaderReference;
     }
 
     public class Terms

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Xiap.Framework;
+using Xiap.Metadata.Data;
 using Xiap.StandIn;
 
 namespace Xiap.UW.BusinessComponent
@@ -14,6 +15,9 @@ namespace Xiap.UW.BusinessComponent
 
         /// <summary>The header with that reference, or null.</summary>
         Header GetHeader(string headerReference);
+
+        /// <summary>The reference of the header, or null when there is none.</summary>
+        string GetPolicyReference(long headerID);
 
         /// <summary>The stage of the header with the reference; 0 when there is none.</summary>
         short? GetUnderwritingStage(string headerReference);
@@ -35,6 +39,12 @@ namespace Xiap.UW.BusinessComponent
         /// sectionDetailID is null, else those of that section detail.
         /// </summary>
         IEnumerable<InstalmentPatternLinkVersion> GetLatestInstalmentPatternLinks(long headerID, long? sectionDetailID);
+
+        /// <summary>The latest version of the policy with that unique market reference; false when there is none.</summary>
+        bool TryWriteBackFindPolicy(string umr, out HeaderVersion headerVersion);
+
+        /// <summary>The control log of the policy document for the write-back document, or null.</summary>
+        DocumentControlLog GetDocumentControlLogByWritebackDocumentID(long writeBackDocumentID);
     }
 
     [StandInFor(typeof(IUnderwritingQuery))]
@@ -49,6 +59,11 @@ namespace Xiap.UW.BusinessComponent
         public Header GetHeader(string headerReference)
         {
             return Store.Current.Headers.FirstOrDefault(h => h.HeaderReference == headerReference);
+        }
+
+        public string GetPolicyReference(long headerID)
+        {
+            return Store.Current.Headers.Where(h => h.HeaderID == headerID).Select(h => h.HeaderReference).FirstOrDefault();
         }
 
         public short? GetUnderwritingStage(string headerReference)
@@ -83,6 +98,18 @@ namespace Xiap.UW.BusinessComponent
                 .Where(v => v.IsLatestVersion == true && v.InstalmentPatternLink != null
                             && v.InstalmentPatternLink.HeaderID == headerID && v.InstalmentPatternLink.SectionDetailID == sectionDetailID)
                 .ToList();
+        }
+
+        public bool TryWriteBackFindPolicy(string umr, out HeaderVersion headerVersion)
+        {
+            var header = Store.Current.Headers.FirstOrDefault(h => !string.IsNullOrEmpty(umr) && h.InsuranceMarketHeaderReference == umr);
+            headerVersion = header?.HeaderVersions.OrderByDescending(v => v.IsLatestVersion == true).ThenByDescending(v => v.HeaderVersionID).FirstOrDefault();
+            return headerVersion != null;
+        }
+
+        public DocumentControlLog GetDocumentControlLogByWritebackDocumentID(long writeBackDocumentID)
+        {
+            return Store.Current.DocumentControlLogs.FirstOrDefault(l => l.Document != null && l.Document.HeaderID != null && l.Document.WriteBackDocumentID == writeBackDocumentID);
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the platform's underwriting data service: header and terms details read from the
 // underwriting records of the store.
+using System.Collections.Generic;
 using System.Linq;
 using Xiap.Framework;
 using Xiap.StandIn;
@@ -17,8 +18,18 @@ namespace Xiap.Framework.Data.Underwriting
         public short? OutwardsHeaderCategory { get; set; }
     }
 
+    public class HeaderVersionListDetail
+    {
+        public long HeaderID { get; set; }
+        public string HeaderReference { get; set; }
+        public string HeaderTitle { get; set; }
+    }
+
     public interface IUnderwritingService
     {
+        /// <summary>One row per known header: its reference and the title of its latest version.</summary>
+        IEnumerable<HeaderVersionListDetail> GetLatestHeaderVersionListDetails(List<long> headerIds);
+
         /// <summary>The terms of the policy, or null.</summary>
         Terms GetPolicyTerms(long headerID);
 
@@ -45,6 +56,12 @@ namespace Xiap.Framework.Data.Underwriting
         public HeaderData GetHeaderDetails(string headerReference)
         {
             return Details(Store.Current.Headers.FirstOrDefault(h => h.HeaderReference == headerReference));
+        }
+
+        public IEnumerable<HeaderVersionListDetail> GetLatestHeaderVersionListDetails(List<long> headerIds)
+        {
+            return Store.Current.Headers.Where(h => headerIds.Contains(h.HeaderID))
+                .Select(h => new HeaderVersionListDetail { HeaderID = h.HeaderID, HeaderReference = h.HeaderReference, HeaderTitle = h.LatestHeaderVersion?.HeaderTitle }).ToList();
         }
 
         private static HeaderData Details(Header header)

@@ -30,7 +30,11 @@ namespace Xiap.Metadata.Data.Enums
             InvoiceExtract = 18,
             OverdueReminder = 19,
             JournalBatchUpload = 20,
-            PayToSchedule = 21
+            PayToSchedule = 21,
+            PeriodEnd = 22,
+            TrialBalance = 23,
+            StatementRun = 24,
+            OutwardStatementRun = 25
         }
 
         public enum BatchStatus : short
