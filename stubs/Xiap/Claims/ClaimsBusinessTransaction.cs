@@ -1,8 +1,11 @@
 // Stand-in for the platform's claim business transactions: a new event on a claim, written to
-// the store by Complete().
+// the store by Complete(), and the factory of these and of the claim document transactions.
 using System;
 using System.Linq;
 using Xiap.Claims.BusinessComponent;
+using Xiap.Framework.BusinessTransaction;
+using Xiap.Framework.DPService;
+using Xiap.Metadata.Data;
 using Xiap.StandIn;
 
 namespace Xiap.Claims.BusinessTransaction
@@ -59,6 +62,30 @@ namespace Xiap.Claims.BusinessTransaction
                 ClaimTransactionHeaderID = claimReferenceOnly ? null : claimTransactionHeaderID,
                 EventTypeCode = eventTypeCode
             });
+        }
+
+        /// <summary>A transaction creating a document of the claim from the product document.</summary>
+        public static IBusinessTransaction CreateDocument(string claimReference, bool isProduced, string productDocumentReference)
+        {
+            var claim = Store.Current.ClaimHeaders.FirstOrDefault(c => c.ClaimReference == claimReference);
+            if (claim == null)
+            {
+                throw new InvalidOperationException(string.Format("No claim {0}", claimReference));
+            }
+
+            var record = new Document { DocumentID = Store.Current.NextId(), ClaimHeaderID = claim.ClaimHeaderID, ProductDocumentID = ProductDocuments.Find(productDocumentReference) };
+            return new DocumentTransaction(new ClaimDocument(record));
+        }
+
+        public static IBusinessTransaction CreateWritebackDocumentAccessParties(long writeBackDocumentID)
+        {
+            var document = Store.Current.WriteBackDocuments.FirstOrDefault(d => d.WriteBackDocumentID == writeBackDocumentID);
+            if (document == null)
+            {
+                throw new InvalidOperationException(string.Format("No write-back document {0}", writeBackDocumentID));
+            }
+
+            return new CreateWritebackDocumentAccessParties(document);
         }
     }
 }

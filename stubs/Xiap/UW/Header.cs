@@ -98,6 +98,8 @@ namespace Xiap.UW.BusinessComponent
         public bool? IsLDRProcessingActive { get; set; }
 
         public Header Header => Store.Current.Headers.FirstOrDefault(h => h.HeaderID == HeaderID);
+
+        public string HeaderReference => Header?.HeaderReference;
     }
 
     public class Terms
