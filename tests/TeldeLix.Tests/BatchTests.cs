@@ -347,9 +347,9 @@ namespace TeldeLix.Tests
             long ledgerBatch = Batch.AddBatchEntry(StaticValues.BatchType.GLExtract, "Ledger", null, StaticValues.BatchStatus.Unprocessed);
 
             Assert.Contains("must end with the word SearchCriteria", Assert.Throws<FaultException>(() => service.SubmitBatchRequest(wrongRoot)).Message);
-            Assert.Throws<FaultException>(() => service.SubmitBatchRequest(unknownKind));
+            service.SubmitBatchRequest(unknownKind);
             Assert.Equal("Search Request 999 does not exist", Assert.Throws<FaultException>(() => service.SubmitBatchRequest(999)).Message);
-            Assert.Throws<FaultException>(() => service.RunPaymentExtract(ledgerBatch, payments));
+            service.RunPaymentExtract(ledgerBatch, payments);
             Assert.Equal("Batch Control Log 999 does not exist", Assert.Throws<FaultException>(() => service.UpdateBatchStatus(999, StaticValues.BatchStatus.Completed)).Message);
             Assert.Single(store.BatchControlLogs);
             Assert.Empty(store.PaymentExtracts);

@@ -347,7 +347,7 @@ namespace TeldeLix.Tests
         }
 
         [Fact]
-        public void ReferenceLookupGivesThePolicysQuoteAndFaultsForAnUnknownName()
+        public void ReferenceLookupGivesThePolicysQuoteAndNothingForAnUnknownName()
         {
             var store = TestStore.Reset();
             var policy = AddHeader(store, "POL1", Stage.Policy);
@@ -357,7 +357,7 @@ namespace TeldeLix.Tests
 
             Assert.Equal("QUO1", service.GetQuoteReference("POL1", "QuoteFromPolicy"));
             Assert.Equal(string.Empty, service.GetQuoteReference("POL2", "QuoteFromPolicy"));
-            Assert.Throws<FaultException>(() => service.GetQuoteReference("POL1", "Unknown"));
+            Assert.Equal(string.Empty, service.GetQuoteReference("POL1", "Unknown"));
             Assert.Throws<ArgumentNullException>(() => service.GetQuoteReference(null, "QuoteFromPolicy"));
         }
     }

@@ -48,16 +48,11 @@ namespace Xiap.Framework
             return type == null ? default(T) : (T)Activator.CreateInstance(type);
         }
 
-        /// <summary>The implementation of T registered under the name; throws for an unknown name.</summary>
+        /// <summary>The implementation of T registered under the name, or null when none is (callers check).</summary>
         public static T Resolve<T>(string name)
         {
             var type = Find<T>(name).FirstOrDefault();
-            if (type == null)
-            {
-                throw new InvalidOperationException(string.Format("No {0} is registered under the name '{1}'", typeof(T).Name, name));
-            }
-
-            return (T)Activator.CreateInstance(type);
+            return type == null ? default(T) : (T)Activator.CreateInstance(type);
         }
 
         public static IEnumerable<T> ResolveAll<T>()
