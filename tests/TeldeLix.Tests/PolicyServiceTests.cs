@@ -67,7 +67,7 @@ namespace TeldeLix.Tests
 
             store.ProductPremiumTransactions.Add(new ProductPremiumTransaction
             {
-                ProductPremiumTransactionID = store.NextId(), ProductVersionID = id,
+                ProductVersionID = id,
                 IsManualPremiumAttachmentAtSectionLevelAllowed = allowedLevel == Level.Section,
                 IsManualPremiumAttachmentAtSectionDetailLevelAllowed = allowedLevel == Level.SectionDetail
             });

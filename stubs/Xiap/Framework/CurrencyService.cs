@@ -10,7 +10,6 @@ namespace Xiap.Framework.Common.CurrencyService
 {
     public class ExchangeRate
     {
-        public long ExchangeRateID { get; set; }
         public string FromCurrencyCode { get; set; }
         public string ToCurrencyCode { get; set; }
         public DateTime EffectiveDate { get; set; }

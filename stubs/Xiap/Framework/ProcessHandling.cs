@@ -10,7 +10,6 @@ namespace Xiap.Framework.ProcessHandling
     public enum XiapSeverityLevel
     {
         None = 0,
-        Information = 1,
         Warning = 2,
         Error = 3
     }
@@ -18,8 +17,6 @@ namespace Xiap.Framework.ProcessHandling
     /// <summary>The severity a platform process gives a result; a validation failure is an error.</summary>
     public enum ErrorSeverity
     {
-        Information = 1,
-        Warning = 2,
         Validation = 3
     }
 

@@ -18,7 +18,6 @@ namespace Xiap.Framework.Common.Statistics
 
     public class StatisticsAmountGroup
     {
-        public long StatisticsAmountGroupID { get; set; }
         public long StatisticsHeaderID { get; set; }
 
         /// <summary>A StaticValues.ExchangeRateOperand value: how the rate turns original into base amounts.</summary>

@@ -95,7 +95,6 @@ namespace Xiap.Metadata.Data
     public class ProductEvent
     {
         [DataMember] public long ProductEventID { get; set; }
-        [DataMember] public string ProductEventReference { get; set; }
     }
 
     public class EntityKeyMember

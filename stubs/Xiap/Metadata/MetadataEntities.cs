@@ -21,7 +21,6 @@ namespace Xiap.Metadata.BusinessComponent
 
     public class InsuranceMarketMemberCompany
     {
-        public long InsuranceMarketMemberCompanyID { get; set; }
         public string Code { get; set; }
         public long? AccCompanyVersionIDValue { get; set; }
         public string BrokerNumber { get; set; }
@@ -50,7 +49,6 @@ namespace Xiap.Metadata.BusinessComponent
 
     public class ProductClaimDefinition
     {
-        public long ProductClaimDefinitionID { get; set; }
         public long ProductVersionID { get; set; }
         public byte? ReserveAmountMaximumNumberOfDecimalPlaces { get; set; }
     }

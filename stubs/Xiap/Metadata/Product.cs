@@ -35,13 +35,11 @@ namespace Xiap.Metadata.BusinessComponent
     {
         public long ProductInstalmentPatternID { get; set; }
         public long ProductVersionID { get; set; }
-        public string InstalmentPatternCode { get; set; }
     }
 
     /// <summary>A premium transaction of a product, with the levels a manual premium attachment is allowed at.</summary>
     public class ProductPremiumTransaction
     {
-        public long ProductPremiumTransactionID { get; set; }
         public long ProductVersionID { get; set; }
         public bool? IsManualPremiumAttachmentAtPolicyLevelAllowed { get; set; }
         public bool? IsManualPremiumAttachmentAtSectionLevelAllowed { get; set; }
