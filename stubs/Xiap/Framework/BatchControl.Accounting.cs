@@ -3,7 +3,6 @@
 // the batch detail updates the statement and period-end processes make.
 using System;
 using System.Linq;
-using Xiap.Metadata.BusinessComponent;
 using Xiap.Metadata.Data.Enums;
 using Xiap.StandIn;
 
@@ -61,29 +60,16 @@ namespace Xiap.Framework.Common
         /// <summary>Sets the batch's status (and completion status when given) and logs the error text, if any.</summary>
         internal static void UpdateBatch(long batchControlLogId, StaticValues.BatchStatus batchStatus, short? completionStatus, string errorText)
         {
-            var store = Store.Current;
             var batch = Batch(batchControlLogId);
-            lock (store)
+            lock (Store.Current)
             {
                 batch.BatchStatus = (short)batchStatus;
                 batch.CompletionStatus = completionStatus ?? batch.CompletionStatus;
-                if (!string.IsNullOrEmpty(errorText))
-                {
-                    var header = batch.BatchErrorLogHeader;
-                    if (header == null)
-                    {
-                        header = new BatchErrorLogHeader { BatchErrorLogHeaderID = store.NextId(), BatchControlLogID = batchControlLogId };
-                        store.BatchErrorLogHeaders.Add(header);
-                    }
+            }
 
-                    store.BatchErrorLogDetails.Add(new BatchErrorLogDetail
-                    {
-                        BatchErrorLogDetailID = store.NextId(),
-                        BatchErrorLogHeaderID = header.BatchErrorLogHeaderID,
-                        MessageLevel = (short)StaticValues.MessageLevel.Error,
-                        Message = errorText
-                    });
-                }
+            if (!string.IsNullOrEmpty(errorText))
+            {
+                AddErrorLogDetail(ErrorLogHeader(batchControlLogId).BatchErrorLogHeaderID, StaticValues.MessageLevel.Error, errorText, null);
             }
 
             Store.Commit();

@@ -22,6 +22,23 @@ namespace Xiap.Framework.Common
             return header.BatchErrorLogHeaderID;
         }
 
+        /// <summary>The batch's error-log header, added when the batch has none yet.</summary>
+        internal static BatchErrorLogHeader ErrorLogHeader(long batchControlLogId)
+        {
+            var store = Store.Current;
+            lock (store)
+            {
+                var header = store.BatchErrorLogHeaders.FirstOrDefault(h => h.BatchControlLogID == batchControlLogId);
+                if (header == null)
+                {
+                    header = new BatchErrorLogHeader { BatchErrorLogHeaderID = store.NextId(), BatchControlLogID = batchControlLogId };
+                    store.BatchErrorLogHeaders.Add(header);
+                }
+
+                return header;
+            }
+        }
+
         /// <summary>Adds a message to an error log; returns the detail's ID.</summary>
         public static long AddErrorLogDetail(long batchErrorLogHeaderId, StaticValues.MessageLevel messageLevel, string message, string messageAlias)
         {

@@ -1,5 +1,4 @@
 // Stand-in for the platform's batch control: a batch entry that comes with its error-log header.
-using Xiap.Metadata.BusinessComponent;
 using Xiap.Metadata.Data.Enums;
 using Xiap.StandIn;
 
@@ -11,12 +10,7 @@ namespace Xiap.Framework.Common
         public static long AddBatchEntryWithErrorLog(short batchType, string description)
         {
             long batchControlLogId = AddBatchEntry((StaticValues.BatchType)batchType, description, null, StaticValues.BatchStatus.Unprocessed);
-            var store = Store.Current;
-            lock (store)
-            {
-                store.BatchErrorLogHeaders.Add(new BatchErrorLogHeader { BatchErrorLogHeaderID = store.NextId(), BatchControlLogID = batchControlLogId });
-            }
-
+            ErrorLogHeader(batchControlLogId);
             Store.Commit();
             return batchControlLogId;
         }

@@ -210,11 +210,7 @@ namespace Xiap.Framework.DataMapping.ComponentPath
                     }
 
                     created.Values = data.Values;
-                    string versionType = ComponentDefinition.Find(created.ComponentType).VersionType;
-                    if (versionType != null)
-                    {
-                        tree.Add(new BusinessComponentRecord { ComponentID = Store.Current.NextId(), ParentComponentID = created.ComponentID, ComponentType = versionType, EffectiveDate = DateTime.Today }, Guid.NewGuid());
-                    }
+                    tree.AddFirstVersion(created);
 
                     return new ComponentTransaction(tree, null, parentReference, virtualTransactionId) { CreatesEntity = true };
             }

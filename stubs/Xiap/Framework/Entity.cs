@@ -101,6 +101,16 @@ namespace Xiap.Framework.Entity
             Components.Add(component);
         }
 
+        /// <summary>Adds a version in force from today below a new component whose type has versions.</summary>
+        public void AddFirstVersion(BusinessComponentRecord component)
+        {
+            string versionType = ComponentDefinition.Find(component.ComponentType).VersionType;
+            if (versionType != null)
+            {
+                Add(new BusinessComponentRecord { ComponentID = Store.Current.NextId(), ParentComponentID = component.ComponentID, ComponentType = versionType, EffectiveDate = DateTime.Today }, Guid.NewGuid());
+            }
+        }
+
         public void Delete(BusinessComponentRecord component)
         {
             foreach (var child in Children(component).ToList())
@@ -244,9 +254,9 @@ namespace Xiap.Framework.Entity
                     };
                     tree.Add(component, dto.Data.DataId);
                     string versionType = ComponentDefinition.Find(type).VersionType;
-                    if (versionType != null && !dto.Children.Any(c => c.Data.DefinitionKey == versionType))
+                    if (!dto.Children.Any(c => c.Data.DefinitionKey == versionType))
                     {
-                        tree.Add(new BusinessComponentRecord { ComponentID = Store.Current.NextId(), ParentComponentID = component.ComponentID, ComponentType = versionType, EffectiveDate = DateTime.Today }, Guid.NewGuid());
+                        tree.AddFirstVersion(component);
                     }
 
                     break;

@@ -44,7 +44,7 @@ namespace Xiap.Framework.Messages
         {
             public static short DefaultLanguage()
             {
-                var user = Store.Current.Users.FirstOrDefault(u => string.Equals(u.UserName, XiapSecurity.CurrentUserName, StringComparison.OrdinalIgnoreCase));
+                var user = XiapSecurity.FindUser(XiapSecurity.CurrentUserName);
                 return user == null ? (short)1 : user.LanguageId;
             }
 

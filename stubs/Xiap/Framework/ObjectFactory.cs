@@ -44,8 +44,7 @@ namespace Xiap.Framework
         /// <summary>The default implementation of T, or null when none is registered.</summary>
         public static T Resolve<T>()
         {
-            var type = Find<T>(null).FirstOrDefault();
-            return type == null ? default(T) : (T)Activator.CreateInstance(type);
+            return Resolve<T>(null);
         }
 
         /// <summary>The implementation of T registered under the name, or null when none is (callers check).</summary>
@@ -62,7 +61,7 @@ namespace Xiap.Framework
 
         public static bool IsRegistered<T>()
         {
-            return Find<T>(null).Any();
+            return IsRegistered<T>(null);
         }
 
         public static bool IsRegistered<T>(string name)

@@ -65,9 +65,14 @@ namespace Xiap.Framework.Common
         public static long GetProcessId(string folio, string processName, long componentId, int systemComponentId)
         {
             var store = Store.Current;
-            var process = store.WorkflowProcesses.FirstOrDefault(p => !p.Terminated && p.ProcessName == processName && p.Folio == folio
-                && store.WorkflowProcessLinks.Any(l => l.ProcessId == p.Id && l.ComponentId == componentId && l.SystemComponentId == systemComponentId));
+            var process = store.WorkflowProcesses.FirstOrDefault(p => !p.Terminated && p.ProcessName == processName && p.Folio == folio && IsStartedFor(p, componentId, systemComponentId));
             return process == null ? -1 : process.Id;
+        }
+
+        /// <summary>Whether the process was started for the component.</summary>
+        internal static bool IsStartedFor(WorkflowProcess process, long componentId, long systemComponentId)
+        {
+            return Store.Current.WorkflowProcessLinks.Any(l => l.ProcessId == process.Id && l.ComponentId == componentId && l.SystemComponentId == systemComponentId);
         }
 
         /// <summary>Starts the process for the component, with the data as its properties.</summary>
@@ -136,7 +141,7 @@ namespace Xiap.Framework.Data.Tasks
             var store = Store.Current;
             var processes = store.WorkflowProcesses
                 .Where(p => !p.Terminated && (p.ProcessName == processName || p.ProcessName.EndsWith("\\" + processName))
-                    && store.WorkflowProcessLinks.Any(l => l.ProcessId == p.Id && l.ComponentId == componentId && l.SystemComponentId == systemComponentId))
+                    && Common.ProcessHandlerHelper.IsStartedFor(p, componentId, systemComponentId))
                 .Select(p => p.Id).ToList();
             return store.WorkflowTasks.Where(t => t.ActionedRoute == null && processes.Contains(t.ProcessId)).ToList();
         }

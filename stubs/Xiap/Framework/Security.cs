@@ -42,13 +42,19 @@ namespace Xiap.Framework.Security
         /// <summary>The user of that name; throws for an unknown user.</summary>
         public static XiapUser GetUser(string userName)
         {
-            var user = Store.Current.Users.FirstOrDefault(u => string.Equals(u.UserName, userName, StringComparison.OrdinalIgnoreCase));
+            var user = FindUser(userName);
             if (user == null)
             {
                 throw new SecurityException(string.Format("Unknown user '{0}'", userName));
             }
 
             return user;
+        }
+
+        /// <summary>The user of that name (in any case), or null.</summary>
+        internal static XiapUser FindUser(string userName)
+        {
+            return Store.Current.Users.FirstOrDefault(u => string.Equals(u.UserName, userName, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>Throws when the current user lacks the right.</summary>

@@ -9,8 +9,8 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Web.Hosting;
 using Mono.Data.Sqlite;
+using Xiap.Framework.Caching;
 
 namespace Xiap.Framework.Utils
 {
@@ -56,13 +56,7 @@ namespace Xiap.Framework.Utils
         private static SqliteConnection Open(string connectionString)
         {
             var builder = new SqliteConnectionStringBuilder(connectionString);
-            if (builder.DataSource.StartsWith("~") && HostingEnvironment.IsHosted)
-            {
-                // MapPath is empty on a WCF request thread under Mono: the application root is not.
-                builder.DataSource = Path.Combine(HostingEnvironment.ApplicationPhysicalPath, builder.DataSource.TrimStart('~', '/'));
-            }
-
-            string file = Path.GetFullPath(builder.DataSource);
+            string file = Path.GetFullPath(XiapStateManager.MapPath(builder.DataSource));
             builder.DataSource = file;
             var connection = new SqliteConnection(builder.ToString());
             connection.Open();

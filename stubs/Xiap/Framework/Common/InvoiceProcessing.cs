@@ -1,8 +1,6 @@
 // Stand-in for the platform's invoice extract: a submitted extract is a batch of the store, each
 // invoice request is recorded against its batch, and stopping cancels the batch.
-using System;
 using System.Runtime.Serialization;
-using Xiap.Metadata.BusinessComponent;
 using Xiap.Metadata.Data.Enums;
 using Xiap.StandIn;
 
@@ -28,13 +26,7 @@ namespace Xiap.Framework.Common.InvoiceProcessing
     {
         public void SubmitBatchRequest(long searchRequestId)
         {
-            var search = new MetadataQuery().GetSearchRequest(searchRequestId);
-            if (search == null)
-            {
-                throw new InvalidOperationException(string.Format("No search request {0}", searchRequestId));
-            }
-
-            BatchControl.AddBatchEntry(StaticValues.BatchType.InvoiceExtract, search.SearchRequestDescription, searchRequestId.ToString(), StaticValues.BatchStatus.Unprocessed);
+            BatchControl.AddSearchRequestBatchEntry(StaticValues.BatchType.InvoiceExtract, searchRequestId);
         }
 
         /// <summary>Records the request against its batch.</summary>

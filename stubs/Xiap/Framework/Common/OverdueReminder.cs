@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using Xiap.Metadata.BusinessComponent;
 using Xiap.Metadata.Data.Enums;
 using Xiap.StandIn;
 
@@ -36,13 +35,7 @@ namespace Xiap.Framework.Common.OverdueReminder
     {
         public void SubmitReminder(long searchRequestId)
         {
-            var search = new MetadataQuery().GetSearchRequest(searchRequestId);
-            if (search == null)
-            {
-                throw new InvalidOperationException(string.Format("No search request {0}", searchRequestId));
-            }
-
-            BatchControl.AddBatchEntry(StaticValues.BatchType.OverdueReminder, search.SearchRequestDescription, searchRequestId.ToString(), StaticValues.BatchStatus.Unprocessed);
+            BatchControl.AddSearchRequestBatchEntry(StaticValues.BatchType.OverdueReminder, searchRequestId);
         }
 
         /// <summary>Attaches the search request's procedures that no batch holds yet to the batch.</summary>
