@@ -62,8 +62,8 @@ namespace Xiap.Framework.Utils
             connection.Open();
             using (var command = connection.CreateCommand())
             {
-                command.CommandText = string.Join(";", Schemas.Select(schema => string.Format("ATTACH DATABASE '{0}' AS {1}", file.Replace("'", "''"), schema)))
-                    + ";" + Resource("Schema.sql");
+                command.CommandText = string.Join(";", Schemas.Select(schema => "ATTACH DATABASE @file AS " + schema)) + ";" + Resource("Schema.sql");
+                command.Parameters.Add(new SqliteParameter("@file", file));
                 command.ExecuteNonQuery();
             }
 
