@@ -66,7 +66,7 @@ namespace Xiap.Framework.BusinessTransaction
 
         public abstract object Component { get; }
 
-        public string Reference { get; protected set; }
+        public string Reference { get; }
 
         public ProcessResultsCollection Results { get; } = new ProcessResultsCollection();
 
