@@ -4,8 +4,6 @@ namespace Xiap.Accounts.BusinessComponent.Journal { internal static class Namesp
 namespace Xiap.Framework.Data.Accounts { internal static class NamespaceMarker { } }
 namespace Xiap.Framework.Data.Claims { internal static class NamespaceMarker { } }
 namespace Xiap.Framework.Data.Reports { internal static class NamespaceMarker { } }
-namespace Xiap.Framework.Metadata { internal static class NamespaceMarker { } }
-namespace Xiap.Framework.Scheduling { internal static class NamespaceMarker { } }
 namespace Xiap.Metadata.Data.XML { internal static class NamespaceMarker { } }
 namespace Xiap.LDRModel.Pocos { internal static class NamespaceMarker { } }
 namespace Xiap.LDRModel.Repositories { internal static class NamespaceMarker { } }
@@ -15,7 +13,5 @@ namespace Xiap.Framework.Data.Underwriting
 {
     public enum InwardsOutwardsType : short
     {
-        Inwards = 1,
-        Outwards = 2
     }
 }
