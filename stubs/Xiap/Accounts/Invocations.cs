@@ -7,7 +7,6 @@ using Xiap.Framework.Data;
 using Xiap.Framework.Messages;
 using Xiap.Framework.Utils;
 using Xiap.Metadata.BusinessComponent;
-using Xiap.StandIn;
 
 namespace Xiap.Framework.Common
 {
@@ -30,7 +29,7 @@ namespace Xiap.Framework.Common
         /// <summary>The saved search request; throws for an unknown one.</summary>
         public static SearchRequest SearchRequest(long searchRequestId)
         {
-            var request = Store.Current.SearchRequests.FirstOrDefault(s => s.SearchRequestID == searchRequestId);
+            var request = new MetadataQuery().GetSearchRequest(searchRequestId);
             if (request == null)
             {
                 throw new ArgumentException(string.Format("No search request {0}", searchRequestId));

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xiap.Framework;
 using Xiap.Framework.Common;
-using Xiap.Metadata.BusinessComponent;
 using Xiap.Metadata.Data.Enums;
 using Xiap.StandIn;
 
@@ -60,7 +59,7 @@ namespace Xiap.Accounts.BusinessLogic
         public void CreatePaymentExtracts(long batchControlLogId, long searchRequestId)
         {
             BatchControl.Batch(batchControlLogId);
-            Search(searchRequestId);
+            Invocations.SearchRequest(searchRequestId);
             var store = Store.Current;
             var extract = new PaymentExtract { PaymentExtractID = store.NextId(), BatchControlLogID = batchControlLogId, SearchRequestID = searchRequestId, Status = "Created" };
             lock (store)
@@ -97,19 +96,8 @@ namespace Xiap.Accounts.BusinessLogic
 
         private static void Submit(long searchRequestId, string kind)
         {
-            var search = Search(searchRequestId);
+            var search = Invocations.SearchRequest(searchRequestId);
             BatchControl.AddBatchEntry(StaticValues.BatchType.PayToSchedule, search.SearchRequestDescription + kind, searchRequestId.ToString(), StaticValues.BatchStatus.Unprocessed);
-        }
-
-        private static SearchRequest Search(long searchRequestId)
-        {
-            var search = new MetadataQuery().GetSearchRequest(searchRequestId);
-            if (search == null)
-            {
-                throw new InvalidOperationException(string.Format("No search request {0}", searchRequestId));
-            }
-
-            return search;
         }
 
         private static List<PaymentExtract> Extracts(long batchControlLogId, string status)

@@ -49,6 +49,13 @@ namespace Xiap.Claims.BusinessComponent
             NewAccessParties.Add(party);
             return party;
         }
+
+        /// <summary>Writes the access parties added since the last write to the store.</summary>
+        internal void WriteNewAccessParties(Store store)
+        {
+            store.WriteBackDocumentAccessParties.AddRange(NewAccessParties);
+            NewAccessParties.Clear();
+        }
     }
 
     [DataContract(Namespace = "")]
@@ -101,19 +108,19 @@ namespace Xiap.Claims.Data
     {
         internal List<WriteBackDocument> NewWriteBackDocuments { get; } = new List<WriteBackDocument>();
 
-        internal List<WriteBackDocumentAccessParty> NewWriteBackDocumentAccessParties { get; } = new List<WriteBackDocumentAccessParty>();
-
         public void SaveChanges()
         {
             var store = Store.Current;
             lock (store)
             {
                 store.WriteBackDocuments.AddRange(NewWriteBackDocuments);
-                store.WriteBackDocumentAccessParties.AddRange(NewWriteBackDocumentAccessParties);
+                foreach (var document in NewWriteBackDocuments)
+                {
+                    document.WriteNewAccessParties(store);
+                }
             }
 
             NewWriteBackDocuments.Clear();
-            NewWriteBackDocumentAccessParties.Clear();
             Store.Commit();
         }
 
@@ -158,9 +165,7 @@ namespace Xiap.Claims.BusinessLogic.WriteBack
             context.NewWriteBackDocuments.Add(document);
             foreach (var partyData in data.WriteBackDocumentAccessParties ?? new List<WriteBackDocumentAccessPartyData>())
             {
-                var party = new WriteBackDocumentAccessParty { WriteBackDocumentAccessPartyID = Store.Current.NextId(), WriteBackDocumentID = document.WriteBackDocumentID };
-                party.UpdateData(partyData);
-                context.NewWriteBackDocumentAccessParties.Add(party);
+                ((WriteBackDocumentAccessParty)document.AddNewWriteBackDocumentAccessParty()).UpdateData(partyData);
             }
 
             context.SaveChanges();
@@ -186,8 +191,7 @@ namespace Xiap.Claims.BusinessTransaction
 
         protected override void Write(Store store)
         {
-            store.WriteBackDocumentAccessParties.AddRange(document.NewAccessParties);
-            document.NewAccessParties.Clear();
+            document.WriteNewAccessParties(store);
         }
 
         protected override void Discard()

@@ -50,15 +50,9 @@ namespace Xiap.Claims.BusinessTransaction
         /// <summary>Opens a transaction holding a new event of the type on the claim with that reference.</summary>
         public static ClaimsBusinessTransaction CreateEvent(string claimReference, bool claimReferenceOnly, long? claimTransactionHeaderID, long? productPackVersionID, string eventTypeCode)
         {
-            var header = Store.Current.ClaimHeaders.FirstOrDefault(h => h.ClaimReference == claimReference);
-            if (header == null)
-            {
-                throw new InvalidOperationException(string.Format("Claim {0} does not exist", claimReference));
-            }
-
             return new CreateEvent(new ClaimEvent
             {
-                ClaimHeaderID = header.ClaimHeaderID,
+                ClaimHeaderID = Claim(claimReference).ClaimHeaderID,
                 ClaimTransactionHeaderID = claimReferenceOnly ? null : claimTransactionHeaderID,
                 EventTypeCode = eventTypeCode
             });
@@ -67,12 +61,7 @@ namespace Xiap.Claims.BusinessTransaction
         /// <summary>A transaction creating a document of the claim from the product document.</summary>
         public static IBusinessTransaction CreateDocument(string claimReference, bool isProduced, string productDocumentReference)
         {
-            var claim = Store.Current.ClaimHeaders.FirstOrDefault(c => c.ClaimReference == claimReference);
-            if (claim == null)
-            {
-                throw new InvalidOperationException(string.Format("No claim {0}", claimReference));
-            }
-
+            var claim = Claim(claimReference);
             var record = new Document { DocumentID = Store.Current.NextId(), ClaimHeaderID = claim.ClaimHeaderID, ProductDocumentID = ProductDocuments.Find(productDocumentReference) };
             return new DocumentTransaction(new ClaimDocument(record));
         }
@@ -86,6 +75,18 @@ namespace Xiap.Claims.BusinessTransaction
             }
 
             return new CreateWritebackDocumentAccessParties(document);
+        }
+
+        /// <summary>The claim with that reference; throws when there is none.</summary>
+        private static ClaimHeader Claim(string claimReference)
+        {
+            var header = new ClaimsQuery().GetClaimHeader(claimReference);
+            if (header == null)
+            {
+                throw new InvalidOperationException(string.Format("Claim {0} does not exist", claimReference));
+            }
+
+            return header;
         }
     }
 }
