@@ -10,12 +10,7 @@ using Xiap.StandIn;
 
 namespace Xiap.Claims.BusinessTransaction
 {
-    public abstract class ClaimsBusinessTransaction
-    {
-        public abstract void Complete();
-    }
-
-    public class CreateEvent : ClaimsBusinessTransaction
+    public class CreateEvent
     {
         private bool completed;
 
@@ -26,7 +21,7 @@ namespace Xiap.Claims.BusinessTransaction
 
         public ClaimEvent ClaimEvent { get; }
 
-        public override void Complete()
+        public void Complete()
         {
             if (completed)
             {
@@ -48,7 +43,7 @@ namespace Xiap.Claims.BusinessTransaction
     public static class ClaimsBusinessTransactionFactory
     {
         /// <summary>Opens a transaction holding a new event of the type on the claim with that reference.</summary>
-        public static ClaimsBusinessTransaction CreateEvent(string claimReference, bool claimReferenceOnly, long? claimTransactionHeaderID, long? productPackVersionID, string eventTypeCode)
+        public static CreateEvent CreateEvent(string claimReference, bool claimReferenceOnly, long? claimTransactionHeaderID, long? productPackVersionID, string eventTypeCode)
         {
             return new CreateEvent(new ClaimEvent
             {

@@ -59,10 +59,10 @@ namespace Xiap.InsuranceDirectory.BusinessTransaction
                 }
 
                 store.Names.Add(Name);
-                Replace(store.NameUsages, working.NameUsages, id);
-                Replace(store.NameFinancialAccounts, working.NameFinancialAccounts, id);
-                Replace(store.CompanyDetailVersions, working.CompanyDetailVersions, id);
-                Replace(store.PersonDetailVersions, working.PersonDetailVersions, id);
+                Replace(store.NameUsages, working.NameUsages, c => c.NameID == id);
+                Replace(store.NameFinancialAccounts, working.NameFinancialAccounts, c => c.NameID == id);
+                Replace(store.CompanyDetailVersions, working.CompanyDetailVersions, c => c.NameID == id);
+                Replace(store.PersonDetailVersions, working.PersonDetailVersions, c => c.NameID == id);
                 foreach (var link in working.NameToAddresses.Where(l => l.Address != null))
                 {
                     var address = link.Address;
@@ -76,7 +76,7 @@ namespace Xiap.InsuranceDirectory.BusinessTransaction
                     link.Address = address;
                 }
 
-                Replace(store.NameToAddresses, working.NameToAddresses, id);
+                Replace(store.NameToAddresses, working.NameToAddresses, c => c.NameID == id);
                 store.Addresses.RemoveAll(a => linkedBefore.Contains(a.AddressID) && !store.NameToAddresses.Any(l => l.AddressID == a.AddressID));
                 Name.Working = null;
                 open = false;
@@ -94,16 +94,10 @@ namespace Xiap.InsuranceDirectory.BusinessTransaction
             }
         }
 
-        private static void Replace<T>(List<T> stored, List<T> working, long nameID)
-            where T : IDBusinessComponent
+        private static void Replace<T>(List<T> stored, List<T> working, Predicate<T> ofName)
         {
-            stored.RemoveAll(c => NameIDOf(c) == nameID);
+            stored.RemoveAll(ofName);
             stored.AddRange(working);
-        }
-
-        private static long NameIDOf(IDBusinessComponent component)
-        {
-            return (long)component.GetType().GetProperty("NameID").GetValue(component);
         }
     }
 
