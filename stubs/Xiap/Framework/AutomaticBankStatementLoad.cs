@@ -2,8 +2,6 @@
 // search and queues it for the platform's loader; stopping cancels the batch.
 using System;
 using System.Linq;
-using Xiap.Framework.Utils;
-using Xiap.Metadata.BusinessComponent;
 using Xiap.Metadata.Data.Enums;
 using Xiap.StandIn;
 
@@ -22,19 +20,9 @@ namespace Xiap.Framework.Common
 
         public void SubmitBatchRequest(long searchRequestId)
         {
-            var searchRequest = ObjectFactory.Resolve<IMetadataQuery>().GetSearchRequest(searchRequestId);
-            if (searchRequest == null)
-            {
-                throw new ArgumentException(string.Format("No search request {0}", searchRequestId));
-            }
-
+            var searchRequest = Invocations.SearchRequest(searchRequestId);
             long batchControlLogId = BatchControl.AddBatchEntryWithErrorLog((short)BatchTypeEnum.AutomaticBankStatementLoad, searchRequest.SearchRequestDescription);
-            var args = new[] { new InvocationArg("BatchControlLogID", batchControlLogId.ToString()), new InvocationArg("SearchRequestID", searchRequestId.ToString()) };
-            using (var writer = ObjectFactory.Resolve<IMessageWriter>())
-            {
-                writer.Open(MessageQueueSettings.Contract, MessageQueueSettings.SendService, MessageQueueSettings.ReceiveService);
-                writer.Send(MessageQueueSettings.MessageType, new AsynchronousInvocationMessage(Receiver, args).ToXmlString());
-            }
+            Invocations.Send(Receiver, new InvocationArg("BatchControlLogID", batchControlLogId.ToString()), new InvocationArg("SearchRequestID", searchRequestId.ToString()));
         }
 
         /// <summary>Cancels the load batch; throws for an unknown batch or one of another type.</summary>

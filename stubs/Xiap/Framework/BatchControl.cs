@@ -1,7 +1,6 @@
 // Stand-in for the platform's batch control: batch control logs and their error logs, records
 // of the store that IMetadataQuery and the metadata entities read. An entry added inside a
 // transaction scope that does not complete is taken out again.
-using System;
 using System.Linq;
 using Xiap.Metadata.BusinessComponent;
 using Xiap.Metadata.Data.Enums;
@@ -37,12 +36,7 @@ namespace Xiap.Framework.Common
         /// <summary>Adds an unprocessed batch for the saved search request (its description, the request's ID as the parameters); throws when there is no such request.</summary>
         internal static long AddSearchRequestBatchEntry(StaticValues.BatchType batchType, long searchRequestId)
         {
-            var search = new MetadataQuery().GetSearchRequest(searchRequestId);
-            if (search == null)
-            {
-                throw new InvalidOperationException(string.Format("No search request {0}", searchRequestId));
-            }
-
+            var search = Invocations.SearchRequest(searchRequestId);
             return AddBatchEntry(batchType, search.SearchRequestDescription, searchRequestId.ToString(), StaticValues.BatchStatus.Unprocessed);
         }
     }
