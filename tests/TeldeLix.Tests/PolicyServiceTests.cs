@@ -390,7 +390,7 @@ namespace TeldeLix.Tests
                 store.InstalmentPatterns.Add(new InstalmentPattern { InstalmentPatternID = pattern, InstalmentPatternCode = "IP" + pattern });
                 store.InstalmentPatternDetails.AddRange(Enumerable.Range(1, details).Select(n => new InstalmentPatternDetail { InstalmentPatternDetailID = pattern * 10 + n, InstalmentPatternID = pattern, InstalmentNumber = (short)n }));
                 store.InstalmentPatternLinks.Add(new InstalmentPatternLink { InstalmentPatternLinkID = pattern + 100, HeaderID = header.HeaderID, InstalmentPatternLinkType = (short)type });
-                store.InstalmentPatternLinkVersions.Add(new InstalmentPatternLinkVersion { InstalmentPatternLinkVersionID = pattern + 200, InstalmentPatternLinkID = pattern + 100, InstalmentPatternID = pattern, IsLatestVersion = latest });
+                store.InstalmentPatternLinkVersions.Add(new InstalmentPatternLinkVersion { InstalmentPatternLinkID = pattern + 100, InstalmentPatternID = pattern, IsLatestVersion = latest });
             }
 
             var service = new PolicyService();
@@ -416,7 +416,7 @@ namespace TeldeLix.Tests
             version.UnderwritingYear = 2026;
             store.HeaderVersions.Add(new HeaderVersion { HeaderVersionID = store.NextId(), HeaderID = header.HeaderID, UnderwritingYear = 2025 });
             store.Terms.Add(new Terms { TermsID = 90, HeaderID = header.HeaderID });
-            store.TermsVersions.Add(new TermsVersion { TermsVersionID = 91, TermsID = 90, IsLatestVersion = true, FirstStatementDate = D(2, 1) });
+            store.TermsVersions.Add(new TermsVersion { TermsID = 90, IsLatestVersion = true, FirstStatementDate = D(2, 1) });
             store.ParticipationGroups.Add(new ParticipationGroup { ParticipationGroupID = 92, HeaderID = header.HeaderID });
             store.ParticipationGroupVersions.Add(new ParticipationGroupVersion { ParticipationGroupVersionID = 93, ParticipationGroupID = 92, IsLatestVersion = true });
             store.Participations.Add(new Participation { ParticipationGroupVersionID = 93, IsTopTier = false, SignedLinePercent = 1m });

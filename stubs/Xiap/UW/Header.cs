@@ -115,7 +115,6 @@ namespace Xiap.UW.BusinessComponent
 
     public class TermsVersion
     {
-        public long TermsVersionID { get; set; }
         public long TermsID { get; set; }
         public bool? IsLatestVersion { get; set; }
         public DateTime? FirstStatementDate { get; set; }
@@ -146,7 +145,6 @@ namespace Xiap.UW.BusinessComponent
 
     public class Participation
     {
-        public long ParticipationID { get; set; }
         public long ParticipationGroupVersionID { get; set; }
         public bool? IsTopTier { get; set; }
         public decimal? SignedLinePercent { get; set; }

@@ -43,7 +43,6 @@ namespace Xiap.UW.BusinessComponent
 
     public class InstalmentPatternLinkVersion
     {
-        public long InstalmentPatternLinkVersionID { get; set; }
         public long InstalmentPatternLinkID { get; set; }
         public long InstalmentPatternID { get; set; }
         public bool? IsLatestVersion { get; set; }
