@@ -261,19 +261,18 @@ namespace Xiap.UW.BusinessLogic.AutoRenewals
                 return;
             }
 
+            BatchErrorLogHeader header;
             lock (store)
             {
-                var header = store.BatchErrorLogHeaders.FirstOrDefault(h => h.BatchControlLogID == batchControlLogId);
+                header = store.BatchErrorLogHeaders.FirstOrDefault(h => h.BatchControlLogID == batchControlLogId);
                 if (header == null)
                 {
                     header = new BatchErrorLogHeader { BatchErrorLogHeaderID = store.NextId(), BatchControlLogID = batchControlLogId };
                     store.BatchErrorLogHeaders.Add(header);
                 }
-
-                store.BatchErrorLogDetails.Add(new BatchErrorLogDetail { BatchErrorLogDetailID = store.NextId(), BatchErrorLogHeaderID = header.BatchErrorLogHeaderID, MessageLevel = (short)level, Message = message, MessageAlias = alias });
             }
 
-            Store.Commit();
+            BatchControl.AddErrorLogDetail(header.BatchErrorLogHeaderID, level, message, alias);
         }
     }
 }

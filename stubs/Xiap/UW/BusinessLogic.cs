@@ -16,6 +16,7 @@ using Xiap.Framework.Common;
 using Xiap.Metadata.Data.Enums;
 using Xiap.StandIn;
 using Xiap.UW.BusinessComponent;
+using Xiap.UW.BusinessTransaction;
 
 namespace Xiap.UW.BusinessLogic
 {
@@ -33,17 +34,6 @@ namespace Xiap.UW.BusinessLogic
         public static Header GetRenewedHeader(Header header)
         {
             return header.HeaderToHeaderLinkTos.FirstOrDefault(l => l.HeaderLinkType == (short)StaticValues.LinkTypeValues.Renewal)?.HeaderFrom;
-        }
-
-        internal static Header Policy(string headerReference)
-        {
-            var header = Store.Current.Headers.FirstOrDefault(h => h.HeaderReference == headerReference && h.UnderwritingStage == (short)StaticValues.UnderwritingStage.Policy);
-            if (header == null)
-            {
-                throw new InvalidOperationException(string.Format("No policy with reference '{0}'", headerReference));
-            }
-
-            return header;
         }
 
         /// <summary>
@@ -86,13 +76,9 @@ namespace Xiap.UW.BusinessLogic
         /// <summary>Creates the policy's second-year contract; false when it is not multi-year or already has one.</summary>
         public bool CreateMultiYearContract(long batchControlLogId, string headerReference)
         {
+            BatchControl.Batch(batchControlLogId);
             var store = Store.Current;
-            if (!store.BatchControlLogs.Any(b => b.BatchControlLogID == batchControlLogId))
-            {
-                throw new InvalidOperationException(string.Format("No batch control log {0}", batchControlLogId));
-            }
-
-            var policy = UWBusinessLogicHelper.Policy(headerReference);
+            var policy = UWBusinessTransactionFactory.Find(headerReference, StaticValues.UnderwritingStage.Policy);
             var version = policy.LatestHeaderVersion;
             if (version?.InceptionDate == null || version.ExpiryDate == null || version.ExpiryDate <= version.InceptionDate.Value.AddYears(1)
                 || policy.HeaderToHeaderLinkFroms.Any(l => l.HeaderLinkType == (short)StaticValues.LinkTypeValues.MultiYear))
@@ -151,7 +137,7 @@ namespace Xiap.UW.BusinessLogic
         /// <summary>The reference of the quote the policy came from; empty when it has none.</summary>
         public string GetQuoteReferenceFromPolicy(string policyReference)
         {
-            var link = UWBusinessLogicHelper.Policy(policyReference).HeaderToHeaderLinkTos.FirstOrDefault(l => l.HeaderLinkType == (short)StaticValues.LinkTypeValues.QuoteToPolicy);
+            var link = UWBusinessTransactionFactory.Find(policyReference, StaticValues.UnderwritingStage.Policy).HeaderToHeaderLinkTos.FirstOrDefault(l => l.HeaderLinkType == (short)StaticValues.LinkTypeValues.QuoteToPolicy);
             return link?.HeaderFrom?.HeaderReference ?? string.Empty;
         }
     }

@@ -77,7 +77,7 @@ namespace Xiap.UW.BusinessTransaction
         }
 
         /// <summary>The stored header with the reference at the stage; throws when there is none.</summary>
-        private static Header Find(string headerReference, StaticValues.UnderwritingStage stage)
+        internal static Header Find(string headerReference, StaticValues.UnderwritingStage stage)
         {
             var header = Store.Current.Headers.FirstOrDefault(h => h.HeaderReference == headerReference && h.UnderwritingStage == (short)stage);
             if (header == null)
