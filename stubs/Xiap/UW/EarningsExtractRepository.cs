@@ -16,7 +16,7 @@ namespace Xiap.UW.Data.Repository
     public class EarningsExtractControlLog
     {
         public long BatchControlLogID { get; set; }
-        public List<EarningsExtractCriterion> Criteria { get; set; } = new List<EarningsExtractCriterion>();
+        public List<EarningsExtractCriterion> Criteria { get; set; }
     }
 
     public interface IEarningsExtractRepository
