@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
-using System.IO;
 using System.Linq;
 using System.ServiceModel;
-using Mono.Data.Sqlite;
 using TeldeLix.Claims;
 using TeldeLix.ClaimTransferService;
 using TeldeLix.Common;
@@ -20,24 +17,10 @@ namespace TeldeLix.Tests
     public class ClaimsTests
     {
         /// <summary>Empties the claims tables of the test database, then runs the statements on it.</summary>
-        internal static void Sql(params string[] statements)
+        private static void Sql(params string[] statements)
         {
-            var assembly = typeof(Xiap.Framework.Utils.SqlUtils).Assembly;
-            string schema;
-            using (var reader = new StreamReader(assembly.GetManifestResourceStream(assembly.GetManifestResourceNames().Single(r => r.EndsWith(".Sql.Schema.sql")))))
-            {
-                schema = reader.ReadToEnd();
-            }
-
-            string file = Path.GetFullPath(new SqliteConnectionStringBuilder(ConfigurationManager.ConnectionStrings["Default"].ConnectionString).DataSource);
-            using (var connection = new SqliteConnection("Data Source=" + file))
-            using (var command = connection.CreateCommand())
-            {
-                connection.Open();
-                var tables = new[] { "ClaimHeader", "ClaimDetail", "ClaimDetailType", "WriteBackClaimDetail", "WriteBackTransaction", "WriteBackTransactionVersion", "WriteBackTransactionVersionResponse", "ClaimInvolvement", "ClaimNameInvolvement", "Header" };
-                command.CommandText = schema + ";" + string.Concat(tables.Select(t => "DELETE FROM " + t + ";")) + string.Join(";", statements);
-                command.ExecuteNonQuery();
-            }
+            var tables = new[] { "ClaimHeader", "ClaimDetail", "ClaimDetailType", "WriteBackClaimDetail", "WriteBackTransaction", "WriteBackTransactionVersion", "WriteBackTransactionVersionResponse", "ClaimInvolvement", "ClaimNameInvolvement", "Header" };
+            TestStore.Sql(tables, statements);
         }
 
         private static void TwoClaimsOfOneUcr(params string[] more)

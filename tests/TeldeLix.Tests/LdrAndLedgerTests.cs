@@ -1,6 +1,4 @@
 using System;
-using System.Configuration;
-using System.Data;
 using System.Linq;
 using System.Security;
 using System.ServiceModel;
@@ -11,7 +9,6 @@ using Xiap.Accounts.BusinessComponent;
 using Xiap.Claims.BusinessComponent;
 using Xiap.Framework.Common;
 using Xiap.Framework.Messages;
-using Xiap.Framework.Utils;
 using Xiap.InsuranceDirectory.BusinessComponent;
 using Xiap.Metadata.BusinessComponent;
 using Xiap.Metadata.Data.Enums;
@@ -238,18 +235,12 @@ namespace TeldeLix.Tests
             Assert.Empty(store.QueuedMessages);
         }
 
-        private static void Sql(string sql, params object[] values)
-        {
-            var parameters = values.Select((v, i) => SqlUtils.CreateSqlParameter("@p" + i, SqlDbType.Variant, v)).ToArray();
-            SqlUtils.ExecuteReader(ConfigurationManager.ConnectionStrings["Default"].ConnectionString, sql, parameters, reader => { });
-        }
-
         private static void AddExtract(long id, string company, int period, params object[] posted)
         {
-            Sql("INSERT INTO GL.GLExtractHoldingHeader (GLExtractHoldingHeaderID, AccCompanyCode, RunPeriod) VALUES (@p0, @p1, @p2)", id, company, period);
+            TestStore.Sql("INSERT INTO GL.GLExtractHoldingHeader (GLExtractHoldingHeaderID, AccCompanyCode, RunPeriod) VALUES (@p0, @p1, @p2)", id, company, period);
             foreach (var flag in posted)
             {
-                Sql("INSERT INTO GL.GLExtractHoldingDetail (GLExtractHoldingHeaderID, IsPostedToGL) VALUES (@p0, @p1)", id, flag);
+                TestStore.Sql("INSERT INTO GL.GLExtractHoldingDetail (GLExtractHoldingHeaderID, IsPostedToGL) VALUES (@p0, @p1)", id, flag);
             }
         }
 
@@ -257,8 +248,8 @@ namespace TeldeLix.Tests
         public void UnpostedExtractsAreEarlierPeriodsWithAnUnpostedOrUnmarkedDetail()
         {
             TestStore.Reset();
-            Sql("DELETE FROM GL.GLExtractHoldingDetail");
-            Sql("DELETE FROM GL.GLExtractHoldingHeader");
+            TestStore.Sql("DELETE FROM GL.GLExtractHoldingDetail");
+            TestStore.Sql("DELETE FROM GL.GLExtractHoldingHeader");
             var service = new GLExtractService();
             Assert.Empty(service.FindUnpostedExtractsForPreviousPeriods(202405, null).Results);
 

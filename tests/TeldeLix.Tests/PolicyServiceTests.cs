@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -10,7 +9,6 @@ using Xiap.Accounts.BusinessComponent;
 using Xiap.Framework.Common.CurrencyService;
 using Xiap.Framework.Common.Statistics;
 using Xiap.InsuranceDirectory.BusinessComponent;
-using Xiap.Framework.Utils;
 using Xiap.Metadata.BusinessComponent;
 using Xiap.StandIn;
 using Xiap.UW.BusinessComponent;
@@ -31,10 +29,7 @@ namespace TeldeLix.Tests
         private static void Sql(params string[] statements)
         {
             var tables = new[] { "Uw.Header", "Uw.HeaderVersion", "Uw.HeaderToHeaderLink", "Uw.UwNameInvolvement", "Uw.Terms", "Uw.TermsVersion", "Code.AccCompanyVersion", "Code.AccCompanyNames", "Code.AccCompanyCurrency", "Code.AccCompanyBankAccount", "Code.InsuranceMarketMemberCompany", "Acc.LedgerItem", "Stats.StatisticsHeader", "Common.GenericDataItem", "Code.GenericDataTypeVersion" };
-            foreach (string statement in tables.Select(t => "DELETE FROM " + t).Concat(statements))
-            {
-                SqlUtils.ExecuteReader(ConfigurationManager.ConnectionStrings["Default"].ConnectionString, statement, null, reader => { });
-            }
+            TestStore.Sql(tables, statements);
         }
 
         private static void Refused(Action call) => Assert.Throws<FaultException<RequestFault>>(call);

@@ -1,8 +1,11 @@
+using System.Configuration;
+using System.Data;
 using System.Linq;
 using System.Security.Principal;
 using System.Threading;
 using System.Xml.Linq;
 using Xiap.Framework.Security;
+using Xiap.Framework.Utils;
 using Xiap.Metadata.BusinessComponent;
 using Xiap.StandIn;
 using Xunit;
@@ -28,6 +31,22 @@ namespace TeldeLix.Tests
             var request = new SearchRequest { SearchRequestID = store.NextId(), SearchRequestDescription = description, SearchCriteria = criteria };
             store.SearchRequests.Add(request);
             return request;
+        }
+
+        /// <summary>Runs the statement on the tests' SQLite file (the Default connection string), the values as @p0, @p1, ...</summary>
+        public static void Sql(string sql, params object[] values)
+        {
+            var parameters = values.Select((v, i) => SqlUtils.CreateSqlParameter("@p" + i, SqlDbType.Variant, v)).ToArray();
+            SqlUtils.ExecuteReader(ConfigurationManager.ConnectionStrings["Default"].ConnectionString, sql, parameters, reader => { });
+        }
+
+        /// <summary>Empties the tables of the tests' SQLite file, then runs each statement on it.</summary>
+        public static void Sql(string[] tables, params string[] statements)
+        {
+            foreach (string statement in tables.Select(t => "DELETE FROM " + t).Concat(statements))
+            {
+                Sql(statement);
+            }
         }
 
         /// <summary>The receiver and the name/value pairs of a queued invocation message.</summary>
