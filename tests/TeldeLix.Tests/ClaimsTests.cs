@@ -111,8 +111,8 @@ namespace TeldeLix.Tests
             store.Names.AddRange(new[] { broker, person });
             store.CompanyDetailVersions.Add(new CompanyDetailVersion { NameID = broker.NameID, IsLatestVersion = false, InsuranceMarketIdentifierMain = "OLD" });
             store.CompanyDetailVersions.Add(new CompanyDetailVersion { NameID = broker.NameID, IsLatestVersion = true, InsuranceMarketIdentifierMain = "1234", InsuranceMarketIdentifierAlternative = "BRK" });
-            Sql("INSERT INTO ClaimInvolvement VALUES (41, 1), (42, 1)",
-                $"INSERT INTO ClaimNameInvolvement VALUES (43, 41, {broker.NameID}, 3), (44, 42, {person.NameID}, 3), (45, 42, 999, 4)");
+            Sql("INSERT INTO ClaimInvolvement VALUES (41, 1), (42, 1)");
+            TestStore.Sql("INSERT INTO ClaimNameInvolvement VALUES (43, 41, @p0, 3), (44, 42, @p1, 3), (45, 42, 999, 4)", broker.NameID, person.NameID);
             var service = new ClaimService();
 
             var keys = service.GetInsuranceMarketIdentifiers(new NameKeyRequest { ContractID = 1, NameInvolvementType = 3 }).NameKeys;
