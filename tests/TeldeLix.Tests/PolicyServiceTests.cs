@@ -46,11 +46,6 @@ namespace TeldeLix.Tests
             return header;
         }
 
-        private static void Link(Store store, Header from, Header to, short type = 3)
-        {
-            store.HeaderToHeaderLinks.Add(new HeaderToHeaderLink { HeaderToHeaderLinkID = store.NextId(), HeaderIDFrom = from.HeaderID, HeaderIDTo = to.HeaderID, HeaderLinkType = type });
-        }
-
         private static long AddProduct(Store store, string code, bool withPattern, Level? allowedLevel)
         {
             long id = store.NextId();
@@ -144,9 +139,9 @@ namespace TeldeLix.Tests
             var underMaster = AddHeader(store, "D1");
             var underDeclaration = AddHeader(store, "D2");
             var otherLink = AddHeader(store, "D3");
-            Link(store, masterEarning, underMaster);
-            Link(store, declarationEarning, underDeclaration);
-            Link(store, masterEarning, otherLink, 1);
+            store.AddLink(masterEarning, underMaster, 3);
+            store.AddLink(declarationEarning, underDeclaration, 3);
+            store.AddLink(masterEarning, otherLink, 1);
             var service = new PolicyService();
 
             Assert.Equal(new[] { true, false, true, false }, new[] { "LS1", "D1", "D2", "D3" }.Select(service.IsMasterOrMasterEarningDeclaration));

@@ -8,6 +8,7 @@ using Xiap.Framework.Security;
 using Xiap.Framework.Utils;
 using Xiap.Metadata.BusinessComponent;
 using Xiap.StandIn;
+using Xiap.UW.BusinessComponent;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -31,6 +32,12 @@ namespace TeldeLix.Tests
             var request = new SearchRequest { SearchRequestID = store.NextId(), SearchRequestDescription = description, SearchCriteria = criteria };
             store.SearchRequests.Add(request);
             return request;
+        }
+
+        /// <summary>Links the headers, from the first to the second, with the link type.</summary>
+        public static void AddLink(this Store store, Header from, Header to, short type)
+        {
+            store.HeaderToHeaderLinks.Add(new HeaderToHeaderLink { HeaderToHeaderLinkID = store.NextId(), HeaderIDFrom = from.HeaderID, HeaderIDTo = to.HeaderID, HeaderLinkType = type });
         }
 
         /// <summary>Runs the statement on the tests' SQLite file (the Default connection string), the values as @p0, @p1, ...</summary>

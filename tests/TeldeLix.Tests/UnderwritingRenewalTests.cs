@@ -28,11 +28,6 @@ namespace TeldeLix.Tests
             return header;
         }
 
-        private static void Link(Store store, Header from, Header to, StaticValues.LinkTypeValues type)
-        {
-            store.HeaderToHeaderLinks.Add(new HeaderToHeaderLink { HeaderToHeaderLinkID = store.NextId(), HeaderIDFrom = from.HeaderID, HeaderIDTo = to.HeaderID, HeaderLinkType = (short)type });
-        }
-
         private static long Product(Store store, PostRenewalProcessType postRenewal, params ProductHeaderStatus[] statuses)
         {
             var product = new ProductVersion { ProductVersionID = store.NextId(), ProductCode = "MARINE" };
@@ -63,7 +58,7 @@ namespace TeldeLix.Tests
             var due = AddHeader(store, "POL1", Stage.Policy);
             var quote = AddHeader(store, "QUO1", Stage.Quote);
             AddHeader(store, "POL2", Stage.Policy, inception: new DateTime(2026, 3, 1));
-            Link(store, AddHeader(store, "POL0", Stage.Policy), due, StaticValues.LinkTypeValues.Renewal);
+            store.AddLink(AddHeader(store, "POL0", Stage.Policy), due, (short)StaticValues.LinkTypeValues.Renewal);
 
             new AutoRenewal().SubmitRenewalRun(search.SearchRequestID, false);
 
@@ -89,7 +84,7 @@ namespace TeldeLix.Tests
             var store = TestStore.Reset();
             var search = store.AddSearchRequest("Post renewals", January.Replace("2027", "2026"));
             var renewal = AddHeader(store, "POL1-R", Stage.Policy);
-            Link(store, AddHeader(store, "POL1", Stage.Policy, inception: new DateTime(2025, 1, 15)), renewal, StaticValues.LinkTypeValues.Renewal);
+            store.AddLink(AddHeader(store, "POL1", Stage.Policy, inception: new DateTime(2025, 1, 15)), renewal, (short)StaticValues.LinkTypeValues.Renewal);
             AddHeader(store, "POL9", Stage.Policy);
 
             new AutoRenewal().SubmitPostRenewalRun(search.SearchRequestID, true);
@@ -133,7 +128,7 @@ namespace TeldeLix.Tests
             var store = TestStore.Reset();
             var quote = AddHeader(store, "QUO1", Stage.Quote);
             quote.RenewalProcessType = (short)StaticValues.RenewalProcessType.RenewalAutoReview;
-            Link(store, quote, AddHeader(store, "QUO2", Stage.Quote), StaticValues.LinkTypeValues.Renewal);
+            store.AddLink(quote, AddHeader(store, "QUO2", Stage.Quote), (short)StaticValues.LinkTypeValues.Renewal);
             var request = Request(store, quote, StaticValues.BatchType.PreRenewal);
 
             new AutoRenewal().ProcessPreRenewal(request.RenewalControlLogID);
@@ -196,7 +191,7 @@ namespace TeldeLix.Tests
             long product = Product(store, PostRenewalProcessType.PostRenewalLapse);
             var original = AddHeader(store, "POL1", Stage.Policy, product: product);
             var renewal = AddHeader(store, "POL1-R", Stage.Policy, product: product);
-            Link(store, original, renewal, StaticValues.LinkTypeValues.Renewal);
+            store.AddLink(original, renewal, (short)StaticValues.LinkTypeValues.Renewal);
             var request = Request(store, renewal, StaticValues.BatchType.PostRenewal);
 
             new AutoRenewal().ProcessPostRenewal(request.RenewalControlLogID);
@@ -214,7 +209,7 @@ namespace TeldeLix.Tests
             var store = TestStore.Reset();
             long product = Product(store, PostRenewalProcessType.PostRenewalDeleteAndLapse);
             var renewal = AddHeader(store, "POL1-R", Stage.Policy, product: product);
-            Link(store, AddHeader(store, "POL1", Stage.Policy, product: product), renewal, StaticValues.LinkTypeValues.Renewal);
+            store.AddLink(AddHeader(store, "POL1", Stage.Policy, product: product), renewal, (short)StaticValues.LinkTypeValues.Renewal);
             var unlinked = AddHeader(store, "POL2", Stage.Policy, product: product);
             var request = Request(store, renewal, StaticValues.BatchType.PostRenewal);
             var alone = Request(store, unlinked, StaticValues.BatchType.PostRenewal);
@@ -351,7 +346,7 @@ namespace TeldeLix.Tests
         {
             var store = TestStore.Reset();
             var policy = AddHeader(store, "POL1", Stage.Policy);
-            Link(store, AddHeader(store, "QUO1", Stage.Quote), policy, StaticValues.LinkTypeValues.QuoteToPolicy);
+            store.AddLink(AddHeader(store, "QUO1", Stage.Quote), policy, (short)StaticValues.LinkTypeValues.QuoteToPolicy);
             AddHeader(store, "POL2", Stage.Policy);
             var service = new ReferenceLookupService();
 
