@@ -9,8 +9,8 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Web.Hosting;
 using Mono.Data.Sqlite;
+using Xiap.Framework.Caching;
 
 namespace Xiap.Framework.Utils
 {
@@ -56,20 +56,14 @@ namespace Xiap.Framework.Utils
         private static SqliteConnection Open(string connectionString)
         {
             var builder = new SqliteConnectionStringBuilder(connectionString);
-            if (builder.DataSource.StartsWith("~") && HostingEnvironment.IsHosted)
-            {
-                // MapPath is empty on a WCF request thread under Mono: the application root is not.
-                builder.DataSource = Path.Combine(HostingEnvironment.ApplicationPhysicalPath, builder.DataSource.TrimStart('~', '/'));
-            }
-
-            string file = Path.GetFullPath(builder.DataSource);
+            string file = Path.GetFullPath(XiapStateManager.MapPath(builder.DataSource));
             builder.DataSource = file;
             var connection = new SqliteConnection(builder.ToString());
             connection.Open();
             using (var command = connection.CreateCommand())
             {
-                command.CommandText = string.Join(";", Schemas.Select(schema => string.Format("ATTACH DATABASE '{0}' AS {1}", file.Replace("'", "''"), schema)))
-                    + ";" + Resource("Schema.sql");
+                command.CommandText = string.Join(";", Schemas.Select(schema => "ATTACH DATABASE @file AS " + schema)) + ";" + Resource("Schema.sql");
+                command.Parameters.Add(new SqliteParameter("@file", file));
                 command.ExecuteNonQuery();
             }
 
