@@ -255,24 +255,10 @@ namespace Xiap.UW.BusinessLogic.AutoRenewals
 
         private static void AddDetail(long batchControlLogId, StaticValues.MessageLevel level, string message, string alias)
         {
-            var store = Store.Current;
-            if (!store.BatchControlLogs.Any(b => b.BatchControlLogID == batchControlLogId))
+            if (Store.Current.BatchControlLogs.Any(b => b.BatchControlLogID == batchControlLogId))
             {
-                return;
+                BatchControl.AddErrorLogDetail(BatchControl.ErrorLogHeader(batchControlLogId).BatchErrorLogHeaderID, level, message, alias);
             }
-
-            BatchErrorLogHeader header;
-            lock (store)
-            {
-                header = store.BatchErrorLogHeaders.FirstOrDefault(h => h.BatchControlLogID == batchControlLogId);
-                if (header == null)
-                {
-                    header = new BatchErrorLogHeader { BatchErrorLogHeaderID = store.NextId(), BatchControlLogID = batchControlLogId };
-                    store.BatchErrorLogHeaders.Add(header);
-                }
-            }
-
-            BatchControl.AddErrorLogDetail(header.BatchErrorLogHeaderID, level, message, alias);
         }
     }
 }
