@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -10,7 +9,6 @@ using Xiap.Accounts.BusinessComponent;
 using Xiap.Framework.Common.CurrencyService;
 using Xiap.Framework.Common.Statistics;
 using Xiap.InsuranceDirectory.BusinessComponent;
-using Xiap.Framework.Utils;
 using Xiap.Metadata.BusinessComponent;
 using Xiap.StandIn;
 using Xiap.UW.BusinessComponent;
@@ -31,10 +29,7 @@ namespace TeldeLix.Tests
         private static void Sql(params string[] statements)
         {
             var tables = new[] { "Uw.Header", "Uw.HeaderVersion", "Uw.HeaderToHeaderLink", "Uw.UwNameInvolvement", "Uw.Terms", "Uw.TermsVersion", "Code.AccCompanyVersion", "Code.AccCompanyNames", "Code.AccCompanyCurrency", "Code.AccCompanyBankAccount", "Code.InsuranceMarketMemberCompany", "Acc.LedgerItem", "Stats.StatisticsHeader", "Common.GenericDataItem", "Code.GenericDataTypeVersion" };
-            foreach (string statement in tables.Select(t => "DELETE FROM " + t).Concat(statements))
-            {
-                SqlUtils.ExecuteReader(ConfigurationManager.ConnectionStrings["Default"].ConnectionString, statement, null, reader => { });
-            }
+            TestStore.Sql(tables, statements);
         }
 
         private static void Refused(Action call) => Assert.Throws<FaultException<RequestFault>>(call);
@@ -49,11 +44,6 @@ namespace TeldeLix.Tests
             store.Headers.Add(header);
             store.HeaderVersions.Add(new HeaderVersion { HeaderVersionID = store.NextId(), HeaderID = header.HeaderID, IsLatestVersion = true, InwardsHeaderCategory = inwardsCategory, OutwardsHeaderCategory = outwardsCategory, LineslipBinderEarningMethod = earningMethod });
             return header;
-        }
-
-        private static void Link(Store store, Header from, Header to, short type = 3)
-        {
-            store.HeaderToHeaderLinks.Add(new HeaderToHeaderLink { HeaderToHeaderLinkID = store.NextId(), HeaderIDFrom = from.HeaderID, HeaderIDTo = to.HeaderID, HeaderLinkType = type });
         }
 
         private static long AddProduct(Store store, string code, bool withPattern, Level? allowedLevel)
@@ -149,9 +139,9 @@ namespace TeldeLix.Tests
             var underMaster = AddHeader(store, "D1");
             var underDeclaration = AddHeader(store, "D2");
             var otherLink = AddHeader(store, "D3");
-            Link(store, masterEarning, underMaster);
-            Link(store, declarationEarning, underDeclaration);
-            Link(store, masterEarning, otherLink, 1);
+            store.AddLink(masterEarning, underMaster, 3);
+            store.AddLink(declarationEarning, underDeclaration, 3);
+            store.AddLink(masterEarning, otherLink, 1);
             var service = new PolicyService();
 
             Assert.Equal(new[] { true, false, true, false }, new[] { "LS1", "D1", "D2", "D3" }.Select(service.IsMasterOrMasterEarningDeclaration));
@@ -390,7 +380,7 @@ namespace TeldeLix.Tests
                 store.InstalmentPatterns.Add(new InstalmentPattern { InstalmentPatternID = pattern, InstalmentPatternCode = "IP" + pattern });
                 store.InstalmentPatternDetails.AddRange(Enumerable.Range(1, details).Select(n => new InstalmentPatternDetail { InstalmentPatternDetailID = pattern * 10 + n, InstalmentPatternID = pattern, InstalmentNumber = (short)n }));
                 store.InstalmentPatternLinks.Add(new InstalmentPatternLink { InstalmentPatternLinkID = pattern + 100, HeaderID = header.HeaderID, InstalmentPatternLinkType = (short)type });
-                store.InstalmentPatternLinkVersions.Add(new InstalmentPatternLinkVersion { InstalmentPatternLinkVersionID = pattern + 200, InstalmentPatternLinkID = pattern + 100, InstalmentPatternID = pattern, IsLatestVersion = latest });
+                store.InstalmentPatternLinkVersions.Add(new InstalmentPatternLinkVersion { InstalmentPatternLinkID = pattern + 100, InstalmentPatternID = pattern, IsLatestVersion = latest });
             }
 
             var service = new PolicyService();
@@ -416,7 +406,7 @@ namespace TeldeLix.Tests
             version.UnderwritingYear = 2026;
             store.HeaderVersions.Add(new HeaderVersion { HeaderVersionID = store.NextId(), HeaderID = header.HeaderID, UnderwritingYear = 2025 });
             store.Terms.Add(new Terms { TermsID = 90, HeaderID = header.HeaderID });
-            store.TermsVersions.Add(new TermsVersion { TermsVersionID = 91, TermsID = 90, IsLatestVersion = true, FirstStatementDate = D(2, 1) });
+            store.TermsVersions.Add(new TermsVersion { TermsID = 90, IsLatestVersion = true, FirstStatementDate = D(2, 1) });
             store.ParticipationGroups.Add(new ParticipationGroup { ParticipationGroupID = 92, HeaderID = header.HeaderID });
             store.ParticipationGroupVersions.Add(new ParticipationGroupVersion { ParticipationGroupVersionID = 93, ParticipationGroupID = 92, IsLatestVersion = true });
             store.Participations.Add(new Participation { ParticipationGroupVersionID = 93, IsTopTier = false, SignedLinePercent = 1m });
