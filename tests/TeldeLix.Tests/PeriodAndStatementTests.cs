@@ -23,9 +23,9 @@ namespace TeldeLix.Tests
         {
             var store = TestStore.Reset();
             store.AccCompanies.Add(new AccCompany { AccCompanyCode = "UK1", CurrentPeriod = 202412, ReportingPeriod = 202411 });
-            store.LedgerAccounts.Add(new LedgerAccount { LedgerAccountID = 1, AccCompanyCode = "UK1", LedgerAccountCode = "BANK" });
-            store.LedgerAccounts.Add(new LedgerAccount { LedgerAccountID = 2, AccCompanyCode = "UK1", LedgerAccountCode = "PREMIUM", IsRevenueAccount = true });
-            store.LedgerAccounts.Add(new LedgerAccount { LedgerAccountID = 3, AccCompanyCode = "UK1", LedgerAccountCode = "RETAINED", IsRetainedEarningsAccount = true });
+            store.LedgerAccounts.Add(new LedgerAccount { LedgerAccountID = 1, AccCompanyCode = "UK1" });
+            store.LedgerAccounts.Add(new LedgerAccount { LedgerAccountID = 2, AccCompanyCode = "UK1", IsRevenueAccount = true });
+            store.LedgerAccounts.Add(new LedgerAccount { LedgerAccountID = 3, AccCompanyCode = "UK1", IsRetainedEarningsAccount = true });
             store.LedgerAccounts.Add(new LedgerAccount { LedgerAccountID = 4, AccCompanyCode = "US1" });
             store.LedgerPostings.Add(new LedgerPosting { LedgerAccountID = 1, Period = 202411, Amount = 250m });
             store.LedgerPostings.Add(new LedgerPosting { LedgerAccountID = 2, Period = 202412, Amount = -250m });

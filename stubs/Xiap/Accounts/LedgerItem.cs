@@ -22,7 +22,6 @@ namespace Xiap.Accounts.BusinessComponent
         public string InsuranceMarketMemberName { get; set; }
 
         public string AccCompanyCode { get; set; }
-        public string LedgerAccountCode { get; set; }
         public bool IsRevenueAccount { get; set; }
         public bool IsRetainedEarningsAccount { get; set; }
         public int? BroughtForwardPeriod { get; set; }

@@ -27,12 +27,6 @@ namespace Xiap.Claims.BusinessComponent
         }
 
         [IgnoreDataMember]
-        public IEnumerable<ClaimEvent> ClaimEvents
-        {
-            get { return Store.Current.ClaimEvents.Where(e => e.ClaimHeaderID == ClaimHeaderID).ToList(); }
-        }
-
-        [IgnoreDataMember]
         public IEnumerable<WriteBackClaimHeader> WriteBackClaimHeaders
         {
             get { return Store.Current.WriteBackClaimHeaders.Where(w => w.ClaimHeaderID == ClaimHeaderID).ToList(); }

@@ -47,8 +47,6 @@ namespace Xiap.K2Integration.K2BPServices
     public interface IProcessManagement
     {
         int Instantiate(InstantiateProcessRequest request);
-        IEnumerable<WorkflowProcess> Retrieve(ProcessRequest request);
-        void Terminate(TerminateProcessRequest request);
     }
 
     public static class ProcessManagementFactory
