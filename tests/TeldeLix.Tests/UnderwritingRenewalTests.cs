@@ -72,6 +72,7 @@ namespace TeldeLix.Tests
             Assert.Equal(@"Release3Workflow\PreRenewalProcess", process.ProcessName);
             Assert.Equal("Batch Renewal (" + batch.BatchControlLogID + ")", process.Folio);
             Assert.Equal("tester", process.UserName);
+            Assert.Equal(batch.BatchControlLogID.ToString(), process.Properties.Single(p => p.Name == "BatchControlLogID").Value);
 
             new BatchControl.ControlService().StopBatchProcess(batch.BatchControlLogID);
 
@@ -102,7 +103,9 @@ namespace TeldeLix.Tests
         public void AutomaticPreRenewalRenewsThePolicyAndStartsItsAuthorisation()
         {
             var store = TestStore.Reset();
-            var policy = AddHeader(store, "POL1", Stage.Policy);
+            var policy = AddHeader(store, "POL1", Stage.Policy, product: Product(store, PostRenewalProcessType.DoNotProcess));
+            store.RenewalRules.Single().RenewalUser = "jdoe";
+            store.RenewalRules.Single().RenewalRole = "Underwriters";
             policy.RenewalProcessType = (short)StaticValues.RenewalProcessType.RenewalAutomatic;
             var request = Request(store, policy, StaticValues.BatchType.PreRenewal);
 
@@ -120,6 +123,16 @@ namespace TeldeLix.Tests
             Assert.Equal(@"Release3Workflow\RenewalAuthorisationProcess", process.ProcessName);
             Assert.Equal(renewal.HeaderReference, process.Folio);
             Assert.Equal(renewal.HeaderID, store.WorkflowProcessLinks.Single(l => l.ProcessId == process.Id).ComponentId);
+            Assert.Equal(new[] { "RiskReference=" + renewal.HeaderReference, "RenewalUser=K2:jdoe", "RenewalRole=Underwriters" }, process.Properties.Select(p => p.Name + "=" + p.Value));
+        }
+
+        [Fact]
+        public void PreAndPostRenewalOfAnUnknownRequestAnswerClosed()
+        {
+            TestStore.Reset();
+
+            Assert.Equal(StaticValues.AutomaticRenewalStatus.Closed, new AutoRenewal().ProcessPreRenewal(999));
+            Assert.Equal(StaticValues.AutomaticRenewalStatus.Closed, new AutoRenewal().ProcessPostRenewal(999));
         }
 
         [Fact]

@@ -144,15 +144,10 @@ namespace Xiap.Framework.Common
             return log;
         }
 
+        /// <summary>The renewal request; a detached one when there is none, so an update of an unknown ID changes nothing.</summary>
         private static RenewalControlLog Renewal(long renewalControlLogId)
         {
-            var renewal = Store.Current.RenewalControlLogs.FirstOrDefault(r => r.RenewalControlLogID == renewalControlLogId);
-            if (renewal == null)
-            {
-                throw new InvalidOperationException(string.Format("No renewal control log {0}", renewalControlLogId));
-            }
-
-            return renewal;
+            return Store.Current.RenewalControlLogs.FirstOrDefault(r => r.RenewalControlLogID == renewalControlLogId) ?? new RenewalControlLog();
         }
     }
 }

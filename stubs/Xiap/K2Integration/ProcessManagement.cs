@@ -1,8 +1,9 @@
 // Stand-in for the platform's workflow server: a started process is a record of the store
-// (ID, name, folio, starting user); Retrieve finds the running ones by name and folio and
+// (ID, name, folio, starting user, the data it was handed); Retrieve finds the running ones by name and folio and
 // Terminate ends one.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Xiap.StandIn;
 
@@ -16,6 +17,13 @@ namespace Xiap.K2Integration.K2BPServices
         public string UserName { get; set; }
         public bool Terminated { get; set; }
         public string TerminatedBy { get; set; }
+        public List<WorkflowProcessProperty> Properties { get; set; }
+    }
+
+    public class WorkflowProcessProperty
+    {
+        public string Name { get; set; }
+        public string Value { get; set; }
     }
 
     public class ProcessCriteria
@@ -60,7 +68,14 @@ namespace Xiap.K2Integration.K2BPServices
         public int Instantiate(InstantiateProcessRequest request)
         {
             var store = Store.Current;
-            var process = new WorkflowProcess { Id = (int)store.NextId(), ProcessName = request.ProcessName, Folio = request.Folio, UserName = request.UserName };
+            var process = new WorkflowProcess
+            {
+                Id = (int)store.NextId(),
+                ProcessName = request.ProcessName,
+                Folio = request.Folio,
+                UserName = request.UserName,
+                Properties = (request.Properties ?? new Dictionary<string, object>()).Select(p => new WorkflowProcessProperty { Name = p.Key, Value = Convert.ToString(p.Value, CultureInfo.InvariantCulture) }).ToList()
+            };
             lock (store)
             {
                 store.WorkflowProcesses.Add(process);
