@@ -1,6 +1,6 @@
 // Stand-in for the platform's workflow server: a started process is a record of the store
-// (ID, name, folio, starting user, the data it was handed); Retrieve finds the running ones by name and folio and
-// Terminate ends one.
+// (ID, name, folio, starting user, the data it was handed); Retrieve finds the running ones by
+// name and folio and Terminate ends one.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -241,10 +241,7 @@ namespace Xiap.UW.BusinessLogic.AutoRenewals
         public static void LogError(Exception exception, string headerReference, long batchControlLogId, long renewalControlLogId)
         {
             AddDetail(batchControlLogId, StaticValues.MessageLevel.Error, string.Format("{0}: {1}", headerReference, exception.Message), null);
-            if (Store.Current.RenewalControlLogs.Any(r => r.RenewalControlLogID == renewalControlLogId))
-            {
-                BatchControl.UpdateRenewalCompletionStatus(renewalControlLogId, StaticValues.CompletionStatus.Error);
-            }
+            BatchControl.UpdateRenewalCompletionStatus(renewalControlLogId, StaticValues.CompletionStatus.Error);
         }
 
         public static void UpdateHeaderForAuthorisePostRenewalInError(long headerId)
