@@ -83,9 +83,10 @@ namespace TeldeLix
                         }
                         else
                         {
-                            XiapSecurity.GetUser(regularMatch.Groups[UserGroup].Value);
+                            var user = XiapSecurity.GetUser(regularMatch.Groups[UserGroup].Value);
 
-                            return true;
+                            // A user name is no credential: it is admitted only as the identity the host already authenticated.
+                            return context.User != null && context.User.Identity.IsAuthenticated && String.Equals(context.User.Identity.Name, user.UserName, StringComparison.OrdinalIgnoreCase);
                         }
                     }
                 }

@@ -177,13 +177,14 @@ namespace TeldeLix.BatchControl
 
                 // For Document Production and Interim Extension cancellation must be done in k2
                 var currentBatchType = GetBatchType(request.BatchControlLogId);
-                if (currentBatchType == (int) StaticValues.BatchType.DocumentProduction ||
-                    currentBatchType == (int) StaticValues.BatchType.InterimExtension)
+                bool isCancellation = request.BatchStatus == StaticValues.BatchStatus.Cancelled || request.BatchStatus == StaticValues.BatchStatus.CancellationInProgress;
+                if (isCancellation && (currentBatchType == (int) StaticValues.BatchType.DocumentProduction ||
+                    currentBatchType == (int) StaticValues.BatchType.InterimExtension))
                 {
                     request.BatchStatus = StaticValues.BatchStatus.Cancelled;
                     request.CompletionStatus = StaticValues.CompletionStatus.Success;
                 }
-                else if (request.BatchStatus == StaticValues.BatchStatus.Cancelled || request.BatchStatus == StaticValues.BatchStatus.CancellationInProgress)
+                else if (isCancellation)
                 {
                     var batchControlLog = LoadBatchControlLog(request.BatchControlLogId);
 

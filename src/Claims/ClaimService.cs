@@ -302,7 +302,8 @@ namespace TeldeLix.Claims
                        new SqlParameter[]
                         {
 							SqlUtils.CreateSqlParameter("@UCR", SqlDbType.NVarChar, request.InsuranceMarketClaimHeaderReference),
-                            SqlUtils.CreateSqlParameter("@PolicyHeaderID", SqlDbType.NVarChar, request.PolicyHeaderID)
+                            // No header has ID 0, so a request without a policy header lists every claim's policy.
+                            SqlUtils.CreateSqlParameter("@PolicyHeaderID", SqlDbType.NVarChar, request.PolicyHeaderID ?? 0)
                         }, reader => response = new GetPolicyKeysFromClaimResponse { Result = GetPolicyKeys(reader) });
 
                 return response;

@@ -168,14 +168,13 @@ namespace TeldeLix.DocumentProcessing
                     DocumentControlLog logEntry = null;
                     if (!documentControlLogs.IsNullOrEmpty())
                     {
-                        // When no row matches, logEntry stays null and the next line throws a
-                        // NullReferenceException. That exception is returned to the client as a
-                        // fault.
+                        // When no row matches, logEntry stays null and the checks below find no
+                        // document, so the caller receives null.
                         logEntry = documentControlLogs.First();
                     }
 
                     //ProductDocument
-                    if (logEntry.Document != null && logEntry.Document.ProductDocument != null)
+                    if (logEntry?.Document != null && logEntry.Document.ProductDocument != null)
                     {
                         Xiap.Metadata.Data.Document doc = logEntry.Document;
                         //Property access
@@ -281,7 +280,7 @@ namespace TeldeLix.DocumentProcessing
                         }
                     }
                     //InternalNameUsageTypeDocument
-                    else if (logEntry.Document != null && logEntry.Document.InternalNameUsageTypeDocument != null)
+                    else if (logEntry?.Document != null && logEntry.Document.InternalNameUsageTypeDocument != null)
                     {
                         Xiap.Metadata.Data.Document doc = logEntry.Document;
                         //Property access
@@ -310,7 +309,7 @@ namespace TeldeLix.DocumentProcessing
                         }
                     }
                     //InternalLedgerAccountDocument
-                    else if (logEntry.Document != null && logEntry.Document.InternalLedgerAccountDocument != null)
+                    else if (logEntry?.Document != null && logEntry.Document.InternalLedgerAccountDocument != null)
                     {
                         Xiap.Metadata.Data.Document doc = logEntry.Document;
                         //Property access

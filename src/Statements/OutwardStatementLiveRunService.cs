@@ -32,9 +32,7 @@ namespace TeldeLix.Statements
             }
             catch (Exception ex)
             {
-                // The error line is written only when info logging is on, so with info off a
-                // failure leaves no log entry here.
-                if (logger.IsInfoEnabled)
+                if (logger.IsErrorEnabled)
                 {
                     logger.Error(string.Format("Update Outward Statement Run live failed with message {0}", ex.Message));
                 }
@@ -69,7 +67,7 @@ namespace TeldeLix.Statements
             }
             catch (Exception ex)
             {
-                if (logger.IsInfoEnabled)
+                if (logger.IsErrorEnabled)
                 {
                     logger.Error(string.Format("ProcessOutwardStatements failed with message {0}", ex.Message));
                 }
@@ -103,7 +101,7 @@ namespace TeldeLix.Statements
             }
             catch (Exception ex)
             {
-                if (logger.IsInfoEnabled)
+                if (logger.IsErrorEnabled)
                 {
                     logger.Error(string.Format("UpdateBatchDetails failed with message {0}", ex.Message));
                 }
@@ -134,7 +132,7 @@ namespace TeldeLix.Statements
             }
             catch (Exception ex)
             {
-                if (logger.IsInfoEnabled)
+                if (logger.IsErrorEnabled)
                 {
                     logger.Error(string.Format("Stop Outward Statement Run live failed with message {0}", ex.Message));
                 }

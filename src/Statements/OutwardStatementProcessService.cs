@@ -32,9 +32,7 @@ namespace TeldeLix.Statements
             }
             catch (Exception ex)
             {
-                // Logging depends on info being enabled even though the entry is written at error
-                // level.
-                if (logger.IsInfoEnabled)
+                if (logger.IsErrorEnabled)
                 {
                     logger.Error(string.Format("CreateOutwardStatementGroups failed with message {0}", ex.Message));
                 }

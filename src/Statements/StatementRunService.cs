@@ -53,9 +53,7 @@ namespace TeldeLix.Statements
 			}
 			catch (Exception faultEx)
 			{
-				// The log call is guarded by IsInfoEnabled even though it writes at Error level,
-				// so with Info logging off the failure is rethrown without being logged.
-				if (logger.IsInfoEnabled) { logger.Error(string.Format("Submit Statement Run failed with message {0}", faultEx.Message)); }
+				if (logger.IsErrorEnabled) { logger.Error(string.Format("Submit Statement Run failed with message {0}", faultEx.Message)); }
 				var reason = faultEx.Message;
 				// The client receives the inner exception's message in preference to the outer
 				// one, so the most specific cause is what reaches the fault reason.
@@ -94,7 +92,7 @@ namespace TeldeLix.Statements
 			}
 			catch (Exception faultEx)
 			{
-				if (logger.IsInfoEnabled) { logger.Error(string.Format("Create Statement Header for {0} failed with message {1}", statementRunID, faultEx.Message)); }
+				if (logger.IsErrorEnabled) { logger.Error(string.Format("Create Statement Header for {0} failed with message {1}", statementRunID, faultEx.Message)); }
 				var reason = faultEx.Message;
 				if (faultEx.InnerException != null)
 					reason = faultEx.InnerException.Message;
@@ -118,7 +116,7 @@ namespace TeldeLix.Statements
 			}
 			catch (Exception faultEx)
 			{
-				if (logger.IsInfoEnabled) { logger.Error(string.Format("Create Statement Items for {0} failed with message {1}", statementRunID, faultEx.Message)); }
+				if (logger.IsErrorEnabled) { logger.Error(string.Format("Create Statement Items for {0} failed with message {1}", statementRunID, faultEx.Message)); }
 				var reason = faultEx.Message;
 				if (faultEx.InnerException != null)
 					reason = faultEx.InnerException.Message;
@@ -150,7 +148,7 @@ namespace TeldeLix.Statements
 			}
 			catch (Exception faultEx)
 			{
-				if (logger.IsInfoEnabled) { logger.Error(string.Format("AllocateStatements for {0} failed with message {1}", statementRunID, faultEx.Message)); }
+				if (logger.IsErrorEnabled) { logger.Error(string.Format("AllocateStatements for {0} failed with message {1}", statementRunID, faultEx.Message)); }
 				var reason = faultEx.Message;
 				if (faultEx.InnerException != null)
 					reason = faultEx.InnerException.Message;
@@ -253,7 +251,7 @@ namespace TeldeLix.Statements
 			}
 			catch (Exception faultEx)
 			{
-				if (logger.IsInfoEnabled) { logger.Error(string.Format("Create Payments for {0} failed with message {1}", statementRunID, faultEx.Message)); }
+				if (logger.IsErrorEnabled) { logger.Error(string.Format("Create Payments for {0} failed with message {1}", statementRunID, faultEx.Message)); }
 				var reason = faultEx.Message;
 				if (faultEx.InnerException != null)
 					reason = faultEx.InnerException.Message;

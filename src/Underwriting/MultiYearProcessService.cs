@@ -73,9 +73,7 @@ namespace TeldeLix.Underwriting
             }
             catch (Exception exp)
             {
-                // This checks the Info level but writes at Error, so the error is logged only when
-                // Info is enabled.
-                if (logger.IsInfoEnabled)
+                if (logger.IsErrorEnabled)
                 {
                     logger.Error(string.Format("CreateMultiYearContract failed with message {0}", exp.Message));
                 }

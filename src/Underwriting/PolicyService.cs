@@ -1299,7 +1299,7 @@ namespace TeldeLix.Underwriting
                 Header headerFrom = linkToHeader.HeaderFrom;
                 if (headerFrom != null)
                 {
-                    if (headerFrom.LatestHeaderVersion.LineslipBinderEarningMethod == (short)StaticValues.LineslipBinderEarningMethod.Declaration) return true;
+                    if (headerFrom.LatestHeaderVersion.LineslipBinderEarningMethod == (short)StaticValues.LineslipBinderEarningMethod.Master) return true;
                 }
             }
             return false;
@@ -1327,7 +1327,7 @@ namespace TeldeLix.Underwriting
                     Header headerFrom = linkToHeader.HeaderFrom;
                     if (headerFrom != null)
                     {
-                        if (headerFrom.LatestHeaderVersion.LineslipBinderEarningMethod == (short)StaticValues.LineslipBinderEarningMethod.Master) return true;
+                        if (headerFrom.LatestHeaderVersion.LineslipBinderEarningMethod == (short)StaticValues.LineslipBinderEarningMethod.Declaration) return true;
                     }
                 }
             }

@@ -94,13 +94,16 @@ namespace TeldeLix.Tests
             var service = new ControlService();
             long running = BatchWithMessages(StaticValues.BatchType.PreRenewal);
             long cancelled = BatchWithMessages(StaticValues.BatchType.PreRenewal, StaticValues.MessageLevel.Warning);
+            long documents = BatchWithMessages(StaticValues.BatchType.DocumentProduction);
             Log(store, cancelled).BatchStatus = (short)StaticValues.BatchStatus.Cancelled;
 
             service.UpdateBatchStatus(new BatchStatusRequest { BatchControlLogId = running, BatchStatus = StaticValues.BatchStatus.Completed, CompletionStatus = StaticValues.CompletionStatus.SucceededWithErrors });
+            service.UpdateBatchStatus(new BatchStatusRequest { BatchControlLogId = documents, BatchStatus = StaticValues.BatchStatus.Completed, CompletionStatus = StaticValues.CompletionStatus.SucceededWithErrors });
             service.UpdateBatchStatus(new BatchStatusRequest { BatchControlLogId = cancelled, BatchStatus = StaticValues.BatchStatus.CancellationInProgress });
 
             Assert.Equal((short)StaticValues.BatchStatus.Completed, Log(store, running).BatchStatus);
             Assert.Equal((short)StaticValues.CompletionStatus.SucceededWithErrors, Log(store, running).CompletionStatus);
+            Assert.Equal(((short?)StaticValues.BatchStatus.Completed, (short?)StaticValues.CompletionStatus.SucceededWithErrors), (Log(store, documents).BatchStatus, Log(store, documents).CompletionStatus));
             Assert.Equal((short)StaticValues.BatchStatus.Cancelled, Log(store, cancelled).BatchStatus);
             Assert.Null(Log(store, cancelled).CompletionStatus);
         }

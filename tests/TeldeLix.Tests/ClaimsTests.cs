@@ -100,6 +100,7 @@ namespace TeldeLix.Tests
 
             Assert.Equal(new[] { "POL20" }, service.GetMatchingPolicyKeysForUCR(new GetMatchingClaimIdentifierRequest { InsuranceMarketClaimHeaderReference = "UCR1", PolicyHeaderID = 10 }).Result);
             Assert.Empty(service.GetMatchingPolicyKeysForUCR(new GetMatchingClaimIdentifierRequest { InsuranceMarketClaimHeaderReference = "UCR3", PolicyHeaderID = 10 }).Result);
+            Assert.Equal(new[] { "POL10", "POL20" }, service.GetMatchingPolicyKeysForUCR(new GetMatchingClaimIdentifierRequest { InsuranceMarketClaimHeaderReference = "UCR1" }).Result.OrderBy(r => r));
         }
 
         [Fact]

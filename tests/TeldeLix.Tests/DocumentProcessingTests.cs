@@ -68,7 +68,7 @@ namespace TeldeLix.Tests
             Assert.Equal((32L, (short)StaticValues.MessageLevel.Error, "Template missing", "NO_TEMPLATE"), (error.DocumentControlLogID, error.MessageLevel, error.Message, error.MessageAlias));
 
             Assert.Contains("No entry found", Assert.Throws<FaultException>(() => service.GetDocumentControlLogStatus(99)).Message);
-            Assert.Throws<FaultException>(() => service.GetDocumentLogInfo(99));
+            Assert.Null(service.GetDocumentLogInfo(99));
             Assert.Throws<FaultException>(() => service.UpdateDocumentControlLogStatus(99, Status.Queued));
             Assert.Throws<FaultException>(() => service.AddDocumentControlLogError(99, StaticValues.MessageLevel.Error, "x", "y"));
         }

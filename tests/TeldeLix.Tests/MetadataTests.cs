@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Principal;
 using System.ServiceModel;
 using System.Web;
 using System.Web.Hosting;
@@ -68,12 +69,14 @@ namespace TeldeLix.Tests
         }
 
         [Fact]
-        public void ModuleAdmitsAKnownWrapUserOverHttpsOnly()
+        public void ModuleAdmitsAWrapUserOverHttpsOnlyAsTheUserTheHostAuthenticated()
         {
             const string path = "Metadata/MetadataRetrievalService.svc";
 
-            Assert.Equal("200", Authenticate(path, "wsdl", true, "WRAP access_user=\"tester\""));
-            Assert.Equal("401 WRAP", Authenticate(path, "wsdl", true, "WRAP access_user=\"nobody\""));
+            Assert.Equal("200", Authenticate(path, "wsdl", true, "WRAP access_user=\"tester\"", "tester"));
+            Assert.Equal("401 WRAP", Authenticate(path, "wsdl", true, "WRAP access_user=\"tester\""));
+            Assert.Equal("401 WRAP", Authenticate(path, "wsdl", true, "WRAP access_user=\"tester\"", "admin"));
+            Assert.Equal("401 WRAP", Authenticate(path, "wsdl", true, "WRAP access_user=\"nobody\"", "nobody"));
             Assert.Equal("401 WRAP", Authenticate(path, "wsdl", true, "Basic dGVzdGVyOng="));
             Assert.Equal("401 WRAP", Authenticate(path, "wsdl", true, "WRAP access_token=\"<token/>\""));
             Assert.Equal("401 WRAP", Authenticate(path, "wsdl", true, null));
@@ -81,16 +84,16 @@ namespace TeldeLix.Tests
 
         /// <summary>
         /// The status (and WWW-Authenticate header) after the module's AuthenticateRequest handler ran on
-        /// the request, as the user "tester". It runs in an application domain of its own, because
+        /// the request, as the user "tester" (and authenticated by the host as <paramref name="hostUser"/>). It runs in an application domain of its own, because
         /// ASP.NET, once started, changes how the configuration is read for the other tests.
         /// </summary>
-        private static string Authenticate(string page, string query, bool secure, string authorization)
+        private static string Authenticate(string page, string query, bool secure, string authorization, string hostUser = null)
         {
             var domain = AppDomain.CreateDomain("module", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
                 var module = (ModuleRun)domain.CreateInstanceAndUnwrap(typeof(ModuleRun).Assembly.FullName, typeof(ModuleRun).FullName);
-                return module.Run(page, query, secure, authorization);
+                return module.Run(page, query, secure, authorization, hostUser);
             }
             finally
             {
@@ -100,10 +103,11 @@ namespace TeldeLix.Tests
 
         private class ModuleRun : MarshalByRefObject
         {
-            public string Run(string page, string query, bool secure, string authorization)
+            public string Run(string page, string query, bool secure, string authorization, string hostUser)
             {
                 TestStore.Reset();
                 var context = new HttpContext(new Request(page, query, secure, authorization));
+                context.User = hostUser == null ? null : new GenericPrincipal(new GenericIdentity(hostUser), null);
                 HttpContext.Current = context;
                 var application = new HttpApplication();
                 typeof(HttpApplication).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).First(f => f.FieldType == typeof(HttpContext)).SetValue(application, context);

@@ -144,8 +144,8 @@ namespace TeldeLix.Tests
             store.AddLink(masterEarning, otherLink, 1);
             var service = new PolicyService();
 
-            Assert.Equal(new[] { true, false, true, false }, new[] { "LS1", "D1", "D2", "D3" }.Select(service.IsMasterOrMasterEarningDeclaration));
-            Assert.Equal(new[] { false, true, false, false }, new[] { "LS1", "D1", "D2", "D3" }.Select(service.IsDeclarationEarningDeclaration));
+            Assert.Equal(new[] { true, true, false, false }, new[] { "LS1", "D1", "D2", "D3" }.Select(service.IsMasterOrMasterEarningDeclaration));
+            Assert.Equal(new[] { false, false, true, false }, new[] { "LS1", "D1", "D2", "D3" }.Select(service.IsDeclarationEarningDeclaration));
             Refused(() => service.IsMasterOrMasterEarningDeclaration("NONE"));
             Refused(() => service.IsDeclarationEarningDeclaration("NONE"));
         }
