@@ -214,10 +214,8 @@ namespace TeldeLix.Claims
             if (nameIDs == null)
                 return new NameKeyResponse() { NameKeys = response };
 
-            var ids = nameIDs;
-
             IInsuranceDirectoryService insDirSvc = ObjectFactory.Resolve<IInsuranceDirectoryService>();
-            var names = insDirSvc.GetNames(ids);
+            var names = insDirSvc.GetNames(nameIDs);
             // One company lookup is made per name. Names with no current company are left out, so
             // the result can be shorter than the list of IDs.
             foreach (IName name in names)
