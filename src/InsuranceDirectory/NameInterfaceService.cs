@@ -108,7 +108,7 @@ namespace TeldeLix.InsuranceDirectory
         {
           // A single null or empty reference in any collection fails the whole request. A null
           // collection, or an empty one, passes.
-          if (nameData.NameUsages.Where(nameUsageDate => string.IsNullOrEmpty(nameUsageDate.ExternalReference)).Select(nameUsageDate => nameUsageDate.ExternalReference).ToList().Count() >= 1)
+          if (nameData.NameUsages.Where(nameUsageData => string.IsNullOrEmpty(nameUsageData.ExternalReference)).Select(nameUsageData => nameUsageData.ExternalReference).ToList().Count() >= 1)
           {
             return false;
           }
@@ -354,7 +354,7 @@ namespace TeldeLix.InsuranceDirectory
         // Only references missing from the request are deleted. The request was checked by
         // CheckExternalReference, so it carries no null or empty references. A stored usage whose
         // reference is null or empty can therefore never match and is always deleted.
-        List<string> lstReferenceToDelete = transaction.Name.NameUsages.Select(nameUsages => nameUsages.ExternalReference).Except(nameData.NameUsages.Select(NameUsagesFromData => NameUsagesFromData.ExternalReference)).ToList();
+        List<string> lstReferenceToDelete = transaction.Name.NameUsages.Select(nameUsage => nameUsage.ExternalReference).Except(nameData.NameUsages.Select(nameUsageFromData => nameUsageFromData.ExternalReference)).ToList();
         foreach (string externalReferenceToDelete in lstReferenceToDelete)
         {
           // Except removes duplicate values. If two stored usages share a reference, only the
