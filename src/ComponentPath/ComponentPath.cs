@@ -187,9 +187,9 @@ namespace TeldeLix.ComponentPath
                     }
                     else
                     {
-                        RetrievalMode rviewMode = LoadRetrievalMode(item.RetrievalType, fullXPath);
+                        RetrievalMode retrievalMode = LoadRetrievalMode(item.RetrievalType, fullXPath);
 
-                        List<DtoBase> dtos = BusinessDataAccessor.FindData(fullXPath, transaction.Component, item.ConstraintType, rviewMode);
+                        List<DtoBase> dtos = BusinessDataAccessor.FindData(fullXPath, transaction.Component, item.ConstraintType, retrievalMode);
                         responseItem.BusinessData = dtos;
                     }
 
@@ -477,9 +477,9 @@ namespace TeldeLix.ComponentPath
                         if (!visitedDtos.Contains(childDto.Data.DataId))
                         {
                             visitedDtos.Add(childDto.Data.DataId);
-                            DtoBase foundDTo = RetrieveChildDto(visitedDtos, childDto, child);
-                            if (foundDTo != null)
-                                return foundDTo;
+                            DtoBase foundDto = RetrieveChildDto(visitedDtos, childDto, child);
+                            if (foundDto != null)
+                                return foundDto;
                         }
                     }
                 }
@@ -791,11 +791,11 @@ namespace TeldeLix.ComponentPath
         /// Finds the nodes at an xpath as single nodes, with PreferUpdatedIfExists when no
         /// constraint is given.
         /// </summary>
-        private static List<DtoBase> GetcomponentDtos(IBusinessTransaction transaction, string xpath, ConstraintType? constraintType)
+        private static List<DtoBase> GetComponentDtos(IBusinessTransaction transaction, string xpath, ConstraintType? constraintType)
         {
-            var xpathExists = XpathExpression.Parse(xpath);
+            var parsedXPath = XpathExpression.Parse(xpath);
             var ctType = constraintType.HasValue ? constraintType.Value : ConstraintType.PreferUpdatedIfExists;
-            return BusinessDataAccessor.FindData(xpathExists, transaction.Component, ctType, RetrievalMode.SingleNode(), false);
+            return BusinessDataAccessor.FindData(parsedXPath, transaction.Component, ctType, RetrievalMode.SingleNode(), false);
         }
 
         /// <summary>
@@ -823,7 +823,7 @@ namespace TeldeLix.ComponentPath
                     componentStartIndex = parentComponentXPath.Length;
                 }
 
-                List<DtoBase> dtos = GetcomponentDtos(transaction, parentComponentXPath, data.ConstraintType);
+                List<DtoBase> dtos = GetComponentDtos(transaction, parentComponentXPath, data.ConstraintType);
 
                 foreach (DtoBase parentDto in dtos)
                 {
@@ -834,7 +834,7 @@ namespace TeldeLix.ComponentPath
                         MergeData mergeData = (MergeData)data;
                         // An existing target is updated. Otherwise it is added under each parent
                         // found.
-                        DtoBase existingDto = GetcomponentDtos(transaction, mergeData.XPath, mergeData.ConstraintType).FirstOrDefault();
+                        DtoBase existingDto = GetComponentDtos(transaction, mergeData.XPath, mergeData.ConstraintType).FirstOrDefault();
                         if (existingDto != null)
                         {
                             ProcessUpdateData(transaction, existingDto, mergeData);
@@ -843,8 +843,8 @@ namespace TeldeLix.ComponentPath
                         {
                             // The first step gives the root type. For example,
                             // "/Header/Section[1]" gives an index of 7 and the type "Header".
-                            var xCount = data.XPath.IndexOf('/', 1);
-                            var parentType = data.XPath.Substring(1, xCount - 1);
+                            var rootStepEnd = data.XPath.IndexOf('/', 1);
+                            var parentType = data.XPath.Substring(1, rootStepEnd - 1);
                             string childComponentType = GetComponentType(data.XPath, componentStartIndex);
                             var compPathConfig = ComponentPathConfig.Instance.LoadMappingDefinitions(parentType);
                             // The child step may be an alias or the mapped name; both resolve to
@@ -873,7 +873,7 @@ namespace TeldeLix.ComponentPath
                         else
                         {
                             //retrieve the existing dto to be linked 
-                            List<DtoBase> foundDtos = GetcomponentDtos(transaction, addData.ExistingComponentXPath, addData.ConstraintType);
+                            List<DtoBase> foundDtos = GetComponentDtos(transaction, addData.ExistingComponentXPath, addData.ConstraintType);
                             if (foundDtos != null && foundDtos.Count > 0)
                             {
                                 ProcessAddData(transaction, parentDto, foundDtos.First(), addData);
