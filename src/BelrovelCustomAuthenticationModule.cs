@@ -75,8 +75,7 @@ namespace TeldeLix
                     {
                         if (regularMatch.Groups[TokenGroup].Success)
                         {
-                            SecurityToken securityToken = null;
-                            securityToken = FederatedAuthentication.FederationConfiguration.IdentityConfiguration.SecurityTokenHandlers.ReadToken(new XmlTextReader(new StringReader(regularMatch.Groups[TokenGroup].Value)));
+                            SecurityToken securityToken = FederatedAuthentication.FederationConfiguration.IdentityConfiguration.SecurityTokenHandlers.ReadToken(new XmlTextReader(new StringReader(regularMatch.Groups[TokenGroup].Value)));
                             var identity = FederatedAuthentication.FederationConfiguration.IdentityConfiguration.SecurityTokenHandlers.ValidateToken(securityToken).FirstOrDefault();
 
                             return identity != null && identity.IsAuthenticated;

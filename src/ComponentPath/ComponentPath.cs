@@ -182,15 +182,13 @@ namespace TeldeLix.ComponentPath
                     responseItem = new ReadResponseItem();
                     if (item.LoadFlatStructure)
                     {
-                        List<Dictionary<string, object>> dtos = BusinessDataAccessor.FindDataAsDictionary(fullXPath, transaction.Component, item.ConstraintType);
-                        responseItem.BusinessDataLookup = dtos;
+                        responseItem.BusinessDataLookup = BusinessDataAccessor.FindDataAsDictionary(fullXPath, transaction.Component, item.ConstraintType);
                     }
                     else
                     {
                         RetrievalMode retrievalMode = LoadRetrievalMode(item.RetrievalType, fullXPath);
 
-                        List<DtoBase> dtos = BusinessDataAccessor.FindData(fullXPath, transaction.Component, item.ConstraintType, retrievalMode);
-                        responseItem.BusinessData = dtos;
+                        responseItem.BusinessData = BusinessDataAccessor.FindData(fullXPath, transaction.Component, item.ConstraintType, retrievalMode);
                     }
 
                     response.Items.Add(responseItem);
@@ -414,8 +412,7 @@ namespace TeldeLix.ComponentPath
                 ComponentRelationships.ResolveRelationship(PropertyAccessorCache.LoadPropertyConverter(DataHelper.PropertyTypeName(parentDto.Data)).BusinessComponentType,
                     addData.NewComponentType);
 
-            Payload updatePayload = new Payload(parentDto.Data.DataId, clonedNode, ntr.Relationship);
-            return updatePayload;
+            return new Payload(parentDto.Data.DataId, clonedNode, ntr.Relationship);
         }
 
         /// <summary>
