@@ -398,7 +398,7 @@ namespace TeldeLix.BatchControl
 
                 if (request != null)
                 {
-                    long batchControlLogId = Xiap.Framework.Common.BatchControl.AddBatchEntryWithErrorLog((short)(int)batchType, request.SearchRequestDescription);
+                    long batchControlLogId = Xiap.Framework.Common.BatchControl.AddBatchEntryWithErrorLog((short)batchType, request.SearchRequestDescription);
                     invocationArgs.Add(new InvocationArg("BatchControlLogID", batchControlLogId.ToString()));
                     invocationArgs.Add(new InvocationArg("SearchRequestID", request.SearchRequestID.ToString()));
                     using (IMessageWriter messageWriter = ObjectFactory.Resolve<IMessageWriter>())

@@ -67,7 +67,7 @@ namespace TeldeLix.BatchUpload
             {
                 if (logger.IsErrorEnabled)
                 {
-                    logger.Error((object)ex);
+                    logger.Error(ex);
                 }
                 return ex.Message;
             }

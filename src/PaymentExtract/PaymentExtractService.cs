@@ -68,7 +68,7 @@ namespace TeldeLix.PaymentExtract
             }
 
             // hook into ObjectFactory using the root node name to find the IPaymentExtractProcess
-            return ObjectFactory.Resolve<IPaymentExtractProcess>(rootNodeName.Substring(0, rootNodeName.Length - "SearchCriteria".Length).ToString());
+            return ObjectFactory.Resolve<IPaymentExtractProcess>(rootNodeName.Substring(0, rootNodeName.Length - "SearchCriteria".Length));
         }
 
         /// <summary>
