@@ -177,8 +177,8 @@ namespace TeldeLix.PaymentExtract
                 List<string> pluginNames = new List<string>();
                 // Each registered upload plugin contributes its PluginName; with no plugins the
                 // list is empty.
-                IEnumerable<IPaymentExtractUpload> Allplugins = ObjectFactory.ResolveAll<IPaymentExtractUpload>();
-                Allplugins.ForEach(message => pluginNames.Add(message.PluginName));
+                IEnumerable<IPaymentExtractUpload> allPlugins = ObjectFactory.ResolveAll<IPaymentExtractUpload>();
+                allPlugins.ForEach(plugin => pluginNames.Add(plugin.PluginName));
                 return pluginNames;
             }
             catch (Exception ex)
