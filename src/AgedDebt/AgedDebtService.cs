@@ -90,8 +90,7 @@ namespace TeldeLix.AgedDebt
 
         public SearchRequest GetSearchRequest(long searchRequestId)
         {
-            var querySvc = ObjectFactory.Resolve<IMetadataQuery>();
-            return querySvc.GetSearchRequest(searchRequestId);
+            return ObjectFactory.Resolve<IMetadataQuery>().GetSearchRequest(searchRequestId);
         }
 
         private static void SendAsynchronousInvocationMessage(string receiver, IDictionary<string, object> arguments)

@@ -41,7 +41,7 @@ namespace TeldeLix.BatchUpload
         {
             try
             {
-                XiapSecurity.Assert(BatchUploadProcessorService.MD_PROCESS_SUBMITCLAIMBATCHUPLOADREQUEST);
+                XiapSecurity.Assert(MD_PROCESS_SUBMITCLAIMBATCHUPLOADREQUEST);
 
                 using (IMessageWriter messageWriter = ObjectFactory.Resolve<IMessageWriter>())
                 {
