@@ -502,7 +502,7 @@ namespace TeldeLix.Underwriting
 
         public bool IsOutwardsTreatyProportional(long headerID)
         {
-            bool blnTrty = false;
+            bool isTreatyProportional = false;
             try
             {
                 var header = ObjectFactory.Resolve<IUnderwritingService>().GetHeaderByHeaderID(headerID);
@@ -528,7 +528,7 @@ namespace TeldeLix.Underwriting
                     if (Enum.IsDefined(typeof(StaticValues.OutwardsHeaderCategory_TreatyProportionalPremium), (int)header.OutwardsHeaderCategory.Value)
                        || Enum.IsDefined(typeof(StaticValues.OutwardsHeaderCategory_TreatyProportionalClaims), (int)header.OutwardsHeaderCategory.Value))
                     {
-                        blnTrty = true;
+                        isTreatyProportional = true;
                     }
                 }
             }
@@ -538,7 +538,7 @@ namespace TeldeLix.Underwriting
                 throw new FaultException(ex.Message);
             }
 
-            return blnTrty;
+            return isTreatyProportional;
         }
 
         public bool IsInwardsProportionalTreaty(long headerID)
@@ -640,8 +640,8 @@ namespace TeldeLix.Underwriting
                     // Only the first instalment pattern and, below, the first premium transaction
                     // of the inwards product are used. If either is missing, the attachment is
                     // still returned, marked invalid, so the caller sees every in-date attachment.
-                    var inwardsPremiumTransaction = reinsuranceAttachment.InwardsHeader.GetProduct().InstalmentPatterns.FirstOrDefault();
-                    if (inwardsPremiumTransaction == null)
+                    var inwardsInstalmentPattern = reinsuranceAttachment.InwardsHeader.GetProduct().InstalmentPatterns.FirstOrDefault();
+                    if (inwardsInstalmentPattern == null)
                     {
                         if (Logger.IsErrorEnabled)
                         {
@@ -670,7 +670,7 @@ namespace TeldeLix.Underwriting
                         var inwardsHeaderProduct = reinsuranceAttachment.InwardsHeader.GetProduct();
                         manualPremiumAttachment.InwardsHeaderProductCode = inwardsHeaderProduct.ProductCode;
                         manualPremiumAttachment.InwardsHeaderProductVersionId = inwardsHeaderProduct.ProductVersionID;
-                        manualPremiumAttachment.InwardsProductInstalmentPatternID = inwardsPremiumTransaction.ProductInstalmentPatternID;
+                        manualPremiumAttachment.InwardsProductInstalmentPatternID = inwardsInstalmentPattern.ProductInstalmentPatternID;
                         manualPremiumAttachment.RIAttachmentVersionID = reinsuranceAttachment.LatestRIAttachmentVersion.RIAttachmentVersionID;
                         // Value throws if no participation group resolves for the date, which
                         // fails the whole request through the catch.
