@@ -471,7 +471,7 @@ namespace TeldeLix.Underwriting
                 }
                 // Inwards headers return false without the category being inspected. A null
                 // InwardsOutwards falls through to the category checks.
-                if ((int?)header.InwardsOutwards == (int)StaticValues.InwardsOutwards.Inwards)
+                if (header.InwardsOutwards == (int)StaticValues.InwardsOutwards.Inwards)
                 {
                     return false;
                 }
@@ -512,7 +512,7 @@ namespace TeldeLix.Underwriting
                     throw new FaultException<RequestFault>(new RequestFault(), $"Header not found for HeaderID {headerID}");
                 }
 
-                if ((int?)header.InwardsOutwards == (int)StaticValues.InwardsOutwards.Inwards)
+                if (header.InwardsOutwards == (int)StaticValues.InwardsOutwards.Inwards)
                 {
                     return false;
                 }
@@ -552,7 +552,7 @@ namespace TeldeLix.Underwriting
 
             // This method has no try/catch, so the fault and any lookup exception reach the caller
             // as they are.
-            if ((int?)header.InwardsOutwards == (int)StaticValues.InwardsOutwards.Outwards)
+            if (header.InwardsOutwards == (int)StaticValues.InwardsOutwards.Outwards)
             {
                 return false;
             }
@@ -565,13 +565,13 @@ namespace TeldeLix.Underwriting
             // The nested checks amount to membership of four inwards categories:
             // TreatyProportionalClaims, TreatyProportionalPremium, Treaty and TreatyCasual_Quota.
             // A null category returns false.
-            if ((int?)StaticValues.InwardsHeaderCategory.TreatyProportionalClaims != (int?)header.InwardsHeaderCategory)
+            if ((int?)StaticValues.InwardsHeaderCategory.TreatyProportionalClaims != header.InwardsHeaderCategory)
             {
-                if ((int?)StaticValues.InwardsHeaderCategory.TreatyProportionalPremium != (int?)header.InwardsHeaderCategory)
+                if ((int?)StaticValues.InwardsHeaderCategory.TreatyProportionalPremium != header.InwardsHeaderCategory)
                 {
-                    if ((int?)StaticValues.InwardsHeaderCategory.Treaty != (int?)header.InwardsHeaderCategory)
+                    if ((int?)StaticValues.InwardsHeaderCategory.Treaty != header.InwardsHeaderCategory)
                     {
-                        if ((int?)StaticValues.InwardsHeaderCategory.TreatyCasual_Quota != (int?)header.InwardsHeaderCategory)
+                        if ((int?)StaticValues.InwardsHeaderCategory.TreatyCasual_Quota != header.InwardsHeaderCategory)
                         {
                             return false;
                         }
@@ -601,7 +601,7 @@ namespace TeldeLix.Underwriting
 
                 // An inwards reference returns an empty response with a null Result rather than a
                 // fault.
-                if ((int?)outwardsHeader.InwardsOutwards == (int)StaticValues.InwardsOutwards.Inwards)
+                if (outwardsHeader.InwardsOutwards == (int)StaticValues.InwardsOutwards.Inwards)
                 {
                     // if not an outwards policy, then log and return nothing
                     if (Logger.IsWarnEnabled)
@@ -1210,13 +1210,13 @@ namespace TeldeLix.Underwriting
             // the lead links are used, even for those flags. The result can be empty.
             if ((terms.StatisticsPostingFlag == (int?)StaticValues.StatisticsPostingFlag.PremiumPaidOnClosedBasisAtInceptionNoEstimatesNoIntroductoryState
                 || terms.StatisticsPostingFlag == (int?)StaticValues.StatisticsPostingFlag.PremiumNotPaidOnClosedBasisAtInceptionNoEstimatesNoIntroductoryState)
-                && instalmentPatternLinks.Any(a => (int?)a.InstalmentPatternLink.InstalmentPatternLinkType == (int?)StaticValues.InstalmentPatternLinkType.Settlement))
+                && instalmentPatternLinks.Any(a => a.InstalmentPatternLink.InstalmentPatternLinkType == (int?)StaticValues.InstalmentPatternLinkType.Settlement))
             {
-                instalmentPatternLinks = instalmentPatternLinks.Where(a => (int?)a.InstalmentPatternLink.InstalmentPatternLinkType == (int?)StaticValues.InstalmentPatternLinkType.Settlement);
+                instalmentPatternLinks = instalmentPatternLinks.Where(a => a.InstalmentPatternLink.InstalmentPatternLinkType == (int?)StaticValues.InstalmentPatternLinkType.Settlement);
             }
             else
             {
-                instalmentPatternLinks = instalmentPatternLinks.Where(a => (int?)a.InstalmentPatternLink.InstalmentPatternLinkType == (int?)StaticValues.InstalmentPatternLinkType.Lead);
+                instalmentPatternLinks = instalmentPatternLinks.Where(a => a.InstalmentPatternLink.InstalmentPatternLinkType == (int?)StaticValues.InstalmentPatternLinkType.Lead);
             }
 
             var instalmentPatterns = new List<InstalmentPatternDto>();
@@ -1287,12 +1287,12 @@ namespace TeldeLix.Underwriting
             }
 
             // A lineslip counts as a master in its own right, without any link lookup.
-            if ((int?)header.ProductCategory == (int)StaticValues.ProductCategory.Lineslip) return true;
+            if (header.ProductCategory == (int)StaticValues.ProductCategory.Lineslip) return true;
 
             // Only a MasterDeclarations link pointing to this header makes it a declaration. Its
             // master's earning method decides the answer.
             HeaderToHeaderLink linkToHeader = header.HeaderToHeaderLinkTos
-                .Where(x => (int?)x.HeaderLinkType == (int)StaticValues.HeaderLinkType.MasterDeclarations && x.HeaderTo.HeaderID == header.HeaderID).FirstOrDefault();
+                .Where(x => x.HeaderLinkType == (int)StaticValues.HeaderLinkType.MasterDeclarations && x.HeaderTo.HeaderID == header.HeaderID).FirstOrDefault();
 
             if (linkToHeader != null)
             {
@@ -1321,7 +1321,7 @@ namespace TeldeLix.Underwriting
             if (header.ProductCategory != (short)StaticValues.ProductCategory.Lineslip)
             {
                 HeaderToHeaderLink linkToHeader = header.HeaderToHeaderLinkTos
-                .Where(x => (int?)x.HeaderLinkType == (int)StaticValues.HeaderLinkType.MasterDeclarations && x.HeaderTo.HeaderID == header.HeaderID).FirstOrDefault();
+                .Where(x => x.HeaderLinkType == (int)StaticValues.HeaderLinkType.MasterDeclarations && x.HeaderTo.HeaderID == header.HeaderID).FirstOrDefault();
                 if (linkToHeader != null)
                 {
                     Header headerFrom = linkToHeader.HeaderFrom;
