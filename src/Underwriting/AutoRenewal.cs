@@ -431,20 +431,20 @@ namespace TeldeLix.Underwriting
                         {
                             string renewalUser = string.Empty;
                             string renewalRole = string.Empty;
-                            NotificationTarget usersRTI = ObjectFactory.Resolve<INotificationTarget>().GetAutoRenewalTarget(header);
+                            NotificationTarget renewalTarget = ObjectFactory.Resolve<INotificationTarget>().GetAutoRenewalTarget(header);
                             // With a notification target, the user is prefixed with the configured
                             // K2 security label, e.g. "K2:jdoe"; without one the workflow is
                             // assigned to the running identity and the role stays empty.
-                            if (usersRTI.ReturnCode == true)
+                            if (renewalTarget.ReturnCode == true)
                             {
-                                if (!string.IsNullOrEmpty(usersRTI.UserIdentity))
+                                if (!string.IsNullOrEmpty(renewalTarget.UserIdentity))
                                 {
-                                    renewalUser =  Xiap.Framework.Configuration.ConfigurationFactory.ConfigurationManager.AppSettings["k2.connectionDetails.securityLabel"] + ":" + usersRTI.UserIdentity;
+                                    renewalUser =  Xiap.Framework.Configuration.ConfigurationFactory.ConfigurationManager.AppSettings["k2.connectionDetails.securityLabel"] + ":" + renewalTarget.UserIdentity;
                                 }
 
-                                if (!string.IsNullOrEmpty(usersRTI.Role))
+                                if (!string.IsNullOrEmpty(renewalTarget.Role))
                                 {
-                                    renewalRole = usersRTI.Role;
+                                    renewalRole = renewalTarget.Role;
                                 }
                             }
                             else
@@ -716,8 +716,8 @@ namespace TeldeLix.Underwriting
             #region Variable declaration
             string hdrRef = header.HeaderReference;
             ProductVersion product = null;
-            ProductHeaderStatus defauatltLapsestatus = null;
-            ProcessResultsCollection timExprocessResultsCollection = new ProcessResultsCollection();
+            ProductHeaderStatus defaultLapseStatus = null;
+            ProcessResultsCollection lapseProcessResults = new ProcessResultsCollection();
             int transitionValue = 0;
             string message = string.Empty;
             #endregion
@@ -731,29 +731,29 @@ namespace TeldeLix.Underwriting
                 }
 
                 // Find the default lapse status configured for the product
-                defauatltLapsestatus = product.ProductHeaderStatuses.Where(a => a.IsDefaultLapsedStatus.Equals(true)).FirstOrDefault();
+                defaultLapseStatus = product.ProductHeaderStatuses.Where(a => a.IsDefaultLapsedStatus.Equals(true)).FirstOrDefault();
 
                 // Update the header with the default lapse status
-                if (defauatltLapsestatus != null)
+                if (defaultLapseStatus != null)
                 {
-                    _Logger.Info(string.Format("LapsePostRenewal() : DefauatltLapsestatus.HeaderStatusCode = {0}", defauatltLapsestatus.HeaderStatusCode));
+                    _Logger.Info(string.Format("LapsePostRenewal() : DefauatltLapsestatus.HeaderStatusCode = {0}", defaultLapseStatus.HeaderStatusCode));
                     // Count of configured transitions from the current status to the lapse status,
                     // compared on trimmed codes; zero means the product does not allow this lapse.
-                    transitionValue = product.ProductHeaderStatusTransitions.Where(a => a.HeaderStatusFromCode.Trim() == header.HeaderStatusCode.Trim() && a.HeaderStatusToCode.Trim() == defauatltLapsestatus.HeaderStatusCode.Trim()).Count();
+                    transitionValue = product.ProductHeaderStatusTransitions.Where(a => a.HeaderStatusFromCode.Trim() == header.HeaderStatusCode.Trim() && a.HeaderStatusToCode.Trim() == defaultLapseStatus.HeaderStatusCode.Trim()).Count();
                 }
                 else
                 {
                    string _Product =  SystemValueSetCache.GetCodeDescription(product.ProductCode, SystemValueSetCodeEnum.ProductCode, true);
                     ProcessResult result = new ProcessResult(header, null, ErrorSeverity.Validation, "DefaultStatusNotConfigured", "Default lapse status", _Product);
-                    timExprocessResultsCollection.Add(result.Key, ProcessInvocationPoint.Invocation, result);
-                    throw new ProcessException(timExprocessResultsCollection);
+                    lapseProcessResults.Add(result.Key, ProcessInvocationPoint.Invocation, result);
+                    throw new ProcessException(lapseProcessResults);
                 }
 
                 _Logger.Info(string.Format("LapsePostRenewal() : TransitionValue = {0}, HeaderID = {1}", transitionValue, header.HeaderID));
                 if (transitionValue > 0)
                 {
                     // Update the header with the default lapse status
-                    if (!string.IsNullOrEmpty(defauatltLapsestatus.HeaderStatusCode))
+                    if (!string.IsNullOrEmpty(defaultLapseStatus.HeaderStatusCode))
                     {
                         // The status change is written by direct SQL on its own connection, which
                         // inside DeleteAndLapse enlists in the ambient TransactionScope.
@@ -766,7 +766,7 @@ namespace TeldeLix.Underwriting
                             // Sets RenewalStatus to Lapsed and the header status in one statement,
                             // keyed by HeaderID.
                             parameters.Add(SqlUtils.CreateSqlParameter("RenewalStatus", System.Data.SqlDbType.SmallInt, (short)AutomaticRenewalStatus.Lapsed));
-                            parameters.Add(SqlUtils.CreateSqlParameter("HeaderStatusCode", System.Data.SqlDbType.NVarChar, defauatltLapsestatus.HeaderStatusCode));
+                            parameters.Add(SqlUtils.CreateSqlParameter("HeaderStatusCode", System.Data.SqlDbType.NVarChar, defaultLapseStatus.HeaderStatusCode));
                             parameters.Add(SqlUtils.CreateSqlParameter("HeaderID", System.Data.SqlDbType.BigInt, header.HeaderID));
                             SqlUtils.ExecuteNonQuery(conn, cmd, parameters, sqlTransaction);
                             sqlTransaction.Commit();
@@ -778,15 +778,15 @@ namespace TeldeLix.Underwriting
                 else
                 {
                     string _FromHeaderStatus = SystemValueSetCache.GetCodeDescription(header.HeaderStatusCode, SystemValueSetCodeEnum.HeaderStatusCode, true);
-                    string _ToHeaderStatus = SystemValueSetCache.GetCodeDescription(defauatltLapsestatus.HeaderStatusCode, SystemValueSetCodeEnum.HeaderStatusCode, true);
+                    string _ToHeaderStatus = SystemValueSetCache.GetCodeDescription(defaultLapseStatus.HeaderStatusCode, SystemValueSetCodeEnum.HeaderStatusCode, true);
                     string _Product = SystemValueSetCache.GetCodeDescription(product.ProductCode, SystemValueSetCodeEnum.ProductCode, true);
                     
                     _Logger.Info(string.Format("LapsePostRenewal() : FromStatusCodeDesc = {0}, ToStatusCodeDesc = {1}, ProductDesc = {2}", _FromHeaderStatus, _ToHeaderStatus, _Product));
                     // The error names the from and to statuses and the product so the missing
                     // transition can be configured.
                     ProcessResult result = new ProcessResult(header, null, ErrorSeverity.Validation, "InValidHeaderStatusTransition", _FromHeaderStatus, _ToHeaderStatus, _Product);
-                    timExprocessResultsCollection.Add(result.Key, ProcessInvocationPoint.Invocation, result);
-                    throw new ProcessException(timExprocessResultsCollection);
+                    lapseProcessResults.Add(result.Key, ProcessInvocationPoint.Invocation, result);
+                    throw new ProcessException(lapseProcessResults);
                 }
             }
             catch (Exception ex)
@@ -864,7 +864,7 @@ namespace TeldeLix.Underwriting
             string headerReference = string.Empty;
             try
             {
-                AutomaticRenewalStatus AutomaticRenewalStatus = AutomaticRenewalStatus.Completed;
+                AutomaticRenewalStatus automaticRenewalStatus = AutomaticRenewalStatus.Completed;
                 RenewalControlLog renewalControlLog = AutoRenewalHelper.LoadAndValidateRenewalControlLog(renewalControlLogId);
                 batchControlID = renewalControlLog.BatchControlLog.BatchControlLogID;
                 Header header = AutoRenewalHelper.LoadHeader((long)renewalControlLog.SourceHeaderID);
@@ -880,13 +880,13 @@ namespace TeldeLix.Underwriting
                     // Post Renewal Authorisation Required
                     case PostRenewalProcessType.AuthorisePostRenewal:
                         this.AuthorisePostRenewal(header, batchControlID, renewalControlLogId);
-                        AutomaticRenewalStatus = AutomaticRenewalStatus.Closed;
+                        automaticRenewalStatus = AutomaticRenewalStatus.Closed;
                         break;
                     
                     // Custom process required
                     case PostRenewalProcessType.BespokePostRenewalProcess:
                         this.CustomProcess(header, batchControlID, renewalControlLogId);
-                        AutomaticRenewalStatus = AutomaticRenewalStatus.Closed;
+                        automaticRenewalStatus = AutomaticRenewalStatus.Closed;
                         break;
                     
                     // Lapse post renewal
@@ -913,29 +913,29 @@ namespace TeldeLix.Underwriting
                         }
                         
                         this.PerformLapsePostRenewal(renewedHeader, batchControlID, renewalControlLogId);
-                        AutomaticRenewalStatus = AutomaticRenewalStatus.Closed;
+                        automaticRenewalStatus = AutomaticRenewalStatus.Closed;
                         break;
                     
                     // Delete And Lapse Post Renewal
                     case PostRenewalProcessType.PostRenewalDeleteAndLapse:
                         this.DeleteAndLapse(header, batchControlID, renewalControlLogId);
-                        AutomaticRenewalStatus = AutomaticRenewalStatus.Closed;
+                        automaticRenewalStatus = AutomaticRenewalStatus.Closed;
                         break;
                     
                     // Do not process
                     case PostRenewalProcessType.DoNotProcess:
                         BatchControl.UpdateRenewalCompletionStatus(renewalControlLogId, CompletionStatus.Processed);
-                        AutomaticRenewalStatus = AutomaticRenewalStatus.Closed;
+                        automaticRenewalStatus = AutomaticRenewalStatus.Closed;
                         break;
 
                     // A null or unmapped type closes the request without changing its completion
                     // status.
                     default:
-                        AutomaticRenewalStatus = AutomaticRenewalStatus.Closed;
+                        automaticRenewalStatus = AutomaticRenewalStatus.Closed;
                         break;
             }
 
-                return AutomaticRenewalStatus;
+                return automaticRenewalStatus;
             }
             catch (Exception ex)
             {
