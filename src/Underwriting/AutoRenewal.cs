@@ -282,7 +282,7 @@ namespace TeldeLix.Underwriting
                 _Logger.Error(ex);
                 // Business validation errors are recorded per header with no completion tag,
                 // unlike the generic error path below.
-                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)(int)header.UnderwritingStage, ex.Errors, batchControlID, renewalControlLogId, string.Empty);
+                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)header.UnderwritingStage, ex.Errors, batchControlID, renewalControlLogId, string.Empty);
             }
             catch (Exception ex)
             {
@@ -395,13 +395,13 @@ namespace TeldeLix.Underwriting
                 var newHeader = transaction.UWContext.HeaderComponent;
                 // The same results are recorded twice: once against the new header tagged
                 // CreatedByRenewal and once against the source header with no tag.
-                AutoRenewalHelper.RecordProcessExceptions(newHeader.HeaderReference, (UnderwritingStage)(int)newHeader.UnderwritingStage.Value, transaction.Results, batchControlID, renewalControlLogId, "CreatedByRenewal");
-                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)(int)header.UnderwritingStage.Value, transaction.Results, batchControlID, renewalControlLogId, string.Empty);
+                AutoRenewalHelper.RecordProcessExceptions(newHeader.HeaderReference, (UnderwritingStage)newHeader.UnderwritingStage.Value, transaction.Results, batchControlID, renewalControlLogId, "CreatedByRenewal");
+                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)header.UnderwritingStage.Value, transaction.Results, batchControlID, renewalControlLogId, string.Empty);
 
                 _Logger.Info("ProcessAutomatic(): Updating Renewal Target Header");
                 // Links the control log to the renewed header so post-renewal processing can find
                 // it.
-                BatchControl.UpdateRenewalTargetHeader(renewalControlLogId, (UnderwritingStage)(int)newHeader.UnderwritingStage, newHeader.HeaderID);
+                BatchControl.UpdateRenewalTargetHeader(renewalControlLogId, (UnderwritingStage)newHeader.UnderwritingStage, newHeader.HeaderID);
 
                 #region Initiate Renewal Authoristation Process
                 // Locate Renewal Authoristation Process
@@ -482,7 +482,7 @@ namespace TeldeLix.Underwriting
                     transaction.Cancel();
                 }
                 _Logger.Error(pex);
-                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)(int)header.UnderwritingStage, pex.Errors, batchControlID, renewalControlLogId, string.Empty);
+                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)header.UnderwritingStage, pex.Errors, batchControlID, renewalControlLogId, string.Empty);
                 // On a validation failure the reminder is issued instead, with false as the final
                 // flag, so the policy falls back to manual handling.
                 AutoRenewalHelper.SetReminderIssued(header, headerVersion, batchControlID, renewalControlLogId, "Automatic", false);
@@ -587,7 +587,7 @@ namespace TeldeLix.Underwriting
                 }
 
                 // Record process exception
-                AutoRenewalHelper.RecordProcessExceptions(amendTransaction.HeaderReference, (UnderwritingStage)(int)amendTransaction.UnderwritingStage, transaction.Results, batchControlID, renewalControlLogId, "AuthorisedByRenewal");
+                AutoRenewalHelper.RecordProcessExceptions(amendTransaction.HeaderReference, (UnderwritingStage)amendTransaction.UnderwritingStage, transaction.Results, batchControlID, renewalControlLogId, "AuthorisedByRenewal");
                 // The workflow is closed only after the amendment is saved, so a failed
                 // authorisation leaves the task open for a person.
                 CloseRenewalAuthorisationProcess(amendTransaction, batchControlID, renewalControlLogId);
@@ -599,7 +599,7 @@ namespace TeldeLix.Underwriting
                     transaction.Cancel();
                 }
     
-                AutoRenewalHelper.RecordProcessExceptions(headerReference, (UnderwritingStage)(int)header.UnderwritingStage, pex.Errors, batchControlID, renewalControlLogId, "ProcessedForPostRenewal");
+                AutoRenewalHelper.RecordProcessExceptions(headerReference, (UnderwritingStage)header.UnderwritingStage, pex.Errors, batchControlID, renewalControlLogId, "ProcessedForPostRenewal");
             }
             catch (Exception ex)
             {
@@ -666,7 +666,7 @@ namespace TeldeLix.Underwriting
                 }
 
                 // Record process exception
-                AutoRenewalHelper.RecordProcessExceptions(renewedHeader.HeaderReference, (UnderwritingStage)(int)header.UnderwritingStage, transaction.Results, batchControlID, renewalControlLogId, "ProcessedForPostRenewal");
+                AutoRenewalHelper.RecordProcessExceptions(renewedHeader.HeaderReference, (UnderwritingStage)header.UnderwritingStage, transaction.Results, batchControlID, renewalControlLogId, "ProcessedForPostRenewal");
                 CloseRenewalAuthorisationProcess(deletedHeader, batchControlID, renewalControlLogId);
             }
             catch (ProcessException pex)
@@ -684,7 +684,7 @@ namespace TeldeLix.Underwriting
                 }
 
                 _Logger.Error(pex);
-                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)(int)header.UnderwritingStage, pex.Errors, batchControlID, renewalControlLogId, "ProcessedForPostRenewal");
+                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)header.UnderwritingStage, pex.Errors, batchControlID, renewalControlLogId, "ProcessedForPostRenewal");
             }
             catch (Exception ex)
             {
@@ -714,12 +714,10 @@ namespace TeldeLix.Underwriting
             _Logger.Info(string.Format("LapsePostRenewal({0}, {1}, {2})", header.HeaderID, batchControlID, renewalControlLogId));
             
             #region Variable declaration
-            string hdrRef = header.HeaderReference;
             ProductVersion product = null;
             ProductHeaderStatus defaultLapseStatus = null;
             ProcessResultsCollection lapseProcessResults = new ProcessResultsCollection();
             int transitionValue = 0;
-            string message = string.Empty;
             #endregion
 
             try
@@ -812,7 +810,7 @@ namespace TeldeLix.Underwriting
                 AutoRenewalHeaderUpdate.UpdateRenewalStatus(header.HeaderID, (short)AutomaticRenewalStatus.Closed);
 
                 // An empty results collection records the header as handled without errors.
-                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)(int)header.UnderwritingStage, new ProcessResultsCollection(), batchControlID, renewalControlLogId, string.Empty);
+                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)header.UnderwritingStage, new ProcessResultsCollection(), batchControlID, renewalControlLogId, string.Empty);
             }
             catch (Exception ex)
             {
@@ -838,12 +836,12 @@ namespace TeldeLix.Underwriting
                 ProcessResultsCollection _processResults = new ProcessResultsCollection();
 
                 // Record process exception
-                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)(int)header.UnderwritingStage, _processResults, batchControlID, renewalControlLogId, "ProcessedForPostRenewal");
+                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)header.UnderwritingStage, _processResults, batchControlID, renewalControlLogId, "ProcessedForPostRenewal");
             }
             catch (ProcessException pex)
             {
                 _Logger.Error(pex);
-                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)(int)header.UnderwritingStage, pex.Errors, batchControlID, renewalControlLogId, "ProcessedForPostRenewal");
+                AutoRenewalHelper.RecordProcessExceptions(header.HeaderReference, (UnderwritingStage)header.UnderwritingStage, pex.Errors, batchControlID, renewalControlLogId, "ProcessedForPostRenewal");
             }
             catch (Exception ex)
             {
