@@ -94,11 +94,11 @@ namespace TeldeLix.Underwriting
 
                 return dataCollection.GetData(dataParameters);
             }
-            catch (Exception Exc1)
+            catch (Exception ex)
             {
-                _Logger.Error(Exc1);
-                _Logger.Error(Exc1.InnerException);
-                throw new System.ServiceModel.FaultException(Exc1.Message);
+                _Logger.Error(ex);
+                _Logger.Error(ex.InnerException);
+                throw new System.ServiceModel.FaultException(ex.Message);
             }
         }
 

@@ -27,8 +27,8 @@ namespace TeldeLix.Underwriting
         {
             // Both arguments are checked before logging or resolving, so a null never reaches the
             // lookup; an empty string still passes through.
-            ArgumentCheck.ArgumentNullCheck((object)policyReference, "policyReference");
-            ArgumentCheck.ArgumentNullCheck((object)referenceLookupIdentifier, "referenceLookupIdentifier");
+            ArgumentCheck.ArgumentNullCheck(policyReference, "policyReference");
+            ArgumentCheck.ArgumentNullCheck(referenceLookupIdentifier, "referenceLookupIdentifier");
 
             _Logger.Info(string.Format("GetQuoteReference({0}, {1})", policyReference, referenceLookupIdentifier));
 
