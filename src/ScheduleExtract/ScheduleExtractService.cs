@@ -29,7 +29,7 @@ namespace TeldeLix.ScheduleExtract
 		/// Name of the decision table that maps an accounting company to the schedule F type it is
 		/// allowed to run.
 		/// </summary>
-		private const string SchedulFTYpeDecistionTable = "X-SCHFTYPE";
+		private const string ScheduleFTypeDecisionTable = "X-SCHFTYPE";
 
 		/// <summary>
 		/// Turns the saved schedule F search criteria XML into named arguments for the queued
@@ -112,10 +112,10 @@ namespace TeldeLix.ScheduleExtract
 			// Names are looked up directly under this root element. A document with a different
 			// root yields empty strings for every field rather than an error.
 			string searchCriteria = "ScheduleFExtractSearchCriteria";
-			string xml = string.Format("/{0}/{1}", searchCriteria, name);
-			if (xmlParameters.SelectSingleNode(xml) != null)
+			string xpath = string.Format("/{0}/{1}", searchCriteria, name);
+			if (xmlParameters.SelectSingleNode(xpath) != null)
 			{
-				return xmlParameters.SelectSingleNode(xml).InnerText;
+				return xmlParameters.SelectSingleNode(xpath).InnerText;
 			}
 			return string.Empty;
 		}
@@ -285,7 +285,7 @@ namespace TeldeLix.ScheduleExtract
 		public ScheduleFExtractRequest GetScheduleFRunDetails(long batchControlLogID)
 		{
 			ScheduleFRun scheduleFRun = null;
-			ScheduleFExtractRequest schedulePAndTExtractRequest = null;
+			ScheduleFExtractRequest scheduleFExtractRequest = null;
 			using (var scheduleExtractRepository = ObjectFactory.Resolve<IScheduleExtractRepository>())
 			{
 				long scheduleFRunID = scheduleExtractRepository.GetScheduleFRunIDFromControlLog(batchControlLogID);
@@ -296,24 +296,24 @@ namespace TeldeLix.ScheduleExtract
 					// found; clients matching on this text get the same message for both cases.
 					throw new FaultException("Invalid SchedulePAndTRunID", new FaultCode("Sender"));
 				}
-				schedulePAndTExtractRequest = new ScheduleFExtractRequest();
-				schedulePAndTExtractRequest.AccCompanyCode = scheduleFRun.AccCompanyCode;
-				schedulePAndTExtractRequest.AgingDateBasis = scheduleFRun.AgingDateBasis;
-				schedulePAndTExtractRequest.AgingGraceDaysQS = scheduleFRun.AgingGraceDaysQS;
-				schedulePAndTExtractRequest.AgingGraceDaysFC = scheduleFRun.AgingGraceDaysFC;
-				schedulePAndTExtractRequest.AgingGraceDaysXL = scheduleFRun.AgingGraceDaysXL;
-				schedulePAndTExtractRequest.IsScheduleFAssumedDataExtracted = scheduleFRun.IsScheduleFAssumedDataExtracted;
-				schedulePAndTExtractRequest.IsScheduleFCededDataExtracted = scheduleFRun.IsScheduleFCededDataExtracted;
-				schedulePAndTExtractRequest.ScheduleFPeriodEnd = scheduleFRun.ScheduleFPeriodEnd;
-				schedulePAndTExtractRequest.ScheduleFPeriodStart = scheduleFRun.ScheduleFPeriodStart;
-				schedulePAndTExtractRequest.ScheduleFRunDate = scheduleFRun.ScheduleFRunDate;
-				schedulePAndTExtractRequest.ScheduleFRunID = scheduleFRun.ScheduleFRunID;
-				schedulePAndTExtractRequest.ScheduleFRunReference = scheduleFRun.ScheduleFRunReference;
-				schedulePAndTExtractRequest.ScheduleFRunStatus = scheduleFRun.ScheduleFRunStatus;
-				schedulePAndTExtractRequest.ScheduleFType = scheduleFRun.ScheduleFType;
+				scheduleFExtractRequest = new ScheduleFExtractRequest();
+				scheduleFExtractRequest.AccCompanyCode = scheduleFRun.AccCompanyCode;
+				scheduleFExtractRequest.AgingDateBasis = scheduleFRun.AgingDateBasis;
+				scheduleFExtractRequest.AgingGraceDaysQS = scheduleFRun.AgingGraceDaysQS;
+				scheduleFExtractRequest.AgingGraceDaysFC = scheduleFRun.AgingGraceDaysFC;
+				scheduleFExtractRequest.AgingGraceDaysXL = scheduleFRun.AgingGraceDaysXL;
+				scheduleFExtractRequest.IsScheduleFAssumedDataExtracted = scheduleFRun.IsScheduleFAssumedDataExtracted;
+				scheduleFExtractRequest.IsScheduleFCededDataExtracted = scheduleFRun.IsScheduleFCededDataExtracted;
+				scheduleFExtractRequest.ScheduleFPeriodEnd = scheduleFRun.ScheduleFPeriodEnd;
+				scheduleFExtractRequest.ScheduleFPeriodStart = scheduleFRun.ScheduleFPeriodStart;
+				scheduleFExtractRequest.ScheduleFRunDate = scheduleFRun.ScheduleFRunDate;
+				scheduleFExtractRequest.ScheduleFRunID = scheduleFRun.ScheduleFRunID;
+				scheduleFExtractRequest.ScheduleFRunReference = scheduleFRun.ScheduleFRunReference;
+				scheduleFExtractRequest.ScheduleFRunStatus = scheduleFRun.ScheduleFRunStatus;
+				scheduleFExtractRequest.ScheduleFType = scheduleFRun.ScheduleFType;
 
 			}
-			return schedulePAndTExtractRequest;
+			return scheduleFExtractRequest;
 		}
 
 		private bool ValidateAccCompanyForScheduleFType(string accCompanyCode, string scheduleFTypeCode)
@@ -327,7 +327,7 @@ namespace TeldeLix.ScheduleExtract
 
 			// Returns false when the table finds no match. Action1 is read only after TryCall
 			// succeeds, and the comparison is ordinal and case-sensitive.
-			return ObjectFactory.Resolve<IDecisionTableHelper>().TryCall(SchedulFTYpeDecistionTable, DateTime.Now, Enumerable.Empty<IBusinessComponent>(), parameters, out decisionTableComponent, DecisionTableConstants.UseContextDataItems) 
+			return ObjectFactory.Resolve<IDecisionTableHelper>().TryCall(ScheduleFTypeDecisionTable, DateTime.Now, Enumerable.Empty<IBusinessComponent>(), parameters, out decisionTableComponent, DecisionTableConstants.UseContextDataItems) 
 				&& Convert.ToString(decisionTableComponent.Action1) == scheduleFTypeCode;
 		}
 	}
