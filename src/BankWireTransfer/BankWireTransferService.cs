@@ -66,10 +66,10 @@ namespace TeldeLix.BankWireTransfer
         private static string GetNodeInnerText(string name, XmlDocument xmlParameters)
         {
             string xpathBase = "BankWireTransferSearchCriteria";
-            string xpath2 = String.Format("/{0}/{1}", xpathBase, name);
-            if (xmlParameters.SelectSingleNode(xpath2) != null)
+            string xpath = String.Format("/{0}/{1}", xpathBase, name);
+            if (xmlParameters.SelectSingleNode(xpath) != null)
             {
-                return xmlParameters.SelectSingleNode(xpath2).InnerText;
+                return xmlParameters.SelectSingleNode(xpath).InnerText;
             }
 
             return string.Empty;
