@@ -34,9 +34,9 @@ namespace TeldeLix.DocumentProcessing
                 _Logger.Debug(String.Format("ProcessDocument() -> for documentControlLogID {0}", documentControlLogID));
             }
 
-            // reference1 stays null unless the document is tied to a claim detail. In that case it
-            // holds the claim detail reference.
-            string reference1 = null;
+            // claimDetailReference stays null unless the document is tied to a claim detail. In
+            // that case it holds the claim detail reference.
+            string claimDetailReference = null;
             using (var metadataEntities = MetadataEntitiesFactory.GetMetadataEntities())
             {
                 // Single throws when the ID is missing. That exception is neither logged nor
@@ -48,13 +48,13 @@ namespace TeldeLix.DocumentProcessing
 
                 if (documentControlLog.Document.ClaimDetailID.HasValue)
                 {
-                    reference1 = ObjectFactory.Resolve<IClaimsQuery>().GetClaimDetailReference(documentControlLog.Document.ClaimDetailID.Value);
+                    claimDetailReference = ObjectFactory.Resolve<IClaimsQuery>().GetClaimDetailReference(documentControlLog.Document.ClaimDetailID.Value);
                 }
             }
 
             // The caller's reference and the claim detail reference are passed side by side.
             // Neither one replaces the other.
-            DPRequestHandler.ProcessDocument(documentControlLogID, reference, reference1);
+            DPRequestHandler.ProcessDocument(documentControlLogID, reference, claimDetailReference);
         }
 
         public void UpdateDocumentControlLogStatus(long documentControlLogID, StaticValues.DocumentStatus newStatus)
@@ -190,7 +190,7 @@ namespace TeldeLix.DocumentProcessing
                                 DocumentLevel = (StaticValues.DocumentLevel)doc.ProductDocument.DocumentLevel,
                                 ClaimDetailID = doc.ClaimDetailID ?? 0,
                                 IsEmailSentAutomaticallyOnCreation = doc.ProductDocument.IsEmailSentAutomaticallyOnCreation ?? false,
-                                CreationEventTriggerType = doc.ProductDocument.CreationEventTriggerType != null ? (StaticValues.CreationEventTriggerType?)(doc.ProductDocument.CreationEventTriggerType ?? 0) : null
+                                CreationEventTriggerType = (StaticValues.CreationEventTriggerType?)doc.ProductDocument.CreationEventTriggerType
                             };
 
                         // This is 0 when the product document has no distribution event.
@@ -207,13 +207,12 @@ namespace TeldeLix.DocumentProcessing
                                 logEntry.DocumentStatus == (byte)StaticValues.DocumentStatus.Complete ||
                                 logEntry.DocumentStatus == (byte)StaticValues.DocumentStatus.RejectedFinal)
                             {
-                                StaticValues.CreationEventTriggerType? creationEventTriggerType = documentLogInfo.CreationEventTriggerType;
-                                switch (creationEventTriggerType.Value)
+                                switch (documentLogInfo.CreationEventTriggerType.Value)
                                 {
                                     case StaticValues.CreationEventTriggerType.DocumentFinalization:
                                         // A finalization action value of 2 is the only value that
                                         // yields the event ID.
-                                        if ((int?)logEntry.DocumentFinalizationAction == 2)
+                                        if (logEntry.DocumentFinalizationAction == 2)
                                         {
                                             documentLogInfo.CreationEventID =
                                                 (long)
