@@ -308,8 +308,8 @@ namespace TeldeLix.Document
                 // its work inside the using block.
                 using (ClaimsEntities context = ClaimsEntitiesFactory.GetClaimsEntities())
                 {
-                    WriteBackPolicyDocumentCreationUtils _WriteBackClaimDocumentUtil = new WriteBackPolicyDocumentCreationUtils(context);
-                    _WriteBackClaimDocumentUtil.CreateWriteBackDocument(writeBackDocumentData, ucr, transactionReference);
+                    WriteBackPolicyDocumentCreationUtils writeBackPolicyDocumentCreationUtils = new WriteBackPolicyDocumentCreationUtils(context);
+                    writeBackPolicyDocumentCreationUtils.CreateWriteBackDocument(writeBackDocumentData, ucr, transactionReference);
                 }
             }
             catch (Exception ex)
@@ -332,11 +332,11 @@ namespace TeldeLix.Document
                 // The access parties are added in their own transaction, which is committed before
                 // the claim document upload starts. A later upload failure does not remove them.
                 transaction = (CreateWritebackDocumentAccessParties)ClaimsBusinessTransactionFactory.CreateWritebackDocumentAccessParties(writeBackDocument.WriteBackDocumentID);
-                WriteBackDocument task = (WriteBackDocument)transaction.Component;
+                WriteBackDocument transactionWriteBackDocument = (WriteBackDocument)transaction.Component;
 
                 foreach (WriteBackDocumentAccessPartyData accessParty in writeBackDocumentData.WriteBackDocumentAccessParties)
                 {
-                    ((WriteBackDocumentAccessParty)task.AddNewWriteBackDocumentAccessParty()).UpdateData(accessParty);
+                    ((WriteBackDocumentAccessParty)transactionWriteBackDocument.AddNewWriteBackDocumentAccessParty()).UpdateData(accessParty);
                 }
                 // If any party fails to update, the whole set is cancelled together.
                 transaction.Complete();
@@ -518,16 +518,16 @@ namespace TeldeLix.Document
             {
                 string fileName = documentName.Substring(0, index);
                 string fileType = documentName.Substring(index + 1);
-                int maxFileSize = 128;
+                int maxFileNameLength = 128;
                 // The trim is only considered when the name plus "_" and the id digits would
                 // exceed 128; the extension is never shortened.
-                if (documentName.Length + "_".ToString().Length + writebackDocumentId.ToString().Length > maxFileSize)
+                if (documentName.Length + "_".Length + writebackDocumentId.ToString().Length > maxFileNameLength)
                 {
                     // Trims the stem so "{stem}_{id}.{ext}" fits in 128 characters; the 2 covers
                     // the underscore and the dot. Example: id 4567 (4 digits) and extension "pdf"
                     // leave 128 - (4 + 2 + 3) = 119 characters for the stem, giving exactly 119 +
                     // 1 + 4 + 1 + 3 = 128.
-                    int remainingSize = maxFileSize - (writebackDocumentId.ToString().Length + 2 + fileType.Length);
+                    int remainingSize = maxFileNameLength - (writebackDocumentId.ToString().Length + 2 + fileType.Length);
                     if (fileName.Length >= remainingSize)
                     {
                         fileName = fileName.Substring(0, remainingSize);
