@@ -255,7 +255,7 @@ namespace TeldeLix.LDR
                 XiapSecurity.Assert(LDR_EP_LDRPROCESS);
 
                 var searchRequest = GetSearchRequest(searchRequestID);
-                var lloydsPartVIITransferSearchCriteria = LDRExtractSearchCriteria.FromSearchRequest(searchRequest);
+                var ldrExtractSearchCriteria = LDRExtractSearchCriteria.FromSearchRequest(searchRequest);
                 
 
                 // The batch log row and the queued message share one transaction, so a failure in
@@ -275,13 +275,13 @@ namespace TeldeLix.LDR
                                                  { "BatchControlLogID"                  , batchControlLogId                                          },
                                                  { "SearchRequestID"                    , searchRequestID                                            },
                                                  { "Description"                        , searchRequest.SearchRequestDescription                     },
-                                                 { "AccCompanyCode"                     , lloydsPartVIITransferSearchCriteria.AccCompanyCode         },
-                                                 { "SyndicateNumber"                    , lloydsPartVIITransferSearchCriteria.SyndicateNumber        },
-                                                 { "SyndicateName"                      , lloydsPartVIITransferSearchCriteria.SyndicateName          },
-                                                 { "ProductCode"                        , lloydsPartVIITransferSearchCriteria.ProductCode            },
-                                                 { "EMailNotification"                  , lloydsPartVIITransferSearchCriteria.EMailNotification      },
-                                                 {"LDRExtractHeaderUUID"                , lloydsPartVIITransferSearchCriteria.LDRExtractHeaderUUID   },
-                                                 {"LloydsPartVIITransferStatus"         , lloydsPartVIITransferSearchCriteria.LloydsPartVIITransferStatus}
+                                                 { "AccCompanyCode"                     , ldrExtractSearchCriteria.AccCompanyCode                    },
+                                                 { "SyndicateNumber"                    , ldrExtractSearchCriteria.SyndicateNumber                   },
+                                                 { "SyndicateName"                      , ldrExtractSearchCriteria.SyndicateName                     },
+                                                 { "ProductCode"                        , ldrExtractSearchCriteria.ProductCode                       },
+                                                 { "EMailNotification"                  , ldrExtractSearchCriteria.EMailNotification                 },
+                                                 {"LDRExtractHeaderUUID"                , ldrExtractSearchCriteria.LDRExtractHeaderUUID              },
+                                                 {"LloydsPartVIITransferStatus"         , ldrExtractSearchCriteria.LloydsPartVIITransferStatus}
                                              };
 
                     SendAsynchronousInvocationMessage("LDRExtract", invocationArgs);
