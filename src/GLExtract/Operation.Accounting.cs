@@ -110,26 +110,26 @@ namespace TeldeLix.GLExtract
 
                 IMetadataQuery metadataQuery = ObjectFactory.Resolve<IMetadataQuery>();
 
-                SearchRequest searchResult = metadataQuery.GetSearchRequest(searchRequestId);
+                SearchRequest searchRequest = metadataQuery.GetSearchRequest(searchRequestId);
 
                 // An unknown search request id is ignored without error, and no batch or message
                 // is created.
-                if (searchResult != null)
+                if (searchRequest != null)
                 {
                     // The criteria are parsed before the batch entry is added, so malformed
                     // criteria fail before any batch row exists.
-                    List<InvocationArg> InvocationList = LoadSearchCriteriaValues(searchResult);
+                    List<InvocationArg> invocationList = LoadSearchCriteriaValues(searchRequest);
 
                     // The batch entry is created with Submit status before the message is sent,
                     // because its id travels in the message.
                     Int64 batchNo =
                         Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.GLExtract,
-                                                   searchResult.SearchRequestDescription, null, StaticValues.BatchStatus.Submit);
+                                                   searchRequest.SearchRequestDescription, null, StaticValues.BatchStatus.Submit);
 
                     // These two arguments are appended after the fourteen criteria values, in this
                     // order.
-                    InvocationList.Add(new InvocationArg("BatchControlLogID", batchNo));
-                    InvocationList.Add(new InvocationArg("SearchRequestID", searchResult.SearchRequestID));
+                    invocationList.Add(new InvocationArg("BatchControlLogID", batchNo));
+                    invocationList.Add(new InvocationArg("SearchRequestID", searchRequest.SearchRequestID));
 
                     using (IMessageWriter messageWriter = ObjectFactory.Resolve<IMessageWriter>())
                     {
@@ -142,7 +142,7 @@ namespace TeldeLix.GLExtract
                         // array as serialised XML.
                         messageWriter.Send(
                             MessageQueueSettings.MessageType,
-                            SerialisationUtils.ToXmlString<AsynchronousInvocationMessage>(new AsynchronousInvocationMessage("GLExtract", InvocationList.ToArray())));
+                            SerialisationUtils.ToXmlString<AsynchronousInvocationMessage>(new AsynchronousInvocationMessage("GLExtract", invocationList.ToArray())));
                     }
                 }
             }
