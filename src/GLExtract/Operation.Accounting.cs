@@ -242,8 +242,7 @@ namespace TeldeLix.GLExtract
         /// </summary>
         private static string GetNodeInnerText(string name, XmlDocument xmlParameters)
         {
-            var node = "GLExtractSearchCriteria";
-            string xPathString = String.Format("/{0}/{1}", node, name);
+            string xPathString = String.Format("/GLExtractSearchCriteria/{0}", name);
 
             if (xmlParameters.SelectSingleNode(xPathString) != null)
             {
