@@ -45,19 +45,19 @@ namespace TeldeLix.TotalEarnings
                 XiapSecurity.Assert(UW_EP_TOTALEARNINGSPROCESS);
                 IMetadataQuery metadataQuery = ObjectFactory.Resolve<IMetadataQuery>();
 
-                SearchRequest searchResult = metadataQuery.GetSearchRequest(searchRequestId);
+                SearchRequest searchRequest = metadataQuery.GetSearchRequest(searchRequestId);
 
-                if (searchResult != null)
+                if (searchRequest != null)
                 {
                     // The batch entry, the control log and the send share one scope. Work that
                     // enlists is committed only if every step reaches Complete.
-                    using (TransactionScope _scope = new TransactionScope(TransactionScopeOption.Required, new TransactionOptions { IsolationLevel = System.Transactions.IsolationLevel.ReadUncommitted }))
+                    using (TransactionScope scope = new TransactionScope(TransactionScopeOption.Required, new TransactionOptions { IsolationLevel = System.Transactions.IsolationLevel.ReadUncommitted }))
                     {
-                        Dictionary<string, string> parameters = LoadEarningsExtractControlLogValues(searchResult);
+                        Dictionary<string, string> parameters = LoadEarningsExtractControlLogValues(searchRequest);
 
                         // Unlike the GL extract, the search request id is also stored on the batch
                         // entry.
-                        long batchNo = Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.TotalEarnings, searchResult.SearchRequestDescription, searchRequestId.ToString(), StaticValues.BatchStatus.Submit);
+                        long batchNo = Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.TotalEarnings, searchRequest.SearchRequestDescription, searchRequestId.ToString(), StaticValues.BatchStatus.Submit);
 
                         // The control log is keyed by the new batch number and holds the raw
                         // criteria values.
@@ -69,17 +69,17 @@ namespace TeldeLix.TotalEarnings
                             // Both values are sent as strings. The criteria themselves are not
                             // sent, because the worker gets them through the control log and the
                             // request id.
-                            InvocationArg[] arg = new InvocationArg[]{
-                        new InvocationArg{ Name = "SearchRequestID", Value = Convert.ToString(searchResult.SearchRequestID)},
+                            InvocationArg[] invocationArgs = new InvocationArg[]{
+                        new InvocationArg{ Name = "SearchRequestID", Value = Convert.ToString(searchRequest.SearchRequestID)},
                         new InvocationArg{ Name = "BatchControlLogID", Value = Convert.ToString(batchNo)}};
 
-                            messageWriter.Send(MessageQueueSettings.MessageType, SerialisationUtils.ToXmlString<AsynchronousInvocationMessage>(new AsynchronousInvocationMessage("TotalEarnings", arg)));
+                            messageWriter.Send(MessageQueueSettings.MessageType, SerialisationUtils.ToXmlString<AsynchronousInvocationMessage>(new AsynchronousInvocationMessage("TotalEarnings", invocationArgs)));
                         }
 
 
                         // Complete is called only after the send. An exception before this line
                         // leaves the scope incomplete, so enlisted work is rolled back.
-                        _scope.Complete();
+                        scope.Complete();
                         if (logger.IsDebugEnabled)
                             logger.Debug(string.Format("EarningsExtractControlLog Created and Batch Submit"));
                     }
