@@ -81,7 +81,7 @@ namespace TeldeLix.TotalEarnings
                         // leaves the scope incomplete, so enlisted work is rolled back.
                         scope.Complete();
                         if (logger.IsDebugEnabled)
-                            logger.Debug(string.Format("EarningsExtractControlLog Created and Batch Submit"));
+                            logger.Debug("EarningsExtractControlLog Created and Batch Submit");
                     }
                 }
             }
