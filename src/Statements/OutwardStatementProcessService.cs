@@ -27,8 +27,8 @@ namespace TeldeLix.Statements
             // exception's message when one exists.
             try
             {
-                IOutwardStatementProcess outstatementProcess = ObjectFactory.Resolve<IOutwardStatementProcess>();
-                outstatementProcess.CreateOutwardStatementGroups(outwardStatementRunID);
+                IOutwardStatementProcess outStatementProcess = ObjectFactory.Resolve<IOutwardStatementProcess>();
+                outStatementProcess.CreateOutwardStatementGroups(outwardStatementRunID);
             }
             catch (Exception ex)
             {

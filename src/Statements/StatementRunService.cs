@@ -191,7 +191,7 @@ namespace TeldeLix.Statements
 
 		public List<StatementRunItem> GetStatementLastRunDetails()
 		{
-			List<StatementRunItem> statementrundetailItems = new List<StatementRunItem>();
+			List<StatementRunItem> statementRunItems = new List<StatementRunItem>();
 			using (AccountEntities accountEntities = AccountEntitiesFactory.GetAccountEntities())
 			{
 				// Groups every statement header by type and keeps its latest run date, giving one
@@ -205,9 +205,9 @@ namespace TeldeLix.Statements
 				query.ToList()
 					.ForEach(c =>
 					{
-						statementrundetailItems.Add(new StatementRunItem { StatementTypeCode = c.StatementType, LastRunDate = c.LastRunDate });
+						statementRunItems.Add(new StatementRunItem { StatementTypeCode = c.StatementType, LastRunDate = c.LastRunDate });
 					});
-				return statementrundetailItems;
+				return statementRunItems;
 			}
 		}
 
