@@ -126,7 +126,7 @@ namespace TeldeLix.GLExtract
                         Xiap.Framework.Common.BatchControl.AddBatchEntry(StaticValues.BatchType.GLExtract,
                                                    searchRequest.SearchRequestDescription, null, StaticValues.BatchStatus.Submit);
 
-                    // These two arguments are appended after the fourteen criteria values, in this
+                    // These two arguments are appended after the fifteen criteria values, in this
                     // order.
                     invocationList.Add(new InvocationArg("BatchControlLogID", batchNo));
                     invocationList.Add(new InvocationArg("SearchRequestID", searchRequest.SearchRequestID));
