@@ -330,7 +330,7 @@ namespace TeldeLix.Underwriting
                                            SqlUtils.CreateSqlParameter("@AccCompanyVersionID", SqlDbType.BigInt, request.AccCompanyVersionID),
                                            SqlUtils.CreateSqlParameter("@CurrencyCode", SqlDbType.NVarChar, request.CurrencyCode)
                                        },
-                                       reader => resultCurrencyExist = GetResultCurencyExist(reader).ToString()
+                                       reader => resultCurrencyExist = GetResultCurrencyExist(reader).ToString()
                     );
 
                 if (resultCurrencyExist.Length > 0)
@@ -347,7 +347,7 @@ namespace TeldeLix.Underwriting
             }
         }
 
-        private IEnumerable<string> GetResultCurencyExist(IDataReader reader)
+        private IEnumerable<string> GetResultCurrencyExist(IDataReader reader)
         {
             do
             {
