@@ -1,6 +1,7 @@
 #region using...
 using System;
 using System.Reflection;
+using System.Transactions;
 using System.Web;
 using System.IdentityModel.Services;
 
@@ -28,6 +29,14 @@ namespace TeldeLix
 
         protected void Application_BeginRequest(object sender, EventArgs e)
         {
+        }
+
+        protected void Application_EndRequest(object sender, EventArgs e)
+        {
+            // The host's WCF handler (Mono) can leave an ambient transaction it never completes on the
+            // request thread; a later request's TransactionScope on that pool thread would join it, so none
+            // outlives its request.
+            Transaction.Current = null;
         }
 
         protected void Application_AuthenticateRequest(object sender, EventArgs e)
